@@ -1,0 +1,8 @@
+using Weldatix.CommonUtils;
+
+namespace Weldatix.Data {
+	/// <summary>
+	/// Standard sender-and-arguments shape for database object notifications.
+	/// </summary>
+	public delegate void DBObjectEventHandler(object sender, DBObjectEventArgs e);
+}

@@ -1,0 +1,8 @@
+namespace Weldatix.Installer
+{
+    public enum LoginMode : byte
+    {
+        Normal=0,
+        Facebook,
+    }
+}

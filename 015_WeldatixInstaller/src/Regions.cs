@@ -1,0 +1,8 @@
+namespace Weldatix.Installer
+{
+    public enum Regions
+    {
+        Europe,
+        China
+    }
+}

@@ -1,0 +1,26 @@
+using log4net;
+using Weldatix.Net.Internet.Operators;
+
+namespace Weldatix.Net.Internet.Client
+{
+    #region Enums
+    public enum MessageOperatorState
+    {
+        Init,
+        Running,
+        Done,
+        Error,
+        Aborted
+    }
+
+    public enum MessageOperatorEntryType
+    {
+        Message,
+        Download,
+        Upload,
+        Bulk,
+        HttpQuery
+    }
+
+    #endregion
+}

@@ -1,0 +1,15 @@
+using System;
+using Newtonsoft.Json;
+using Weldatix.Open3D.Render;
+using Weldatix.Open3D.Util;
+using log4net;
+using System.Security.Cryptography;
+
+namespace Weldatix.Open3D.Storage {
+    /// <summary>
+    /// Message is fixed, whatever text the constructor is given.
+    /// </summary>
+    public class WrongPasswordException : Exception {
+        public override string Message => "Wrong password!";
+    }
+}

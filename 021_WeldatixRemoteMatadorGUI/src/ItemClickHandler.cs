@@ -1,0 +1,15 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace Weldatix.RemoteMatador.GUI
+{
+    /// <summary>
+    /// Occures if item of the list should be clicked
+    /// Sets only the point where the item was clicked
+    /// </summary>
+    /// <param name="sender">Sender of this event => ListView</param>
+    /// <param name="it">The clicked item</param>
+    /// <param name="bound">The item rectangle</param>
+    public delegate void ItemClickHandler(Object sender, ListViewItem it, ref bool dragCancel, MouseEventArgs e,Rectangle bound);
+}
