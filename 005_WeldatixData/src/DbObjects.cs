@@ -1,4 +1,3 @@
-using Weldatix.CommonUtils;
 
 namespace Weldatix.Data {
 	/// <summary>
