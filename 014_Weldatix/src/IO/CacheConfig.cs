@@ -303,8 +303,8 @@ namespace Weldatix.IO
                 }
                 try
                 {
-                    Weldatix.Directory.CreateRecursiv(Path.GetDirectoryName(localFilePath));
-                    Weldatix.Directory.SafeFileCopy(remoteFilePath, localFilePath, true);
+                    Directory.CreateRecursiv(Path.GetDirectoryName(localFilePath));
+                    Directory.SafeFileCopy(remoteFilePath, localFilePath, true);
                     c.Info("File copyed to cache: " + localFilePath);
                 }
                 catch (Exception ex)

@@ -23,7 +23,7 @@ namespace Weldatix.IO
 		public FileCashWithDiskLimit(CacheConfig cacheConfig): base(cacheConfig)
         {
 
-			diskSpace = DiskSpace(cacheConfig.CacheDirList[0].SrcDir);
+			diskSpace = DiskSpace(cacheConfig.CacheDirList[0].DestDir);
 
 			if (cacheConfig.FreeSpaceLimitType == FreeSpaceLimitCacheWithDiskLimitType.GB)
 				freeSpaceLimitByte = Convert.ToInt64(cacheConfig.FreeSpaceLimit * 1024 * 1024 * 1024);
@@ -71,14 +71,14 @@ namespace Weldatix.IO
             {
                 foreach (var dir in cacheConfig.CacheDirList)
                 {
-					log.Info("DirSearch for " + dir.SrcDir + " starts: " + DateTime.Now);
+					log.Info("DirSearch for " + dir.DestDir + " starts: " + DateTime.Now);
 					// The flag is rewritten after each directory, so only the result of the last
 					// directory in CacheDirList is kept.
-					if (this.DirSearch(new DirectoryInfo(dir.SrcDir), ref totalWriteableSpace))
+					if (this.DirSearch(new DirectoryInfo(dir.DestDir), ref totalWriteableSpace))
 						this.UpdateCorrectDirSearch(1);
 					else
 						this.UpdateCorrectDirSearch(0);
-					log.Info("DirSearch for " + dir.SrcDir + " ends: " + DateTime.Now);                    
+					log.Info("DirSearch for " + dir.DestDir + " ends: " + DateTime.Now);                    
                 }
             }
             else
@@ -285,7 +285,13 @@ namespace Weldatix.IO
 			if (debug)
 				log.Debug("DiskSpace path " + path);
 
-			return 0;
+			// Total size of the disk holding path: the drive with the longest root the full path starts with.
+			string fullPath = Path.GetFullPath(path);
+			DriveInfo disk = null;
+			foreach (DriveInfo d in DriveInfo.GetDrives())
+				if (fullPath.StartsWith(d.RootDirectory.FullName, StringComparison.OrdinalIgnoreCase) && (disk == null || d.RootDirectory.FullName.Length > disk.RootDirectory.FullName.Length))
+					disk = d;
+			return disk == null ? 0 : disk.TotalSize;
         }
 
 
@@ -564,19 +570,17 @@ namespace Weldatix.IO
 
 		/// <summary>
 		/// Returns -1 on error. SUM over an empty table returns null, which becomes 0.
-		/// Convert.ToInt32 throws once the total exceeds int range (about 2 GB), which also gives
-		/// -1.
 		/// </summary>
-		public int Sum(string attributeNameToSum, string tableName)
+		public long Sum(string attributeNameToSum, string tableName)
         {
-            int sum = -1;
+            long sum = -1;
             try
             {
                 
                 var selCommand = "SELECT SUM({0}) FROM {1}";
 				var setCmd = string.Format(selCommand, attributeNameToSum, tableName);
                 
-                sum = Convert.ToInt32(SqliteDB.Singleton.ExecuteScalar(setCmd));
+                sum = Convert.ToInt64(SqliteDB.Singleton.ExecuteScalar(setCmd));
 
 				if (debug)
 					log.Debug("Sum " + attributeNameToSum + " from " + tableName + " " + setCmd + " Result: " + sum);
@@ -597,7 +601,15 @@ namespace Weldatix.IO
 
 			try
             {
-               
+				// Takes rows in orderByAttribute order until the space they free covers the request.
+				var selCommand = "SELECT file_path, size FROM {0} ORDER BY {1}";
+				long freedSpace = 0;
+				using (var reader = SqliteDB.Singleton.ExecuteReader(string.Format(selCommand, tableName, orderByAttribute)))
+					while (totalWriteableSpace + freedSpace - freeSpaceRequired < 0 && reader.Read())
+					{
+						filesToDelete.Add(reader.GetString(0));
+						freedSpace += reader.GetInt64(1);
+					}
             }
             catch (Exception e)
             {

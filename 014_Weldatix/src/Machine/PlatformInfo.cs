@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Weldatix.RemoteMatador.Viewer{
+namespace Weldatix.Machine{
     /// <summary>
     /// Caches which operating system the process runs on; the flags are filled on the first read of
     /// any Is* property and reused afterwards.
