@@ -1,4 +1,3 @@
-using Autodesk.Max;
 using Weldatix.Open3D.MathLib;
 
 namespace Weldatix.Open3D.MathLib
