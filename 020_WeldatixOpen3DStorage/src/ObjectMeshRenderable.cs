@@ -1,3 +1,4 @@
+using System;
 using Weldatix.Open3D.MathLib;
 
 namespace Weldatix.Open3D.Storage

@@ -39,7 +39,7 @@ namespace Weldatix.Open3D.Storage
 				// delete all 3ds layer files
 				try
 				{
-					string[] files = Directory.GetFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath));
+					string[] files = System.IO.Directory.GetFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath));
 					foreach (string fn in files)
 					{
 						// Clears read-only and other attributes so the delete does not fail on

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Weldatix.Open3D.Storage {
     /// <summary>
     /// Each dart takes three floats of position, three of normal and one ray value.

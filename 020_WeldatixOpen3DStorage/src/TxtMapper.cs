@@ -1,6 +1,5 @@
 using System;
 using Weldatix.Open3D.MathLib;
-using Weldatix.BIM.History;
 
 namespace Weldatix.Open3D.Storage
 {

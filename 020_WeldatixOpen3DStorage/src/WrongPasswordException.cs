@@ -1,7 +1,4 @@
 using System;
-using Newtonsoft.Json;
-using Weldatix.Open3D.Render;
-using Weldatix.Open3D.Util;
 using log4net;
 using System.Security.Cryptography;
 

@@ -40,7 +40,7 @@ namespace Weldatix.Open3D.Storage.Autodesk
 
 		public override LoadOptionsAssemblyMode DefaultAssemblyMode
 		{ 
-			get { return LoadOptionsAssemblyMode.Layers; } 
+			get { return LoadOptionsAssemblyMode.Layers_Pure; } 
 		}
 
 		public AutodeskReader()

@@ -26,7 +26,7 @@ namespace Weldatix.Open3D.Storage.LWO
 		{
 		    get 
 			{
-			    return LoadOptionsAssemblyMode.Layers;
+			    return LoadOptionsAssemblyMode.Layers_Pure;
 		    }
 		}
 		
@@ -252,7 +252,7 @@ namespace Weldatix.Open3D.Storage.LWO
 						}
 						break;
 					case LWOObjectChunkID.ID_VMAP:
-						log.Debug("\t\t\t  " + sub.ReadString());
+						log.Debug("\t\t\t  " + sub.ReadString('\0'));
 						break;
 				}
 			}
@@ -456,7 +456,7 @@ namespace Weldatix.Open3D.Storage.LWO
 									return;
 								}
 								
-				string name = uvChunk.ReadString();
+				string name = uvChunk.ReadString('\0');
 				while(uvChunk.bytesRead < uvChunk.size)
 				{
 					int vn = ReadIndex(uvChunk);
@@ -490,7 +490,7 @@ namespace Weldatix.Open3D.Storage.LWO
 				
 				if(textures == null) textures = new float[triList.Length*2];
 				
-				string name = uvChunk.ReadString();
+				string name = uvChunk.ReadString('\0');
 				while(uvChunk.bytesRead < uvChunk.size)
 				{
 					int vn = ReadIndex(uvChunk);

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using Weldatix.ManagedWrapper;
 
 namespace Weldatix.Open3D.Storage
 {
