@@ -11,16 +11,6 @@ using Weldatix.Net.Internet.Client.Proxy;
 
 namespace Weldatix.Net.Internet.Client
 {
-    #region Delegates
-
-    public delegate void MessageClientLoginHandler(MessageClient client, ref string user, ref string password, ref byte loginMode);
-    public delegate void MessageClientFileTransfertHandler(MessageClient client, MessageClientFileTransfertType type, MessageRequestFileTransfert request, MessageConnection conn);
-    public delegate void MessageClientFileMirrorHandler(MessageClient client, FileMirrorOperator op);
-    public delegate void MessageClientContextHandler(MessageClient client, MessageContext context);
-    public delegate void MessageClientReceiveHandler(MessageClient client, MessageRequest request);
-    public delegate void MessageClientNetMessageHandler(MessageClient client, MessageRequest request, MessageConnection conn, NetMessage msg);
-
-    #endregion
 
     #region MessageClient
 

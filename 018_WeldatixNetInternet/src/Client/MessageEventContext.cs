@@ -237,7 +237,7 @@ namespace Weldatix.Net.Internet.Client
                         String user = "", pass = "";
                         byte level = 0;
                         messageClient.FireLoginRequest(ref user, ref pass, ref level);
-                        conn.Send(new SystemMessage(ContextGUID, SystemMessageType.ClientLogin,user,pass,level.ToString()));
+                        conn.Send(new SystemMessage(ContextGUID, SystemMessageType.ServerLoginAck,user,pass,conn.MacAddress,level.ToString()));
                     }
                     else if (m.SystemType == SystemMessageType.ServerLoginError)
                     {

@@ -1,5 +1,4 @@
 using log4net;
-using Weldatix.Net.Internet.Operators;
 
 namespace Weldatix.Net.Internet.Client
 {

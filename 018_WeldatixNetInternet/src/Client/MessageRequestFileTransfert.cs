@@ -59,7 +59,7 @@ namespace Weldatix.Net.Internet.Client
 		public override void Process(MessageConnection conn) {
 			ActionDone();
 			if(isDownload)
-				conn.Send(new Weldatix.Net.Internet.Messages.SystemMessage(Context.ContextGUID, Weldatix.Net.Internet.Messages.SystemMessageType.Download, new string[] { localFilePath, remoteFilePath, MessageID + "" }));
+				conn.Send(new Weldatix.Net.Internet.Messages.SystemMessage(Context.ContextGUID, Weldatix.Net.Internet.Messages.SystemMessageType.FileSendRequest, new string[] { localFilePath, remoteFilePath, MessageID + "" }));
 			else {
 				sender = new FileTransferSender(conn, localFilePath, remoteFilePath, MessageID);
 				sender.Finited += new FileTransferSenderHandler(sender_Finited);

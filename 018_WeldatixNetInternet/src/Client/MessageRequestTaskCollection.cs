@@ -96,7 +96,7 @@ namespace Weldatix.Net.Internet.Client
                         closed = false;
                         if (!request.Context.ProxyAccount.Enable)
                         {
-                            client = new Weldatix.Net.Internet.SmartTcpClient();
+                            client = new SmartTcpClient();
                             client.ReceiveTimeout = receiveTimeout;
                             System.Net.Sockets.LingerOption lingerState = new System.Net.Sockets.LingerOption(false, 0);
                             client.LingerState = lingerState;
@@ -104,7 +104,7 @@ namespace Weldatix.Net.Internet.Client
                             client.Connect(ip, port);
                             log.Debug(">--- Connected " + ip);
                             NetConnection nsocket = new Weldatix.Net.Internet.NetConnection(client.Socket);
-                            conn = new Weldatix.Net.Internet.Messages.MessageConnection(nsocket);
+                            conn = new Weldatix.Net.Internet.MessageConnection(nsocket);
                         }
                         else
                         {
@@ -136,7 +136,7 @@ namespace Weldatix.Net.Internet.Client
                                     throw new Exception("Proxy type not supported: " + request.Context.ProxyAccount.Type);
                             }
                             NetConnection nsocket = new Weldatix.Net.Internet.NetConnection(socket);
-                            conn = new Weldatix.Net.Internet.Messages.MessageConnection(nsocket);
+                            conn = new Weldatix.Net.Internet.MessageConnection(nsocket);
                         }
                         // Handlers are attached before WaitSync so that messages or state changes
                         // arriving during the handshake are already routed to this task.
@@ -399,7 +399,7 @@ namespace Weldatix.Net.Internet.Client
                             // request through the ref parameters; the account type is sent as its
                             // decimal string.
                             request.Context.MessageClient.FireLoginRequest(ref username, ref password, ref accountType);
-                            cconn.Send(new SystemMessage(request.Context.ContextGUID, SystemMessageType.ServerInfo, username, password, macAddress, accountType.ToString()));
+                            cconn.Send(new SystemMessage(request.Context.ContextGUID, SystemMessageType.ServerLoginAck, username, password, macAddress, accountType.ToString()));
                             break;
                         case SystemMessageType.ServerLoginError:
                             request.SetError(ErrorMessageType.Login, msg.Params[0]);
@@ -477,7 +477,6 @@ namespace Weldatix.Net.Internet.Client
         }
 
     }
-    public delegate void MessageRequestTaskCollectionHandler(MessageRequestTaskCollection collection, MessageRequestTask task);
     public class MessageRequestTaskCollection
     {
         ArrayList taskList = new ArrayList();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Weldatix.Net.Internet.Messages;
+using Weldatix.Net.Internet.Client.Operators;
 
 namespace Weldatix.Net.Internet.Client
 {

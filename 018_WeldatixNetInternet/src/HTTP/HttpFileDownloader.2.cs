@@ -4,7 +4,6 @@ using log4net;
 using System.Security.Cryptography;
 using Weldatix.Net.Internet.Server;
 using Weldatix.Net.Internet.Serialization;
-using Weldatix.Net.Internet.HTTP.RemoteCall;
 
 namespace Weldatix.Net.Internet.HTTP
 {

@@ -35,19 +35,19 @@ namespace Weldatix.Net.Internet.Messages
 
         public static FileCommandMessage Dir(string remotePath, string filter)
         {
-            return new FileCommandMessage(FileCommandMessageType.Dir, new string[] { remotePath, filter });
+            return new FileCommandMessage(FileCommandMessageType.DIR, new string[] { remotePath, filter });
         }
 
         public static FileCommandMessage DirFullInfo(string remotePath, string filter, string excludeFilter)
         {
-            return new FileCommandMessage(FileCommandMessageType.DirFullInfo, new string[] { remotePath, filter, excludeFilter });
+            return new FileCommandMessage(FileCommandMessageType.DIR_FullInfo, new string[] { remotePath, filter, excludeFilter });
         }
 
         public static FileCommandMessage DirFullInfo(string remotePath, string filter, string excludeFilter, bool createDirIfNotExist)
         {
             // The flag is sent as "1" or "0"; it is an extra fourth item, so a receiver can tell
             // the two overloads apart by item count.
-            return new FileCommandMessage(FileCommandMessageType.DirFullInfo, new string[] { remotePath, filter, excludeFilter, createDirIfNotExist ? "1" : "0"});
+            return new FileCommandMessage(FileCommandMessageType.DIR_FullInfo, new string[] { remotePath, filter, excludeFilter, createDirIfNotExist ? "1" : "0"});
         }
 
         public static FileCommandMessage FileInfo(string filePath, string fileName)
@@ -80,7 +80,7 @@ namespace Weldatix.Net.Internet.Messages
         /// </summary>
         public static FileCommandMessage UpdateVersion(string remotOldPath, string remoteNewPath, string remoteDeltaPath)
         {
-            return new FileCommandMessage(FileCommandMessageType.UpdateVersion02, new string[] { remotOldPath, remoteNewPath, remoteDeltaPath });
+            return new FileCommandMessage(FileCommandMessageType.UpdateVersion2, new string[] { remotOldPath, remoteNewPath, remoteDeltaPath });
         }
 
         public static FileCommandMessage DeleteFile(string filePath)
@@ -90,7 +90,7 @@ namespace Weldatix.Net.Internet.Messages
 
         public static FileCommandMessage SubdirInfo(string path)
         {
-            return new FileCommandMessage(FileCommandMessageType.SubdirInfo, new string[] { path });
+            return new FileCommandMessage(FileCommandMessageType.SubdirsInfo, new string[] { path });
         }
 
         public static FileCommandMessage DirExists(string path)
@@ -140,7 +140,7 @@ namespace Weldatix.Net.Internet.Messages
         {
             // The whole directory listing travels as a single string item produced by
             // DirInfo.Serialize.
-            return new FileCommandMessage(request, FileCommandMessageType.DirFullInfo, new string[] { dir.Serialize()});
+            return new FileCommandMessage(request, FileCommandMessageType.DIR_FullInfo, new string[] { dir.Serialize()});
         }
 
         public static FileCommandMessage FileInfoResponse(FileCommandMessage request, DirInfoFile file)

@@ -4,7 +4,6 @@ using Weldatix.Net.Internet;
 using Weldatix.Net.Internet.Server;
 using Weldatix.Net.Internet.Serialization;
 using Weldatix.Net.Internet.Serialization.IO;
-using Weldatix.Net.Internet.Update;
 
 namespace Weldatix.Net.Internet.Messages
 {

@@ -3,9 +3,9 @@ using System.Xml.Serialization;
 using System.IO;
 
 using Weldatix.Net.Internet.Messages;
-using Weldatix.Net.Internet.Common;
 using log4net;
 using Weldatix.IO;
+using Directory = System.IO.Directory;
 
 namespace Weldatix.Net.Internet.Server
 {
@@ -89,10 +89,10 @@ namespace Weldatix.Net.Internet.Server
 				string patchFile;
 				string file= fileCmd.Args[ 1 ];
 
-				if( File.Exists( file + XDelta.GetDeltaFileExtension( XDeltaVersion.V2) ) )
-					patchFile= file + XDelta.GetDeltaFileExtension( XDeltaVersion.V2 );
-				else if( File.Exists( file + XDelta.GetDeltaFileExtension( XDeltaVersion.Regular ) ) )
-					patchFile = file + XDelta.GetDeltaFileExtension( XDeltaVersion.Regular );
+				if( File.Exists( file + XDelta.GetDeltaFileExtension( XDeltaVersion.V_3) ) )
+					patchFile= file + XDelta.GetDeltaFileExtension( XDeltaVersion.V_3 );
+				else if( File.Exists( file + XDelta.GetDeltaFileExtension( XDeltaVersion.V_1 ) ) )
+					patchFile = file + XDelta.GetDeltaFileExtension( XDeltaVersion.V_1 );
 				else
 					patchFile = null;
 

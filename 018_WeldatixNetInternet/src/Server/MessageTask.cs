@@ -92,7 +92,7 @@ namespace Weldatix.Net.Internet.Server
 			conn.Send(msg);
 		}
 
-		private void conn_ReceivedMessagesChanged(object sender, EventArgs e)
+		private void conn_ReceivedMessagesChanged(object source, EventArgs e)
 		{
 			DateTime now = System.DateTime.Now;
 			
@@ -166,7 +166,7 @@ namespace Weldatix.Net.Internet.Server
 							{
 								conn.Send(new SystemMessage(
 									sm.Session,
-									SystemMessageType.Error,
+									SystemMessageType.ServerLoginError,
 									new string[] { "Bad user" }
 									));
 							}
@@ -174,7 +174,7 @@ namespace Weldatix.Net.Internet.Server
 							{
 								conn.Send(new SystemMessage(
 									sm.Session,
-									SystemMessageType.Error,
+									SystemMessageType.ServerLoginError,
 									new string[] { "Bad password" }
 									));
 							}
@@ -182,7 +182,7 @@ namespace Weldatix.Net.Internet.Server
 							{
 								conn.Send(new SystemMessage(
 									sm.Session,
-									SystemMessageType.Error,
+									SystemMessageType.ServerLoginError,
 									new string[] { "User connected from another client" }
 									));
 							}
@@ -258,6 +258,12 @@ namespace Weldatix.Net.Internet.Server
 					{
 						server.SessionManager.Received(conn.Session, msg);
 						server.FireRPCReceived(conn, (RPCMessage)msg);
+					}
+					else if(msg is EMailMessage)
+					{
+						server.SessionManager.Received(conn.Session, msg);
+						server.MailServer.Send(((EMailMessage)msg).EMail);
+						conn.Send(new SystemMessage(conn.Session.ToByteArray(), SystemMessageType.EMailAck));
 					}
 					else
 					{

@@ -9,9 +9,6 @@ using System.Diagnostics;
 using Weldatix;
 using Weldatix.Net.Internet.Messages;
 using Weldatix.IO;
-using Weldatix.Compressions;
-using Weldatix.Cryptography;
-using Weldatix.Net.Internet.Messages.Bases;
 
 namespace Weldatix.Net.Internet.Client.Operators
 {
@@ -280,7 +277,7 @@ namespace Weldatix.Net.Internet.Client.Operators
             return false;
         }
 
-        protected override void OnReceivedPart(Weldatix.Net.Internet.Messages.MessageRequest request, float percent, float bytePerSecondsAvg, bool received)
+        protected override void OnReceivedPart(MessageRequest request, float percent, float bytePerSecondsAvg, bool received)
         {
             MessageRequestFileTransfert file = (MessageRequestFileTransfert)request;
             avgSpeed = bytePerSecondsAvg;

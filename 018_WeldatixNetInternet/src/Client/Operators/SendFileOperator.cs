@@ -5,9 +5,6 @@ using System.Net.NetworkInformation;
 using Weldatix;
 using Weldatix.Net.Internet.Messages;
 using Weldatix.IO;
-using Weldatix.Compressions;
-using Weldatix.Cryptography;
-using Weldatix.Net.Internet.Messages.Bases;
 
 namespace Weldatix.Net.Internet.Client.Operators
 {
@@ -125,7 +122,7 @@ namespace Weldatix.Net.Internet.Client.Operators
             return false;
         }
 
-        protected override void OnReceivedPart(Weldatix.Net.Internet.Messages.MessageRequest request, float percent, float bytePerSecondsAvg, bool received)
+        protected override void OnReceivedPart(MessageRequest request, float percent, float bytePerSecondsAvg, bool received)
         {
             MessageRequestFileTransfert file = (MessageRequestFileTransfert)request;
             avgSpeed = bytePerSecondsAvg;

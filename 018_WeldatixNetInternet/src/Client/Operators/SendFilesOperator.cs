@@ -8,9 +8,6 @@ using System.Net.NetworkInformation;
 using Weldatix;
 using Weldatix.Net.Internet.Messages;
 using Weldatix.IO;
-using Weldatix.Net.Internet.Messages.Bases;
-using Weldatix.Compressions;
-using Weldatix.Cryptography;
 
 namespace Weldatix.Net.Internet.Client.Operators
 {
@@ -87,7 +84,7 @@ namespace Weldatix.Net.Internet.Client.Operators
             }
             return false;
         }
-        protected override void OnReceivedPart(Weldatix.Net.Internet.Messages.MessageRequest request, float percent, float bytePerSecondsAvg, bool received)
+        protected override void OnReceivedPart(MessageRequest request, float percent, float bytePerSecondsAvg, bool received)
         {
             MessageRequestFileTransfert file = (MessageRequestFileTransfert)request;
             avgSpeed = bytePerSecondsAvg;

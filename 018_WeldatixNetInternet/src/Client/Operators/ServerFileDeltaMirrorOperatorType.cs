@@ -5,9 +5,6 @@ using System.Net.NetworkInformation;
 using Weldatix;
 using Weldatix.Net.Internet.Messages;
 using Weldatix.IO;
-using Weldatix.Net.Internet.Messages.Bases;
-using Weldatix.Compressions;
-using Weldatix.Cryptography;
 
 namespace Weldatix.Net.Internet.Client.Operators
 {
