@@ -7,11 +7,5 @@ namespace Weldatix.Open3D.MathLib
     {
         public Vector3 Origin;
         public Vector3 Direction;
-
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            Origin = origin;
-            Direction = direction;
-        }
     }
 }

@@ -68,17 +68,7 @@ namespace Weldatix.Open3D.MathLib
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static Vector3 operator -(Vector3 v)
-        {
-            return new Vector3(-v.x, -v.y, -v.z);
-        }
-
         public static Vector3 operator *(Vector3 v, float f)
-        {
-            return new Vector3(v.x * f, v.y * f, v.z * f);
-        }
-
-        public static Vector3 operator *(float f, Vector3 v)
         {
             return new Vector3(v.x * f, v.y * f, v.z * f);
         }
@@ -106,11 +96,6 @@ namespace Weldatix.Open3D.MathLib
         public override int GetHashCode()
         {
             return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0}, {1}, {2})", x, y, z);
         }
     }
 }
