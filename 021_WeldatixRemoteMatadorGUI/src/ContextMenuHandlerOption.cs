@@ -1,7 +1,6 @@
 using System;
 
 using log4net;
-using Weldatix.Window.Forms;
 
 namespace Weldatix.RemoteMatador.GUI
 {

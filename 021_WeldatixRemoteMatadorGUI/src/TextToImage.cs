@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Text;
 using Image = System.Drawing.Image;
-using Weldatix.Display.Sistemi;
 using System.Windows.Forms;
 
 namespace Weldatix.RemoteMatador.GUI
