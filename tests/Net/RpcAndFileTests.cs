@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using Weldatix.Net.Internet.Client;
+using Weldatix.Net.Internet.Messages;
+using Xunit;
+
+namespace Weldatix.Tests.Net
+{
+    public class Calc
+    {
+        public string Shown;
+        public int Add(int a, int b) { return a + b; }
+        public void Show(string text) { Shown = text; }
+    }
+
+    [Collection("Net")]
+    public class RpcAndFileTests : NetTestBase
+    {
+        [Fact]
+        public void RemoteCallBothWays()
+        {
+            Server.RPCServer.RegisterURI(new Calc(), "calc");
+            object result = null;
+            Client.SendRemoteCall("calc", "Add", new object[] { 2, 3 }, (ctx, req, ret) => result = ret);
+            Assert.True(WaitFor(() => result != null));
+            Assert.Equal(5, result);
+
+            // a call the server pushes on the permanent connection of a client with ReceiveEvent
+            Calc ui = new Calc();
+            MessageClient listener = new MessageClient();
+            listener.ReceiveEvent = true;
+            listener.RpcServer.RegisterURI(ui, "ui");
+            listener.SetServerHost("127.0.0.1", Port);
+            try
+            {
+                Assert.True(WaitFor(() => listener.MessageEventContext.State == MessageEventContextState.Connected));
+                Server.Send(new RPCMessage("ui", "Show", new object[] { "hello" }), (tm, task) => true, true);
+                Assert.True(WaitFor(() => ui.Shown == "hello"));
+            }
+            finally { listener.Dispose(); }
+        }
+
+        [Fact]
+        public void DownloadAndUploadCheckTheCopy()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "wxnet-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                byte[] data = new byte[600000]; // three parts
+                new Random(1).NextBytes(data);
+                File.WriteAllBytes(Path.Combine(dir, "remote.bin"), data);
+
+                MessageRequest done = null;
+                Client.MessageReceived += (c, req) => { if (req.StateObj is string) done = req; };
+                Client.DefaultContext.DownloadFile(Path.Combine(dir, "local.bin"), Path.Combine(dir, "remote.bin"), "down");
+                Assert.True(WaitFor(() => done != null));
+                Assert.False(done.HaveError, done.ErrorDescription);
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "local.bin")));
+
+                done = null;
+                Client.DefaultContext.UploadFile(Path.Combine(dir, "local.bin"), Path.Combine(dir, "up.bin"), "up");
+                Assert.True(WaitFor(() => done != null));
+                Assert.False(done.HaveError, done.ErrorDescription);
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "up.bin")));
+
+                done = null;
+                Client.DefaultContext.DownloadFile(Path.Combine(dir, "x.bin"), Path.Combine(dir, "missing.bin"), "missing");
+                Assert.True(WaitFor(() => done != null));
+                Assert.True(done.HaveError);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+    }
+}
