@@ -24,9 +24,8 @@ namespace Weldatix.Open3D.MeshVCG
             // The native side takes a point count, so 3 floats per point: 30 floats give 10
             // points; trailing floats are ignored.
             int in_len = in_point.Length / 3;
-            // The reduced count comes back in in_len but is not returned, so callers cannot tell
-            // how many leading points remain valid.
             point_reduce(in_point, ref in_len);
+            Array.Resize(ref in_point, in_len * 3);
         }
 
         public void BuildMesh(float[] in_points, out float[] vertexList, out float[] normalList, out int[] triList)

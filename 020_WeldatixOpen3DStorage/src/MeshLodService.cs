@@ -1,3 +1,4 @@
+using System;
 using log4net;
 using Weldatix.Open3D.MathLib;
 using Weldatix.Open3D.MeshVCG;
@@ -43,7 +44,7 @@ namespace Weldatix.Open3D.Storage
             int totVertex = 0;
             MeshLodService_MeshType meshType = MeshLodService_MeshType.MeshVN;
             int l = 0;
-            foreach (var layer in mesh.Layers)
+            foreach (ObjectLayer layer in mesh.Layers)
             {
                 totVertex += layer.Vertices.Length;
                 totTri += layer.Faces.Length;
@@ -74,9 +75,9 @@ namespace Weldatix.Open3D.Storage
             setup.PercentSize = (float)finalSize / (totTri / 3);
             Mesh m  = null;
             if(meshType == MeshLodService_MeshType.MeshVN)
-                m = new Mesh(MeshType.VN_MESH);
+                m = new Mesh(MeshType.MeshType_DecimatorVN);
             else
-                m = new Mesh(MeshType.V_MESH);
+                m = new Mesh(MeshType.MeshType_DecimatorV);
             m.ConcatGeometry(finalV, finalN, finalF);
             DateTime dt = DateTime.Now;
             int doneOk = MeshLODBuilder.BuildLOD(m, setup);
@@ -155,7 +156,7 @@ namespace Weldatix.Open3D.Storage
             bool PerFaceUVs = false;
 
             int nutri = 0;
-            foreach (var layer in mesh.Layers)
+            foreach (ObjectLayer layer in mesh.Layers)
             {
                 // These are per-layer sizes, not running totals, since each layer is reduced on
                 // its own.
@@ -238,13 +239,13 @@ namespace Weldatix.Open3D.Storage
 
                 Mesh m = null;
                 if (type == MeshLodService_MeshType.MeshVN)
-                    m = new Mesh(MeshType.VN_MESH);
+                    m = new Mesh(MeshType.MeshType_DecimatorVN);
                 else if (type == MeshLodService_MeshType.MeshVNT)
-                    m = new Mesh(MeshType.VNT_MESH);
+                    m = new Mesh(MeshType.MeshType_DecimatorVNT);
                 else if (type == MeshLodService_MeshType.MeshVT)
-                    m = new Mesh(MeshType.VT_MESH);
+                    m = new Mesh(MeshType.MeshType_DecimatorVT);
                 else
-                    m = new Mesh(MeshType.V_MESH);
+                    m = new Mesh(MeshType.MeshType_DecimatorV);
                 m.ConcatGeometry(vertexmerge, normalmerge, texmerge, trimerge);
                 int res = MeshLODBuilder.BuildLOD(m, setup);
                 float[] vertmerge = new float[vertexmerge.Length];
@@ -306,7 +307,7 @@ namespace Weldatix.Open3D.Storage
             int posVert = 0;
             int facenum = 0;
             log.Debug(type);
-            foreach (var layer in mesh.Layers)
+            foreach (ObjectLayer layer in mesh.Layers)
             {
                 float[] v = layer.Vertices;
                 int[]   f = layer.Faces;
@@ -327,7 +328,7 @@ namespace Weldatix.Open3D.Storage
             {
                 posVert = 0;
                 dst_n = new float[totVertex];
-                foreach (var layer in mesh.Layers)
+                foreach (ObjectLayer layer in mesh.Layers)
                 {
                     float[] n = layer.Normals;
                     for (int i = 0; i < n.Length; i+=3)
