@@ -42,5 +42,76 @@ namespace Weldatix.Tests.Storage
             Assert.Equal(new[] { 7 }, r.ScatteringDarts.SetIndices);
             Assert.Equal(2f, r.MaxZ);
         }
+            [Fact]
+        public void StarPathSavesAndOpensOneFilePerLayer()
+        {
+            string dir = StorageTestData.NewDir();
+            ObjectMesh mesh = StorageTestData.TwoSquares();
+            mesh.Layers[0].Id = 3;
+            mesh.Layers[1].Id = 8;
+
+            StorageManager.Singleton.Save(mesh, Path.Combine(dir, "part_*.o3d"));
+            ObjectMesh back = StorageTestData.Open(Path.Combine(dir, "part_*.o3d"));
+
+            Assert.True(File.Exists(Path.Combine(dir, "part_8.o3d")));
+            Assert.Equal(2, back.Layers.Count);
+            Assert.Equal(8, back.Layers[back.Layers.IndexOf("Roof")].Id);
+        }
+
+        [Fact]
+        public void StarPathSaveNeedsLayerIds()
+        {
+            string dir = StorageTestData.NewDir();
+            Assert.Throws<System.Exception>(() => StorageManager.Singleton.Save(StorageTestData.TwoSquares(), Path.Combine(dir, "part_*.o3d")));
+        }
+
+        [Fact]
+        public void SafeSaveReplacesTheFileAndReportsErrors()
+        {
+            string dir = StorageTestData.NewDir();
+            string path = Path.Combine(dir, "model.o3d");
+            File.WriteAllText(path, "old");
+            string err;
+
+            Assert.True(StorageManager.Singleton.SafeSave(StorageTestData.TwoSquares(), path, false, out err));
+            Assert.Null(err);
+            Assert.Equal(2, StorageTestData.Open(path).Layers.Count);
+            Assert.False(StorageManager.Singleton.SafeSave(StorageTestData.TwoSquares(), Path.Combine(dir, "model.xyz"), false, out err));
+            Assert.Contains("Unknow extension", err);
+            Assert.Equal(new[] { path }, Directory.GetFiles(dir));
+        }
+
+        [Fact]
+        public void GeometryHashFollowsTheGeometry()
+        {
+            string dir = StorageTestData.NewDir();
+            string a = Path.Combine(dir, "a.o3d"), b = Path.Combine(dir, "b.o3d"), c = Path.Combine(dir, "c.o3d");
+            ObjectMesh mesh = StorageTestData.TwoSquares();
+            StorageManager.Singleton.Save(mesh, a);
+            StorageManager.Singleton.Save(mesh, b);
+            mesh.Layers[1].Vertices[0] = 0.25f;
+            StorageManager.Singleton.Save(mesh, c);
+
+            byte[] ha = StorageManager.Singleton.GeometryHash(a, new ReadOptions());
+            Assert.Equal(20, ha.Length);
+            Assert.Equal(ha, StorageManager.Singleton.GeometryHash(b, new ReadOptions()));
+            Assert.NotEqual(ha, StorageManager.Singleton.GeometryHash(c, new ReadOptions()));
+            Assert.Throws<System.Exception>(() => StorageManager.Singleton.GeometryHash(Path.Combine(dir, "a.lwo"), new ReadOptions()));
+        }
+
+        [Fact]
+        public void MeshUpdaterReplacesOneBlockOfOneLayer()
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "model.o3d");
+            StorageManager.Singleton.Save(StorageTestData.TwoSquares(), path);
+            float[] moved = { 0, 0, 9, 1, 0, 9, 1, 1, 9, 0, 1, 9 };
+
+            MeshUpdater.Update(path, "Roof", new BlockVertex(moved));
+            ObjectMesh back = StorageTestData.Open(path);
+
+            Assert.Equal(moved, back.Layers[1].Vertices);
+            Assert.Equal(StorageTestData.Square("Floor", 0, 0, 0, 0).Vertices, back.Layers[0].Vertices);
+            Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, back.Layers[1].Faces);
+        }
     }
 }

@@ -39,6 +39,20 @@ namespace Weldatix.Tests.Storage
             return mesh;
         }
 
+        // Floor, Step (one triangle) and Roof: runs of different length, which ObjReader does
+        // not take for a duplicated export.
+        public static ObjectMesh ThreeLayers()
+        {
+            ObjectMesh mesh = new ObjectMesh();
+            ObjectLayer step = Square("Step", 1, 0, 1, 0);
+            step.Faces = new int[] { 0, 1, 2 };
+            step.Textures = new float[] { 0, 0, 0.5f, 0, 0.5f, 0.5f };
+            mesh.Layers.Add(Square("Floor", 0, 1, 0, 0));
+            mesh.Layers.Add(step);
+            mesh.Layers.Add(Square("Roof", 2, 0, 0.5f, 1));
+            return mesh;
+        }
+
         public static ObjectMesh Open(string path)
         {
             return StorageManager.Singleton.Open(path, new ReadOptions(LoadOptionsAssemblyMode.Layers_Pure), 0);

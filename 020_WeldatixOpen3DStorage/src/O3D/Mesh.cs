@@ -173,7 +173,7 @@ namespace Weldatix.Open3D.Storage.O3D
 							writer.Write(((BlockLayer)block).ObjectLayer.Name);
 
 							// matrix
-							byte[] buffer = reader.ReadBytes(48);
+							byte[] buffer = reader.ReadBytes(block.version == 2 ? 64 : 48);
 							writer.Write(buffer);
 
 							bool blockUpdated = false;
@@ -318,7 +318,7 @@ namespace Weldatix.Open3D.Storage.O3D
 							writer.Write(((BlockLayer)block).ObjectLayer.Name);
 
 							// matrix
-							byte[] buffer = reader.ReadBytes(48);
+							byte[] buffer = reader.ReadBytes(block.version == 2 ? 64 : 48);
 							writer.Write(buffer);
 
 							bool blockUpdated = false;

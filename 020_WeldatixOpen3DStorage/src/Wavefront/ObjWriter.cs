@@ -42,11 +42,12 @@ namespace Weldatix.Open3D.Storage.Wavefront
                 file.WriteLine("#    Open3D 3D OBJ Export v1.0");
                 file.WriteLine("####");
 
-                // OBJ indexes start at 1. Both offsets move past each written layer so indexes
+                // OBJ indexes start at 1. The offsets move past each written layer so indexes
                 // stay file-wide: after an 8-vertex layer, the next layer's vertex 0 is written as
                 // 9.
                 int faceNrOffset = 1;
                 int normNrOffset = 1;
+                int txtNrOffset = 1;
 
                 foreach (ObjectLayer layer in obj.Layers)
                 {
@@ -128,19 +129,19 @@ namespace Weldatix.Open3D.Storage.Wavefront
                             file.Write("f ");
                             file.Write(face[i] + faceNrOffset);
                             file.Write("/");
-                            file.Write(i + faceNrOffset);
+                            file.Write(i + txtNrOffset);
                             file.Write("/");
                             file.Write(nrof[i] + normNrOffset);
                             file.Write(" ");                              
                             file.Write(face[i + 1] + faceNrOffset);
                             file.Write("/");
-                            file.Write(i + 1 + faceNrOffset);
+                            file.Write(i + 1 + txtNrOffset);
                             file.Write("/");
                             file.Write(nrof[i + 1] + normNrOffset);                              
                             file.Write(" ");                              
                             file.Write(face[i + 2] + faceNrOffset);
                             file.Write("/");
-                            file.Write(i + 2 + faceNrOffset);
+                            file.Write(i + 2 + txtNrOffset);
                             file.Write("/");
                             file.WriteLine(nrof[i + 2] + normNrOffset);                                    
                         }
@@ -172,17 +173,17 @@ namespace Weldatix.Open3D.Storage.Wavefront
                             file.Write("f ");
                             file.Write(face[i] + faceNrOffset);
                             file.Write("/");
-                            file.Write(i + faceNrOffset);
+                            file.Write(i + txtNrOffset);
                             file.Write("/");
                             file.Write(" ");
                             file.Write(face[i + 1] + faceNrOffset);
                             file.Write("/");
-                            file.Write(i + 1 + faceNrOffset);
+                            file.Write(i + 1 + txtNrOffset);
                             file.Write("/");
                             file.Write(" ");
                             file.Write(face[i + 2] + faceNrOffset);
                             file.Write("/");
-                            file.Write(i + 2 + faceNrOffset);
+                            file.Write(i + 2 + txtNrOffset);
                             file.WriteLine("/");
     
                         }
@@ -206,6 +207,7 @@ namespace Weldatix.Open3D.Storage.Wavefront
                     // continue from the last layer that had some.
                     if (layer.Normals != null)
                         normNrOffset += layer.Normals.Length / 3;
+                    txtNrOffset += layer.NumTextures;
                     file.WriteLine("#     end faces");
                 }
             }

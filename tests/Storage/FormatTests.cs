@@ -1,0 +1,44 @@
+using System.IO;
+using Weldatix.Open3D.Storage;
+using Xunit;
+
+namespace Weldatix.Tests.Storage
+{
+    public class FormatTests
+    {
+        [Theory]
+        [InlineData(".lwo")]
+        [InlineData(".3ds")]
+        [InlineData(".obj")]
+        public void SaveAndOpenKeepsLayersAndGeometry(string ext)
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "model" + ext);
+            StorageManager.Singleton.Save(StorageTestData.ThreeLayers(), path);
+            ObjectMesh back = StorageTestData.Open(path);
+
+            Assert.Equal(3, back.Layers.Count);
+            Assert.Equal(1, back.Layers[back.Layers.IndexOf("Step")].NumFaces);
+            ObjectLayer roof = back.Layers[back.Layers.IndexOf("Roof")];
+            Assert.Equal(2, roof.NumFaces);
+            Assert.Equal(new[] { 0f, 0f, 2f, 1f, 1f, 2f }, new[] { roof.MinX, roof.MinY, roof.MinZ, roof.MaxX, roof.MaxY, roof.MaxZ });
+            Assert.Equal("Roof", roof.Material.Name);
+            if (ext != ".3ds")
+                Assert.Equal(StorageTestData.Square("Roof", 2, 0, 0, 0).Textures, roof.Textures);
+        }
+
+        [Fact]
+        public void PlySaveWritesTheFirstLayerAsAsciiPly()
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "model.ply");
+            StorageManager.Singleton.Save(StorageTestData.TwoSquares(), path);
+            string[] lines = File.ReadAllLines(path);
+
+            Assert.Equal("ply", lines[0]);
+            Assert.Contains("element vertex 4", lines);
+            Assert.Contains("element face 2", lines);
+            Assert.Equal("1 1 0", lines[11]);
+            Assert.Equal("3 0 2 3", lines[14]);
+            Assert.DoesNotContain("0 0 2", lines);
+        }
+    }
+}
