@@ -44,7 +44,7 @@ namespace Synolin.App.Win
                 }
                 if (!updaterFound)
                 {
-                    System.Windows.Forms.MessageBox.Show("Cannot find Weldatix.Insaller.exe!!", "Error");
+                    System.Windows.Forms.MessageBox.Show("Cannot find Weldatix.Installer.exe!!", "Error");
                     return;
                 }
 

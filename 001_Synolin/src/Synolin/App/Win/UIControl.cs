@@ -198,7 +198,7 @@ namespace Synolin.App.Win
 
         public bool AskNativeDialog(string title, string message)
         {
-            if (System.Windows.Forms.MessageBox.Show(title, message, MessageBoxButtons.YesNo) == DialogResult.Yes)
+            if (System.Windows.Forms.MessageBox.Show(message, title, MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
                 return true;
             }
