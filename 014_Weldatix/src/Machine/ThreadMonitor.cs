@@ -45,8 +45,8 @@ namespace Weldatix.Machine
 			while (ancora)
 			{
 				ListWorikingThreads();
-				// periodTime is in seconds; for example 30 sleeps 30000 ms.
-				Thread.Sleep(sleepTime*1000);
+				// periodTime is in seconds; for example 30 sleeps 30000 ms. Dispose's Interrupt ends the sleep early.
+				try { Thread.Sleep(sleepTime*1000); } catch (ThreadInterruptedException) { }
 			}
 		}
 		
@@ -58,7 +58,8 @@ namespace Weldatix.Machine
             {
                 ProcessThreadCollection myThreads = proc.Threads;
                 log.Debug("process: " + proc.ProcessName + " id: " + proc.Id);
-                if (myThreads == null)
+                // Mono gives null or a collection of null entries.
+                if (myThreads == null || (myThreads.Count > 0 && myThreads[0] == null))
                 {
                 	log.Error("myThreads is null. This is not implemented under mono");
                 	// break leaves the outer loop, so no process after this one is listed.
@@ -95,7 +96,7 @@ namespace Weldatix.Machine
                 ris += "process: " + proc.ProcessName + " id: " + proc.Id + "\n";
                 // Returns only this message, so text already gathered for earlier processes is
                 // dropped.
-                if (myThreads == null) return "myThreads is null. This is not implemented under mono";
+                if (myThreads == null || (myThreads.Count > 0 && myThreads[0] == null)) return "myThreads is null. This is not implemented under mono";
                 foreach (ProcessThread thread in myThreads)
                 {
                 	DateTime	startTime = thread.StartTime;
@@ -118,6 +119,11 @@ namespace Weldatix.Machine
             ArrayList newThreadsIds = new ArrayList();
             ProcessThreadCollection myThreads = allProc.Threads;
             log.Debug("process: " + allProc.ProcessName + " id: " + allProc.Id);
+            if (myThreads == null || (myThreads.Count > 0 && myThreads[0] == null))
+            {
+                log.Error("myThreads is null. This is not implemented under mono");
+                return;
+            }
             foreach (ProcessThread thread in myThreads)
             {
             	DateTime	startTime = thread.StartTime;
