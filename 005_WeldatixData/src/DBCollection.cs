@@ -307,7 +307,7 @@ namespace Weldatix.Data
                     switch (fieldDBType[i][0])
                     {
                         case 'b':
-                            db.ExecuteCommand("update " + tableName + " set " + field + "=@p1 where id=" + obj.ID, new object[] { obj.GetState(field, true) });
+                            db.ExecuteCommand("update " + tableName + " set " + field + "=@p0 where id=" + obj.ID, new object[] { obj.GetState(field, true) });
                             break;
                         default:
                             db.ExecuteCommand("update " + tableName + " set " + field + "=" + FormatDBValue(field, obj.GetState(field, true)) + " where id=" + obj.ID);

@@ -452,7 +452,7 @@ namespace Weldatix.Data
 						comm.CommandType=CommandType.Text;
 						MySqlParameter[] pp=new MySqlParameter[pars.Length];
 						for (int i=0;i<pars.Length;i++) {
-							pp[i]=new MySqlParameter("@p"+i,DbType.Binary);
+							pp[i]=new MySqlParameter("@p"+i,MySqlDbType.Blob);
 							pp[i].Value=pars[i];
 						}
 						if ( pp != null ) {
