@@ -68,15 +68,21 @@ namespace Weldatix.Tests.Weldatix
             xml.MoveToContent();
             config.Load(xml);
             var manager = new LsyncdManager();
-            manager.AddDirToWatch(watched, "data", config);
-            manager.AddDirToWatch(Path.Combine(watched, "sub"), "sub", config);
-            Assert.Equal("Running", Assert.Single(manager.ProcessList).Status);
-            Thread.Sleep(3000);
-            File.WriteAllText(Path.Combine(watched, "a.txt"), "a");
             string mirrored = Path.Combine(dir, "remote", "data", "a.txt");
-            for (int i = 0; i < 60 && !File.Exists(mirrored); i++)
-                Thread.Sleep(500);
-            manager.Drop("data");
+            try
+            {
+                manager.AddDirToWatch(watched, "data", config);
+                manager.AddDirToWatch(Path.Combine(watched, "sub"), "sub", config);
+                Assert.Equal("Running", Assert.Single(manager.ProcessList).Status);
+                Thread.Sleep(3000);
+                File.WriteAllText(Path.Combine(watched, "a.txt"), "a");
+                for (int i = 0; i < 60 && !File.Exists(mirrored); i++)
+                    Thread.Sleep(500);
+            }
+            finally
+            {
+                manager.Drop("data");
+            }
             Assert.Equal("a", File.ReadAllText(mirrored));
             Assert.Empty(manager.ProcessList);
         }
