@@ -60,9 +60,9 @@ namespace Weldatix.Open3D.Storage
         {
 
 
-            if (options.Rotation == RotationMode.Default)
+            if (options.Rotation == LoadOptionsRotation.Undefined)
             {
-                options.Rotation = ObjectReader.GetDefaultRotation(Path.GetExtension(filePath));
+                options.Rotation = GetDefaultRotation(Path.GetExtension(filePath));
             }
 
             

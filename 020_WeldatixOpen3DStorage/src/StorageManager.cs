@@ -124,7 +124,7 @@ namespace Weldatix.Open3D.Storage
 			AddReader(typeof(Autodesk.AutodeskReader));
 			AddReader(typeof(Wavefront.ObjReader));
             AddReader(typeof(FBX_DXF_DAE.FBXReader2));
-            // AddReader(typeof(AssimpReader));  // restored once AssimpReader.cs builds (stubs/AssimpNet)
+            AddReader(typeof(AssimpReader));
             AddReader(typeof (IFC.IFCReader2));
 
 			AddWriter(typeof(O3D.O3dWriter));
