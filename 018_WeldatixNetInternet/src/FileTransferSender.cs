@@ -216,14 +216,11 @@ namespace Weldatix.Net.Internet
                                 }
 
 
-                                conn.Send(currentFilePart);
-
-
-
-
                                 // mettiamo il thread in attesa della ricezione dell'ack per questo messaggio
+                                // (si spedisce dentro il lock, cosi' un ack veloce non arriva prima della Wait)
                                 lock (thread)
                                 {
+                                    conn.Send(currentFilePart);
                                     // Woken by MessageReceived, End or Abort. After 62 s without a
                                     // pulse this cycle stops, and the hash check still runs.
                                     if (!Monitor.Wait(thread, 62000))

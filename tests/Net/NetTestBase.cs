@@ -56,8 +56,8 @@ namespace Weldatix.Tests.Net
 
         public virtual void Dispose()
         {
-            Client.Dispose();
             Server.End();
+            Client.Dispose();
         }
     }
 }

@@ -85,6 +85,7 @@ namespace Weldatix.Net.Internet.Server
 
 		public void Close()
 		{
+			conn.Close();
 		}
 
 		public void Send(NetMessage msg)

@@ -59,7 +59,7 @@ namespace Weldatix.Net.Internet.Server
         {
             lock (this.activeTaskThreadList)
             {
-                foreach (MessageTask task in activeTaskThreadList)
+                foreach (MessageTask task in activeTaskThreadList.ToArray())
                 {
                     task.Close();
                 }
@@ -68,7 +68,7 @@ namespace Weldatix.Net.Internet.Server
 
             lock (this.permanentTaskThreadList)
             {
-                foreach (MessageTask task in this.permanentTaskThreadList)
+                foreach (MessageTask task in this.permanentTaskThreadList.ToArray())
                 {
                     task.Close();
                 }
