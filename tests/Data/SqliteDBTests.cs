@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Weldatix.Tests.Data {
 	// SqliteDB over Debian's libsqlite3 (System.Data.SQLite.dll.config maps e_sqlite3 to it under Mono).
+	[Collection("Weldatix.Singletons")] // SqliteDB.Singleton is shared with tests/Weldatix/CacheTest
 	public class SqliteDBTests {
 		static string NewPath() { return Path.Combine(Path.GetTempPath(), "wx-sqlite-" + Guid.NewGuid() + ".db"); }
 
