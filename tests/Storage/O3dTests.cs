@@ -103,7 +103,9 @@ namespace Weldatix.Tests.Storage
         public void MeshUpdaterReplacesOneBlockOfOneLayer()
         {
             string path = Path.Combine(StorageTestData.NewDir(), "model.o3d");
-            StorageManager.Singleton.Save(StorageTestData.TwoSquares(), path);
+            ObjectMesh mesh = StorageTestData.TwoSquares();
+            mesh.Layers[1].ScatteringDarts = new ScatteringDarts(2);
+            StorageManager.Singleton.Save(mesh, path);
             float[] moved = { 0, 0, 9, 1, 0, 9, 1, 1, 9, 0, 1, 9 };
 
             MeshUpdater.Update(path, "Roof", new BlockVertex(moved));
@@ -112,6 +114,7 @@ namespace Weldatix.Tests.Storage
             Assert.Equal(moved, back.Layers[1].Vertices);
             Assert.Equal(StorageTestData.Square("Floor", 0, 0, 0, 0).Vertices, back.Layers[0].Vertices);
             Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, back.Layers[1].Faces);
+            Assert.Equal(2, back.Layers[1].ScatteringDarts.Count);
         }
     }
 }

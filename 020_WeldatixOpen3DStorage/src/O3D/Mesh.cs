@@ -84,6 +84,10 @@ namespace Weldatix.Open3D.Storage.O3D
 				case BlockType.TextureBuilder:
 					block = new BlockTxtBuilder(version);
 					break;
+
+				case BlockType.ScatteringDarts:
+					block = new BlockScatteringDarts(version);
+					break;
 			}
 
 			block.len = blockLength;
