@@ -1,12 +1,10 @@
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
 using Rhino.Runtime;
 using Rhino.UI;
 using System;
 using System.IO;
-using Rhino.Input;
 using Weldatix;
 using Weldatix.SynolinForRhino.RhinoToO3dExporter;
 using Weldatix.Open3D.Storage;

@@ -1,8 +1,6 @@
 using Rhino;
 using Rhino.Commands;
 using System.Windows.Forms;
-using Rhino.Input;
-using Rhino.Input.Custom;
 using Weldatix.SynolinForRhino.RhinoToO3dExporter;
 using Weldatix.Open3D.Storage;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
 using System.IO;
 using Rhino.Commands;
 using Rhino.UI;

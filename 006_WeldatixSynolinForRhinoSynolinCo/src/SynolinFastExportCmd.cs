@@ -3,8 +3,6 @@ using Rhino;
 using Rhino.Commands;
 using System.Windows.Forms;
 using System.IO;
-using Rhino.Input;
-using Rhino.Input.Custom;
 using Weldatix.SynolinForRhino.RhinoToO3dExporter;
 using Weldatix.Open3D.Storage;
 

@@ -4,16 +4,7 @@ using System.Text;
 using Rhino;
 using Rhino.Commands;
 using System.Windows.Forms;
-using Rhino.Input;
-using Rhino.Input.Custom;
 using Weldatix.SynolinForRhino.RhinoToO3dExporter;
-using Point3d = Rhino.Geometry.Point3d;
-using Vector3d = Rhino.Geometry.Vector3d;
-using Plane = Rhino.Geometry.Plane;
-using Arc = Rhino.Geometry.Arc;
-using Circle = Rhino.Geometry.Circle;
-using Line = Rhino.Geometry.Line;
-using BoundingBox = Rhino.Geometry.BoundingBox;
 using Mesh = Rhino.Geometry.Mesh;
 
 namespace Weldatix.SynolinForRhino.SynolinCommandPackPlugIn

@@ -2,8 +2,6 @@ using Rhino;
 using Rhino.Commands;
 using System.Windows.Forms;
 using System.IO;
-using Rhino.Input;
-using Rhino.Input.Custom;
 using Weldatix.SynolinForRhino.RhinoToO3dExporter;
 using Weldatix.Open3D.Storage;
 
