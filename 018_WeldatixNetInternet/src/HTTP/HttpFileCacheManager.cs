@@ -210,6 +210,8 @@ namespace Weldatix.Net.Internet.HTTP
         private void OnDownloadingEnd(HttpFileDownloader downloader, string relativePath, object state, bool error)
         {
             HttpFileManagerTask task = ((HttpFileManagerTask)state);
+            // il downloader riporta il percorso remoto (remoteCommonDir/file), il task usa quello del file
+            if (!(task is HttpFileManagerSecureTask)) relativePath = relativePath.Substring(remoteCommonDir.Length + 1);
             lock (task)
             {
                 task.FileDownloadingEnd(relativePath, error);

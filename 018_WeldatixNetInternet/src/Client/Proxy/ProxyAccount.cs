@@ -456,8 +456,8 @@ namespace Weldatix.Net.Internet.Client.Proxy
 
                 i = 0;
 
-                //Crafting sub proxy username and password negotiation frame
-                data[i++] = 0x05;
+                //Crafting sub proxy username and password negotiation frame (RFC 1929: version 1)
+                data[i++] = 0x01;
                 // The length is the character count, not the encoded byte count. Names over 255
                 // characters wrap when cast to byte.
                 data[i++] = (byte)userName.Length;														//username length
