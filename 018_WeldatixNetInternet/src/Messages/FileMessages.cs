@@ -9,7 +9,9 @@ namespace Weldatix.Net.Internet.Messages
         Network,
         Login,
         ServerFull,
-        None
+        None,
+        ParameterMissing,
+        InternalServerError
     }
     public enum SystemMessageType
     {
