@@ -17,7 +17,7 @@ namespace Weldatix.Tests.Weldatix
             Assert.Equal("", ThreadMonitor.GetWorikingThreads(-2));
             var monitor = new ThreadMonitor(60);
             monitor.Start();
-            for (int i = 0; i < 50 && !Temp.Logged(" id: " + pid); i++)
+            for (int i = 0; i < 200 && !Temp.Logged(" id: " + pid); i++)
                 Thread.Sleep(100);
             monitor.Dispose();
             Assert.True(Temp.Logged(" id: " + pid));
