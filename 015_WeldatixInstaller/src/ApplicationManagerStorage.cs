@@ -118,7 +118,7 @@ namespace Weldatix.Installer
 
                     // A missing type falls back to HttpConnect, and a missing port to 80 below.
                     this.applicationManager.HttpProxyAccount.Type =
-                                    (ProxyTypes) this.ReadAttributeInt(reader, "httpProxyType", (int) ProxyTypes.HttpConnect);
+                                    (ProxyTypes) this.ReadAttributeInt(reader, "httpProxyType", (int) ProxyTypes.HTTP);
 
                     this.applicationManager.HttpProxyAccount.User = this.ReadAttributeString(reader, "httpProxyUser");
 
@@ -153,6 +153,9 @@ namespace Weldatix.Installer
                     // Kept so Save writes the same path back.
                     if (reader.Name == "DataDirPath")
                         this.synolinDataPath = reader.ReadElementString();
+
+                    if (reader.Name == "ServerSelector")
+                        this.applicationManager.ServerSelectorUrl = reader.ReadElementString();
 
                     // One unexpected element is skipped so ReadEndElement can reach the closing
                     // Synolin tag; a second one would still make it throw.
@@ -263,6 +266,9 @@ namespace Weldatix.Installer
                     // without it.
                     if (this.synolinDataPath != null)
                         writer.WriteElementString("DataDirPath", this.synolinDataPath);
+
+                    if (this.applicationManager.ServerSelectorUrl != null)
+                        writer.WriteElementString("ServerSelector", this.applicationManager.ServerSelectorUrl);
                 }
                 writer.WriteEndElement();
 

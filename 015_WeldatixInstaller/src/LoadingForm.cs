@@ -13,7 +13,6 @@ using log4net.Filter;
 
 using Weldatix.Net.Internet.Messages;
 using Weldatix.Net.Internet.Client.Operators;
-using Weldatix.Net.Internet.Client.Events;
 using System.Globalization;
 
 namespace Weldatix.Installer
@@ -45,6 +44,13 @@ namespace Weldatix.Installer
 
 	
 		#endregion
+
+		public static LoadingForm Singleton;
+
+		public ApplicationManager ApplicationManager
+		{
+			get { return application; }
+		}
 
 		public String ConfigPath 
 		{
@@ -87,6 +93,7 @@ namespace Weldatix.Installer
 		#region constructor
 		private LoadingForm(String[] args)
 		{
+			Singleton = this;
 			InitializeComponent();
 			// Set after InitializeComponent so it replaces the designer font.
 			this.labelMsg.Font	=	FontManager.Singleton.DefaultFont;

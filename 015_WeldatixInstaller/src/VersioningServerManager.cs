@@ -77,7 +77,10 @@ namespace Weldatix.Installer
                     getParams = "vUserid=" + user;
                     break;
             }
-            if (LoadingForm.Singleton.ApplicationManager.Region == Regions.China) {
+            // A server selector named in net.xml replaces the fixed list.
+            if (LoadingForm.Singleton.ApplicationManager.ServerSelectorUrl != null) {
+                serversList.Add (new VerServer (LoadingForm.Singleton.ApplicationManager.ServerSelectorUrl, configFileName, true, getParams));
+            } else if (LoadingForm.Singleton.ApplicationManager.Region == Regions.China) {
                 serversList.Add (new VerServer ("http://203.0.113.10/SynolinServerSelector2/", configFileName, true, getParams));
                 serversList.Add (new VerServer ("http://203.0.113.10/Synolin/Installer/", configFileName, false, ""));
             } else {
