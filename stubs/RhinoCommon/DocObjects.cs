@@ -28,7 +28,6 @@ namespace Rhino.DocObjects
     {
         public int Index { get; internal set; }
         public string Name { get; set; }
-        public Color Color { get; set; }
 
         /// <summary>The stand-in's layers have no parents, so the full path is the name.</summary>
         public string FullPath { get { return Name; } }
@@ -91,18 +90,26 @@ namespace Rhino.DocObjects
             List<Mesh> ms = new List<Mesh>();
             List<ObjectAttributes> atts = new List<ObjectAttributes>();
             foreach (RhinoObject obj in rhinoObjects)
-            {
-                MeshObject mo = obj as MeshObject;
-                if (mo == null)
-                    continue;
-                Mesh m = mo.MeshGeometry.DuplicateMesh();
-                m.Transform(xform);
-                ms.Add(m);
-                atts.Add(mo.Attributes);
-            }
+                AddMeshes(obj, obj.Attributes, xform, ms, atts);
             meshes = ms.ToArray();
             attributes = atts.ToArray();
             return ms.Count == 0 ? Result.Nothing : Result.Success;
+        }
+
+        /// <summary>A block instance gives the meshes of its sub-objects, with the instance's attributes.</summary>
+        static void AddMeshes(RhinoObject obj, ObjectAttributes attributes, Transform xform, List<Mesh> ms, List<ObjectAttributes> atts)
+        {
+            InstanceObject io = obj as InstanceObject;
+            if (io != null)
+            {
+                foreach (RhinoObject sub in io.GetSubObjects())
+                    AddMeshes(sub, attributes, xform, ms, atts);
+                return;
+            }
+            Mesh m = ((MeshObject)obj).MeshGeometry.DuplicateMesh();
+            m.Transform(xform);
+            ms.Add(m);
+            atts.Add(attributes);
         }
     }
 
@@ -129,7 +136,7 @@ namespace Rhino.DocObjects
 
         public Transform InstanceXform { get; private set; }
 
-        /// <summary>Copies of the definition's objects, moved into place.</summary>
+        /// <summary>Copies of the definition's objects, moved into place (nested instances keep theirs).</summary>
         public RhinoObject[] GetSubObjects()
         {
             RhinoObject[] subs = new RhinoObject[definition.Length];
@@ -143,7 +150,10 @@ namespace Rhino.DocObjects
                     subs[i] = new MeshObject(m, mo.Attributes.Duplicate());
                 }
                 else
-                    subs[i] = new InstanceObject(((InstanceObject)definition[i]).definition, InstanceXform, definition[i].Attributes.Duplicate());
+                {
+                    InstanceObject io = (InstanceObject)definition[i];
+                    subs[i] = new InstanceObject(io.definition, InstanceXform * io.InstanceXform, io.Attributes.Duplicate());
+                }
                 subs[i].doc = doc;
             }
             return subs;
@@ -157,12 +167,9 @@ namespace Rhino.DocObjects.Tables
     {
         readonly List<Layer> layers = new List<Layer>();
 
-        public int Count { get { return layers.Count; } }
-        public Layer this[int index] { get { return layers[index]; } }
-
         public int Add(string layerName, Color layerColor)
         {
-            layers.Add(new Layer { Index = layers.Count, Name = layerName, Color = layerColor });
+            layers.Add(new Layer { Index = layers.Count, Name = layerName });
             return layers.Count - 1;
         }
 
@@ -198,30 +205,13 @@ namespace Rhino.DocObjects.Tables
             return Add(new InstanceObject(definition, instanceXform, attributes));
         }
 
-        public RhinoObject Find(Guid objectId)
-        {
-            return objects.Find(o => o.Id == objectId);
-        }
-
         public bool Select(Guid objectId)
         {
-            RhinoObject obj = Find(objectId);
+            RhinoObject obj = objects.Find(o => o.Id == objectId);
             if (obj == null)
                 return false;
             obj.selected = true;
             return true;
-        }
-
-        public int UnselectAll()
-        {
-            int n = 0;
-            foreach (RhinoObject obj in objects)
-                if (obj.selected)
-                {
-                    obj.selected = false;
-                    n++;
-                }
-            return n;
         }
 
         /// <summary>Never null: a layer without objects gives an empty array.</summary>

@@ -177,6 +177,27 @@ namespace Rhino.Geometry
             }
         }
 
+        public static Transform Translation(double dx, double dy, double dz)
+        {
+            Transform t = Identity;
+            t.m[0, 3] = dx;
+            t.m[1, 3] = dy;
+            t.m[2, 3] = dz;
+            return t;
+        }
+
+        public static Transform operator *(Transform a, Transform b)
+        {
+            double[,] x = a.m ?? Identity.m, y = b.m ?? Identity.m;
+            Transform t = new Transform();
+            t.m = new double[4, 4];
+            for (int r = 0; r < 4; r++)
+                for (int c = 0; c < 4; c++)
+                    for (int k = 0; k < 4; k++)
+                        t.m[r, c] += x[r, k] * y[k, c];
+            return t;
+        }
+
         internal float[] Apply(float[] p)
         {
             double[,] a = m ?? Identity.m;
@@ -217,7 +238,6 @@ namespace Rhino.Geometry.Collections
     {
         internal readonly List<MeshFace> faces = new List<MeshFace>();
 
-        public int Count { get { return faces.Count; } }
         public int TriangleCount { get { return faces.FindAll(f => f.IsTriangle).Count; } }
         public int QuadCount { get { return faces.FindAll(f => f.IsQuad).Count; } }
 

@@ -70,7 +70,6 @@ namespace Rhino.PlugIns
 {
     public enum PlugInLoadTime
     {
-        Disabled = 0,
         AtStartup = 1,
         WhenNeeded = 2
     }
@@ -78,8 +77,7 @@ namespace Rhino.PlugIns
     public enum LoadReturnCode
     {
         Success = 1,
-        ErrorShowDialog = 0,
-        ErrorNoDialog = -1
+        ErrorShowDialog = 0
     }
 
     public enum LoadPlugInResult
@@ -187,9 +185,7 @@ namespace Rhino.PlugIns
             PlugIn plugIn = (PlugIn)Activator.CreateInstance(plugInType);
             foreach (Type t in commandTypes)
             {
-                Command command = (Command)Activator.CreateInstance(t);
-                command.PlugIn = plugIn;
-                plugIn.commands.Add(command);
+                plugIn.commands.Add((Command)Activator.CreateInstance(t));
             }
             plugIn.LoadSettings();
             string errorMessage = "";
@@ -203,15 +199,10 @@ namespace Rhino.PlugIns
             return LoadPlugInResult.Success;
         }
 
-        public static PlugIn Find(Guid plugInId)
-        {
-            return loaded.Find(p => p.Id == plugInId);
-        }
     }
 
     public enum WriteFileResult
     {
-        Cancel = 0,
         Success = 1,
         Failure = 2
     }
@@ -219,11 +210,10 @@ namespace Rhino.PlugIns
     public class FileTypeList
     {
         readonly List<string> extensions = new List<string>();
-        readonly List<string> descriptions = new List<string>();
 
+        /// <summary>The description is what Rhino's file dialog would show; the stand-in has none.</summary>
         public int AddFileType(string description, string extension)
         {
-            descriptions.Add(description);
             extensions.Add(extension.TrimStart('.').ToLowerInvariant());
             return extensions.Count - 1;
         }
@@ -282,7 +272,6 @@ namespace Rhino.Commands
         }
 
         public abstract string EnglishName { get; }
-        public Rhino.PlugIns.PlugIn PlugIn { get; internal set; }
         public PersistentSettings Settings { get; private set; }
 
         /// <summary>The result of the command that RhinoApp.RunScript ran last.</summary>

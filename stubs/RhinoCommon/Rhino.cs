@@ -19,7 +19,6 @@ namespace Rhino
     {
         None = 0,
         Angstroms = 12,
-        Microns = 1,
         Millimeters = 2,
         Centimeters = 3,
         Meters = 4,

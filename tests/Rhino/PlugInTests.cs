@@ -10,6 +10,7 @@ using Rhino.Geometry;
 using Rhino.PlugIns;
 using Rhino.UI;
 using Weldatix.Open3D.Storage;
+using Weldatix.SynolinForRhino.RhinoToO3dExporter;
 using Weldatix.SynolinForRhino.SynolinCommandPackPlugIn;
 using Xunit;
 
@@ -173,6 +174,23 @@ namespace Weldatix.Tests.Rhino
             Assert.True(doc.Export(path));
             Assert.Equal(new[] { "Roof" }, Names(Read(path)));
             Assert.Equal(new[] { "Warn" }, UserAnswers.Shown);
+        }
+
+        // A block instance (on "Roof") of the wall (on "Walls"), 10 m along y: expanded into its
+        // objects when invertNormalsForMirroredObjects is set, meshed as one object otherwise.
+        [Theory]
+        [InlineData(true, "Walls")]
+        [InlineData(false, "Roof")]
+        public void BlockInstancesAreExpandedIntoTheirObjectsWithTheFlag(bool invertNormalsForMirroredObjects, string layer)
+        {
+            ObjectAttributes onRoof = new ObjectAttributes { LayerIndex = doc.Objects.First(o => o.Id == roof).Attributes.LayerIndex };
+            doc.Objects.Select(doc.Objects.AddInstanceObject(new[] { doc.Objects.First() }, Transform.Translation(0, 10000, 0), onRoof));
+            string path = Path.Combine(dir, "block.o3d");
+
+            Assert.True(new WriteFile().WriteToFile(path, doc, Path.Combine(dir, "meshParams.txt"), false, invertNormalsForMirroredObjects));
+            ObjectMesh mesh = Read(path);
+            Assert.Equal(new[] { layer }, Names(mesh));
+            Assert.Equal(10f, mesh.Layers[0].Vertices.Where((v, i) => i % 3 == 1).Min());
         }
 
         [Fact]
