@@ -173,10 +173,5 @@ namespace Weldatix.Net.Internet
             try { socket.Close(); } catch { }
             if (StateChanged != null) StateChanged(this, new NetConnectionEventArgs(state));
         }
-
-        public override string ToString()
-        {
-            return "" + remoteHost;
-        }
     }
 }

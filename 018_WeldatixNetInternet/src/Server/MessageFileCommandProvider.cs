@@ -122,7 +122,7 @@ namespace Weldatix.Net.Internet.Server
 							if( fileCmd.Args[ 4 ] != md5Final )
 							{
 								log.Error( "Wrong hash after delta operation: "+ file+" clientHash: "+ fileCmd.Args[ 4 ] + " localHash: " + md5Final );
-								status = 3;
+								status = 1;
 							}
 
 							if( fileCmd.Args[ 3 ] != md5Delta )
@@ -134,7 +134,7 @@ namespace Weldatix.Net.Internet.Server
 							if( fileCmd.Args[ 2 ] != md5Original )
 							{
 								log.Error( "Wrong backup file hash: " + file + "~"+ " clientHash: "+ fileCmd.Args[ 2 ] + " localHash: " + md5Original );
-								status = 1;
+								status = 3;
 							}
 						}
 

@@ -30,7 +30,7 @@ namespace Weldatix.Net.Internet.Serialization.Formatters
             return Deserialize(new CompactBinaryReader(new MemoryStream(buffer)));
         }
 
-        public static void Serialize(CompactBinaryWriter w, object graph)
+        private static void Serialize(CompactBinaryWriter w, object graph)
         {
             if (graph == null) { w.Write((byte)TypeCode.Null); return; }
             Type t = graph.GetType();
@@ -70,7 +70,7 @@ namespace Weldatix.Net.Internet.Serialization.Formatters
             else throw new MessageException("Type not serializable: " + t.FullName);
         }
 
-        public static object Deserialize(CompactBinaryReader r)
+        private static object Deserialize(CompactBinaryReader r)
         {
             switch ((TypeCode)r.ReadByte())
             {
