@@ -119,7 +119,7 @@ namespace Weldatix.Installer
 
 			try
 			{
-				Hierarchy h		= LogManager.GetLoggerRepository() as Hierarchy;
+				Hierarchy h		= LogManager.GetRepository() as Hierarchy;
 				Logger rootLogger = h.Root;
 
 				FileAppender fileAppenderLogger = new FileAppender();
