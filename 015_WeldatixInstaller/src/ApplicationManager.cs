@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -240,7 +241,19 @@ namespace Weldatix.Installer
 		private Process[] GetOtherSynolin()
 		{
 			int me = Process.GetCurrentProcess().Id;
-			return Array.FindAll(Process.GetProcessesByName(appName), p => p.Id != me);
+			List<Process> list = new List<Process>(Process.GetProcessesByName(appName));
+			// Under Mono a program's process is "mono"/"mono-sgen"; its command line names the exe.
+			foreach(String host in new String[] { "mono", "mono-sgen" })
+				foreach(Process p in Process.GetProcessesByName(host))
+				{
+					try
+					{
+						foreach(String arg in File.ReadAllText("/proc/" + p.Id + "/cmdline").Split('\0'))
+							if(Path.GetFileName(arg) == appName + ".exe") { list.Add(p); break; }
+					}
+					catch(Exception) { }
+				}
+			return list.FindAll(p => p.Id != me).ToArray();
 		}
 
 		public void Dispose()
