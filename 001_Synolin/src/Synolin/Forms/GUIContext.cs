@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
@@ -24,6 +25,8 @@ namespace Synolin.Forms
 
         ILog log = LogManager.GetLogger("GUIContext");
         readonly Action invalidate;
+        readonly Action<bool> requestInvoke;
+        readonly Queue<Action> mainCalls = new Queue<Action>();
         readonly UISystemInformation systemInformation;
         readonly int uiAntialias;
         readonly float uiScale;
@@ -50,6 +53,7 @@ namespace Synolin.Forms
             int uiAntialias, float uiScale, float fontWinformToGl, string[] args)
         {
             this.invalidate = invalidate;
+            this.requestInvoke = requestInvoke;
             this.systemInformation = systemInformation;
             this.uiAntialias = uiAntialias;
             this.uiScale = uiScale;
@@ -79,13 +83,21 @@ namespace Synolin.Forms
         }
 
         /// <summary>
-        /// Asks the host for a new size. The root takes it when the host's Resize comes back.
+        /// Asks the host for a new size. OnSizeChanged is raised later, from InvokeCall_Main, and
+        /// the root takes the size when the host's Resize comes back.
         /// </summary>
         public void AskResize(int w, int h)
         {
-            Action<Size> h2 = OnSizeChanged;
-            if (h2 != null)
-                h2(new Size(w, h));
+            lock (mainCalls)
+            {
+                mainCalls.Enqueue(() =>
+                {
+                    Action<Size> h2 = OnSizeChanged;
+                    if (h2 != null)
+                        h2(new Size(w, h));
+                });
+            }
+            requestInvoke(true);
         }
 
         public void Resize(int w, int h)
@@ -125,16 +137,29 @@ namespace Synolin.Forms
         }
 
         /// <summary>
-        /// The root has no queued calls of its own, so there is never anything left to run.
+        /// The root queues no calls for the GL side, so there is never anything left to run.
         /// </summary>
         public bool InvokeCall_UI()
         {
             return true;
         }
 
+        /// <summary>
+        /// Runs the calls queued for the host's main thread, in order; true once none is left.
+        /// </summary>
         public bool InvokeCall_Main()
         {
-            return true;
+            while (true)
+            {
+                Action a;
+                lock (mainCalls)
+                {
+                    if (mainCalls.Count == 0)
+                        return true;
+                    a = mainCalls.Dequeue();
+                }
+                a();
+            }
         }
 
         // The root holds no child controls, so no mouse event is taken: each returns false.
