@@ -2,8 +2,6 @@ using System.Windows.Forms;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
 
 using Weldatix.Export;
 using Weldatix.Open3D.Storage;

@@ -5,8 +5,6 @@ using System.IO;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
 
 using Weldatix.Export;
 

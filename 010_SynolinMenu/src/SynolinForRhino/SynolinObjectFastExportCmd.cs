@@ -4,8 +4,6 @@ using System.Xml.Serialization;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
 
 using Weldatix.Export;
 using Weldatix.Open3D.Storage;
