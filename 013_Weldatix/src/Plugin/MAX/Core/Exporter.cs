@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Max;
 using Weldatix.Open3D.Storage;
 using log4net;
-using Weldatix.Plugin.Cinema2D;
 using System.IO;
 
 namespace Weldatix.Plugin.MAX.Core

@@ -774,7 +774,7 @@ namespace Weldatix.Plugin.MAX.Core
             bool needDelete = false;
             // The TriObject may be a temporary conversion. needDelete says whether it must be
             // freed after the mesh data has been copied.
-            ITriObject tri = ExTools.getTriObjectFromNode(node, ExTools.GetFirstFrame(), out needDelete);
+            ITriObject tri = ExTools.getTriObjectFromNode(node, ExTools.GetFirstFrame(), ref needDelete);
             
             IMesh tm = tri.Mesh_;
 

@@ -38,6 +38,9 @@ namespace Weldatix.Plugin.MAX.Core
             GlobalInterface = Autodesk.Max.GlobalInterface.Instance;
             Core = GlobalInterface.COREInterface;
             Interface7 = GlobalInterface.COREInterface7;
+            Descriptor = new Descriptor_SceneExport(GlobalInterface);
+            Core.AddClass(Descriptor);
+            Core.AddClass(new Max.Descriptor_UtilityObj(GlobalInterface));
 		}
 
 		public static void AssemblyShutdown()
