@@ -226,6 +226,19 @@ namespace Weldatix.Tests.Rhino4
         }
 
         [Fact]
+        public void SynolinForRhinoRefusesAnUnsavedDocument()
+        {
+            LoadRhinoCommon("SynolinForRhino.dll");
+            SynolinForRhinoPlugIn.Instance.SynolinPath = synolin;
+            doc.Path = null;
+            UserAnswers.Add("", UserAnswers.Press("OK"));
+
+            Assert.True(RhinoApp.RunScript("SynolinSceneExport", false));
+            Assert.Equal(Result.Failure, Command.LastCommandResult);
+            Assert.False(Directory.Exists(Path.Combine(synolin, "AutoImport")));
+        }
+
+        [Fact]
         public void SynolinForRhinoO3dExportAsksForTheFile()
         {
             LoadRhinoCommon("SynolinForRhino.dll");

@@ -46,7 +46,7 @@ namespace SynolinForRhino
             // The document path is handed to ExportGeometry of the session, so an unsaved document
             // has nothing to pass and the command stops here.
             string materialsPath = doc.Path;
-            if (materialsPath == "")
+            if (string.IsNullOrEmpty(materialsPath))
             {
                 MessageBox.Show("Please save file before exporting it.");
                 return Rhino.Commands.Result.Failure;

@@ -46,7 +46,7 @@ namespace SynolinForRhino
 
             // The saved document path is required as the session's source path.
             string materialsPath = doc.Path;
-            if (materialsPath == "")
+            if (string.IsNullOrEmpty(materialsPath))
             {
                 MessageBox.Show("Please save file before exporting it.");
                 return Rhino.Commands.Result.Failure;
