@@ -104,9 +104,6 @@ namespace RMA.Rhino
 
     public interface IRhinoLayer
     {
-        string LayerName();
-        int LayerIndex();
-        IRhinoMaterial LayerMaterial();
         bool IsVisible();
     }
 
@@ -215,41 +212,30 @@ namespace RMA.Rhino
     {
         public enum object_state
         {
-            normal_objects = 1,
-            locked_objects = 2,
-            hidden_objects = 4,
-            undeleted_objects = 7,
-            deleted_objects = 8
+            undeleted_objects = 7
         }
 
         public enum object_category
         {
-            active_objects = 1,
-            reference_objects = 2,
             active_and_reference_objects = 3
         }
     }
 
     /// <summary>
     /// Walks the objects of the active document. The stand-in's documents hold neither deleted objects,
-    /// lights nor grips, so the state, category and include flags select them all.
+    /// reference objects, lights nor grips, so every state, category and include flag gives them all.
     /// </summary>
     public class MRhinoObjectIterator
     {
-        readonly IRhinoObjectIterator.object_state state;
-        readonly IRhinoObjectIterator.object_category category;
-        bool lights, grips;
         MRhinoObject[] list;
         int next;
 
         public MRhinoObjectIterator(IRhinoObjectIterator.object_state s, IRhinoObjectIterator.object_category c)
         {
-            state = s;
-            category = c;
         }
 
-        public void IncludeLights(bool b) { lights = b; }
-        public void IncludeGrips(bool b) { grips = b; }
+        public void IncludeLights(bool b) { }
+        public void IncludeGrips(bool b) { }
 
         public MRhinoObject First()
         {

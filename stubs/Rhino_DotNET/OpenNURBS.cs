@@ -31,10 +31,7 @@ namespace RMA.OpenNURBS
 
         public enum mesh_type
         {
-            default_mesh = 0,
             render_mesh = 1,
-            analysis_mesh = 2,
-            preview_mesh = 3,
             any_mesh = 4
         }
     }
@@ -164,7 +161,6 @@ namespace RMA.OpenNURBS
     {
         internal readonly List<OnMeshFace> faces = new List<OnMeshFace>();
 
-        public int Count() { return faces.Count; }
         public IEnumerator<OnMeshFace> GetEnumerator() { return faces.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return faces.GetEnumerator(); }
     }

@@ -30,7 +30,6 @@ namespace RMA.Rhino
     {
         public enum plugin_load_time
         {
-            load_plugin_disabled = 0,
             load_plugin_when_needed = 2,
             load_plugin_at_startup = 3
         }
