@@ -10,7 +10,7 @@ namespace log4net
     /// <summary>
     /// Receives the log messages of the loggers that LogManager gives out, one method per level.
     /// </summary>
-    public interface ILogProvider
+    internal interface ILogProvider
     {
         void Log(string msg);
         void Info(string msg);
@@ -20,10 +20,10 @@ namespace log4net
     }
 
     /// <summary>
-    /// The loggers of this assembly: Apache log4net loggers of an own repository, whose messages go to the
+    /// The loggers of this assembly (internal, so that the package's LogManager stays the only public one): Apache log4net loggers of an own repository, whose messages go to the
     /// provider set with SetLogProvider (none are kept before that).
     /// </summary>
-    public sealed class LogManager
+    internal sealed class LogManager
     {
         private const string RepositoryName = "Weldatix.Plugin.MAX.Core";
         private static readonly ILoggerRepository repository = apache::log4net.LogManager.CreateRepository(RepositoryName);
