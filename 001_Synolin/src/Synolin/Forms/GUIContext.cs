@@ -19,7 +19,7 @@ namespace Synolin.Forms
     public class GUIContext
     {
         /// <summary>
-        /// The size the host window should take, raised by AskResize.
+        /// The size the host window should take, asked for by AskResize.
         /// </summary>
         public event Action<Size> OnSizeChanged;
 
