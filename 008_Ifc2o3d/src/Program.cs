@@ -10,12 +10,9 @@ using log4net;
 using log4net.Appender;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
-using Xbim.Ifc2x3.UtilityResource;
 using XbimGeometry.Interfaces;
 using Xbim.Ifc2x3;
 using Xbim.Common.Geometry;
-using Xbim.Ifc2x3.ProfileResource;
-using Xbim.Ifc2x3.PropertyResource;
 
 using Weldatix;
 using Weldatix.Open3D.Storage;
@@ -38,8 +35,9 @@ namespace Ifc2o3d
 
             double p_metersPerUnit = 1;
 
-            // If the input file is missing, nothing is read and an empty mesh is still saved to
-            // the output path.
+            // A missing input file is an error: Main logs it and returns 1.
+            if (!File.Exists(ifcInputPath))
+                throw new FileNotFoundException("Input file not found", ifcInputPath);
             if (File.Exists(ifcInputPath))
             {
                 using (XbimModel xbimModel = new XbimModel())

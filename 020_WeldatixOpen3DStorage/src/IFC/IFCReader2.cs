@@ -130,7 +130,7 @@ namespace Weldatix.Open3D.Storage.IFC
         {
             string ifcConvertPath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ifc2o3d"), "Ifc2o3d.exe");
             ProcessStartInfo ifcConvertStartInfo = new ProcessStartInfo(ifcConvertPath);
-            ifcConvertStartInfo.Arguments = options + " \"" + ifcFilePath.Replace("\"", "\\\"") + "\" \"" + tmpFilePath.Replace("\"", "\\\"");
+            ifcConvertStartInfo.Arguments = options + " \"" + ifcFilePath.Replace("\"", "\\\"") + "\" \"" + tmpFilePath.Replace("\"", "\\\"") + "\"";
             ifcConvertStartInfo.CreateNoWindow = true;
             ifcConvertStartInfo.UseShellExecute = false;
             ifcConvertStartInfo.RedirectStandardOutput = true;
