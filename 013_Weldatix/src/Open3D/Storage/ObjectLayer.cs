@@ -145,6 +145,16 @@ namespace Weldatix.Open3D.Storage
         /// </summary>
         private bool modified = false;
 
+        /// <summary>
+        /// Per triangle, the index in FaceSublayersNames of the layer it came from (MeshLodService)
+        /// </summary>
+        public int[] FaceSublayers = null;
+
+        /// <summary>
+        /// Names of the layers that FaceSublayers points at
+        /// </summary>
+        public string[] FaceSublayersNames = null;
+
 
 
         #endregion
