@@ -8,6 +8,9 @@ namespace Weldatix.Tests.Weldatix
 {
     public class MachineTest
     {
+        // The memory appender must listen before the code under test logs.
+        public MachineTest() => Temp.Logged("");
+
         [Fact]
         public void ThreadMonitorListsTheThreadsOfThisProcess()
         {
