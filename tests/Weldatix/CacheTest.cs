@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Weldatix.Data;
 using Weldatix.IO;
@@ -66,6 +67,26 @@ namespace Weldatix.Tests.Weldatix
             Assert.Equal("new file", File.ReadAllText(Path.Combine(dir, "local", "a.txt")));
             Assert.False(File.Exists(old));
             Assert.Equal(8, cache.Sum("size", "file_cache"));
+            SqliteDB.Singleton.Dispose();
+        }
+
+        [Fact]
+        public void CacheWithDiskLimitFromInitRecordsEachCopyAndEvictsTheLeastRecentlyUsed()
+        {
+            string dir = Temp.Dir(), old = Path.Combine(dir, "local", "old.bin");
+            System.IO.Directory.CreateDirectory(Path.GetDirectoryName(old));
+            long disk = DriveInfo.GetDrives().Where(d => dir.StartsWith(d.RootDirectory.FullName)).OrderBy(d => d.RootDirectory.FullName.Length).Last().TotalSize;
+            using (var sparse = File.Create(old))
+                sparse.SetLength(disk - 10); // with no free space kept, the whole budget but 10 bytes
+            File.SetLastAccessTimeUtc(old, new DateTime(2000, 1, 1));
+            SqliteDB.Init(Path.Combine(dir, "cache.db"), false);
+            SqliteDB.Singleton.Connect();
+            FileCache.Init(Config(dir, "<Type>WithDiskLimit</Type><FreeSpaceLimit>0%</FreeSpaceLimit>"));
+            var cache = Assert.IsType<FileCashWithDiskLimit>(FileCache.Singleton);
+
+            foreach (string name in new[] { "a", "b", "c" })
+                Assert.NotNull(cache.GetFilePath(Temp.Write(Path.Combine(dir, "remote", name), "four"), true));
+            Assert.Equal(12, cache.Sum("size", "file_cache")); // a, b, c: old.bin, used least recently, made room for c
             SqliteDB.Singleton.Dispose();
         }
 

@@ -218,8 +218,9 @@ namespace Weldatix.IO
 
 				Directory.SafeFileCopy(remoteFilePath, localFilePath, overwrite);
 
-				// The same FileInfo is reused after the copy; its Length is read from the freshly
-				// copied file.
+				// The same FileInfo is reused after the copy; Refresh drops the state read before
+				// it, so its Length is read from the freshly copied file.
+				fileSource.Refresh();
 				this.InsertFileInDB(fileSource, ref totalWriteableSpace, overwrite);
 			}
 			catch (Exception e)
