@@ -224,9 +224,8 @@ namespace Weldatix.Data
                         break;
                     case 'b':
                         val = reader.GetValue(i + add);
-                        byte[] buffer = new byte[1000];
                         if (val != System.DBNull.Value)
-                            obj.SetStateRow(fieldDBName[i], reader.GetBytes(i + add, 0, buffer, 0, 100));
+                            obj.SetStateRow(fieldDBName[i], (byte[])val);
                         else
                             obj.SetStateRow(fieldDBName[i], null);
                         break;
@@ -281,9 +280,8 @@ namespace Weldatix.Data
                         break;
                     case 'b':
                         val = reader.GetValue(add);
-                        byte[] buffer = new byte[1000];
                         if (val != System.DBNull.Value)
-                            obj.SetStateRow(fieldDBName[i], reader.GetBytes(add, 0, buffer, 0, 100));
+                            obj.SetStateRow(fieldDBName[i], (byte[])val);
                         else
                             obj.SetStateRow(fieldDBName[i], null);
                         break;

@@ -91,11 +91,18 @@ namespace Weldatix.Tests.Data {
 		class Parts : DBCollection { protected override Type DBClass { get { return typeof(Part); } } }
 
 		[Fact]
-		public void DBObject_Blob_Field_Is_Saved_Through_A_Parameter() {
+		public void DBObject_Blob_Field_Is_Saved_Through_A_Parameter_And_Loads_Back() {
 			db.ExecuteCommand("create table t_part (id int auto_increment primary key, data blob)");
 			Part p = (Part)new Parts().New();
 			p.SetState("data", new byte[] { 7, 8 });
 			Assert.Equal(new byte[] { 7, 8 }, db.ExecuteScalar("select data from t_part where id=" + p.ID));
+
+			Parts other = new Parts(); // loads the row anew: FindByID, then Reload of the loaded object
+			Part q = (Part)other.FindByID(p.ID);
+			Assert.Equal(new byte[] { 7, 8 }, q.GetState("data"));
+			p.SetState("data", new byte[] { 9 });
+			other.Reload(q);
+			Assert.Equal(new byte[] { 9 }, q.GetState("data"));
 		}
 
 		[Fact]
