@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Weldatix.IO;
 using Xunit;
@@ -26,6 +27,33 @@ namespace Weldatix.Tests.Weldatix
             Assert.False(File.Exists(delta));
             Assert.False(File.Exists(f + "~"));
             Assert.Throws<XDeltaException>(() => XDelta.PatchFile(f, delta));
+        }
+
+        [Fact]
+        public void FileVersionManagerMakesAndAppliesADeltaWithNoVersionSet()
+        {
+            // In a domain of its own XDelta.Version is what a caller finds (V_1: Debian's xdelta 1.1.3), whatever other tests set.
+            string f = Temp.Write(Path.Combine(Temp.Dir(), "model.o3d"), new string('a', 5000) + "first");
+            AppDomain domain = AppDomain.CreateDomain("no-version", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.SetData("file", f);
+            domain.DoCallBack(DeltaAndPatch);
+            Assert.Null(domain.GetData("error"));
+            AppDomain.Unload(domain);
+            Assert.True(File.Exists(f + "~~"));
+            Assert.Equal(File.ReadAllText(f), File.ReadAllText(f + ".patched"));
+        }
+
+        static void DeltaAndPatch()
+        {
+            string f = (string)AppDomain.CurrentDomain.GetData("file");
+            try
+            {
+                FileVersionManager.BackupVersion(f);
+                File.WriteAllText(f, new string('a', 5000) + "second version");
+                FileVersionManager.ComputeVersionDelta(f);
+                FileVersionManager.PatchFile(f + "~", f + ".patched", f + XDelta.DeltaFileExtension);
+            }
+            catch (Exception e) { AppDomain.CurrentDomain.SetData("error", e.Message); } // XDeltaException cannot cross domains
         }
 
         [Fact]
