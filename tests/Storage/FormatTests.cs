@@ -27,6 +27,17 @@ namespace Weldatix.Tests.Storage
         }
 
         [Fact]
+        public void ObjOfTwoGroupsOpensBothGroups()
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "house.obj");
+            File.WriteAllText(path, StorageTestData.TwoGroupObj);
+            ObjectMesh back = StorageTestData.Open(path);
+
+            Assert.Equal(2, back.Layers[back.Layers.IndexOf("Floor")].NumFaces);
+            Assert.Equal(4, back.Layers[back.Layers.IndexOf("Roof")].NumFaces);
+        }
+
+        [Fact]
         public void PlySaveWritesTheFirstLayerAsAsciiPly()
         {
             string path = Path.Combine(StorageTestData.NewDir(), "model.ply");

@@ -53,6 +53,10 @@ namespace Weldatix.Tests.Storage
             return mesh;
         }
 
+        // A plain OBJ of two groups: Floor (two triangles) and Roof (four).
+        public const string TwoGroupObj = "v 0 0 0\nv 4 0 0\nv 4 4 0\nv 0 4 0\nv 2 2 3\ng Floor\nf 1 2 3\nf 1 3 4\n" +
+            "g Roof\nf 1 2 5\nf 2 3 5\nf 3 4 5\nf 4 1 5\n";
+
         public static ObjectMesh Open(string path)
         {
             return StorageManager.Singleton.Open(path, new ReadOptions(LoadOptionsAssemblyMode.Layers_Pure), 0);

@@ -638,8 +638,8 @@ namespace Weldatix.Open3D.Storage.Wavefront
 
         /// <summary>
         /// ret starts true. It turns false only at the export comment tested below, or when two
-        /// consecutive face runs differ in length (12 faces then 10). A file with no faces or a
-        /// single run also gives true. A face run at the very end is never compared.
+        /// consecutive face runs differ in length (12 faces then 10), the pair at the end of the
+        /// file included. A file with no faces or a single run also gives true.
         /// </summary>
         private bool IsMicrostationFile(StreamReader reader)
         {
@@ -699,6 +699,10 @@ namespace Weldatix.Open3D.Storage.Wavefront
 
                 line = reader.ReadLine();
             }
+
+            // the pair still pending at the end of the file
+            if (skipDuplicated == true && faceCount_2 > 0 && faceCount_1 != faceCount_2)
+                ret = false;
 
             return ret;
         }
