@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using log4net;
@@ -28,7 +29,8 @@ namespace Weldatix.Open3D.Storage
 
 		/// <summary>
 		/// A path containing '*' means one file per layer. Every file matching the pattern is
-		/// deleted first, and each layer is then written to its own file.
+		/// deleted first, but with saveOnlyModified those of the unmodified layers stay, and each
+		/// layer to save is then written to its own file.
 		/// </summary>
 		public void Save(ObjectMesh obj, string filePath, ObjectFormat format, bool saveOnlyModified)
 		{
@@ -36,12 +38,18 @@ namespace Weldatix.Open3D.Storage
 			if (filePath.Contains("*"))
 			{
 				#region Cancello tutti i vecchi file 3ds
-				// delete all 3ds layer files
+				// delete all 3ds layer files but those of the layers that are not saved
+				List<string> kept = new List<string>();
+				foreach (ObjectLayer layer in obj.Layers)
+					if (saveOnlyModified && layer.Modified == false)
+						kept.Add(Path.GetFileName(StorageManager.EachLayerAsSeparateFile_GetLayerFile(filePath, layer.Id)));
 				try
 				{
 					string[] files = System.IO.Directory.GetFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath));
 					foreach (string fn in files)
 					{
+						if (kept.Contains(Path.GetFileName(fn)))
+							continue;
 						// Clears read-only and other attributes so the delete does not fail on
 						// them.
 						File.SetAttributes(fn, FileAttributes.Normal);

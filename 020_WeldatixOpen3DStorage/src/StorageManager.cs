@@ -433,7 +433,8 @@ namespace Weldatix.Open3D.Storage
         /// <summary>
         /// Writes to "_" + name in the same directory first, and replaces the target only after
         /// that write succeeds. With a "*" mask, every matching non-backup file is deleted before
-        /// the new layer files are moved in.
+        /// the new layer files are moved in, but with saveOnlyModified those of the unmodified
+        /// layers stay.
         /// </summary>
         public bool SafeSave(ObjectMesh obj, string destPath, bool saveOnlyModified, out string errMessage)
         {
@@ -447,12 +448,17 @@ namespace Weldatix.Open3D.Storage
             {
                 if (tmpFile.Contains("*"))
                 {
+                    // Taken before the save, which clears the Modified flags.
+                    List<string> kept = new List<string>();
+                    foreach (ObjectLayer layer in obj.Layers)
+                        if (saveOnlyModified && layer.Modified == false)
+                            kept.Add(EachLayerAsSeparateFile_GetLayerFile(tmpFile, layer.Id));
                     Singleton.Save(obj, tmpPath, saveOnlyModified);
                     foreach (string fileName in Directory.GetFiles(tmpDir, tmpFile))
                     {
                         // Names ending in "~" are left alone on both the delete and the mask
                         // lookup.
-                        if (!fileName.EndsWith("~"))
+                        if (!fileName.EndsWith("~") && !kept.Contains(Path.GetFileName(fileName)))
                         {
                             File.SetAttributes(fileName, FileAttributes.Normal);
                             Weldatix.IO.FileSync.Delete(fileName);

@@ -66,6 +66,24 @@ namespace Weldatix.Tests.Storage
         }
 
         [Fact]
+        public void SavingOnlyModifiedLayersKeepsTheOtherLayersFiles()
+        {
+            string mask = Path.Combine(StorageTestData.NewDir(), "part_*.o3d");
+            ObjectMesh mesh = StorageTestData.ThreeLayers();
+            for (int i = 0; i < 3; i++)
+                mesh.Layers[i].Id = i;
+            StorageManager.Singleton.Save(mesh, mask);
+            string err;
+
+            mesh.Layers[1].Modified = true;
+            StorageManager.Singleton.Save(mesh, mask, true);
+            Assert.Equal(3, StorageTestData.Open(mask).Layers.Count);
+            mesh.Layers[2].Modified = true;
+            Assert.True(StorageManager.Singleton.SafeSave(mesh, mask, true, out err));
+            Assert.Equal(3, StorageTestData.Open(mask).Layers.Count);
+        }
+
+        [Fact]
         public void SafeSaveReplacesTheFileAndReportsErrors()
         {
             string dir = StorageTestData.NewDir();
