@@ -1,7 +1,8 @@
 // Stand-in for the native library Weldatix.Open3D.Storage.FBX (the project's wrapper over the Autodesk FBX SDK,
 // which is not in the repository): the C entry points that 020's FBXReader and FBXReader2 declare. The file is read
 // by Debian's libassimp; its node tree is walked as the FBX scene graph, each node with meshes being one mesh
-// (vertices in world space, triangles, UVs per triangle corner, a material per triangle when it has several).
+// (vertices in world space, triangles, UVs per triangle corner, a material per triangle when it has several); a
+// .dxf keeps the file's coordinates (libassimp's y-up turn of its root is undone).
 // FBX_convert writes the same meshes as an OBJ file plus a layer map. Built from source with g++ by
 // stubs/AssimpNet/AssimpNet.csproj into libWeldatix.Open3D.Storage.FBX.so.
 #include <assimp/cimport.h>
@@ -15,6 +16,7 @@
 #include <map>
 #include <set>
 #include <string>
+#include <strings.h>
 #include <vector>
 
 #define EXPORT extern "C" __attribute__((visibility("default")))
@@ -60,7 +62,11 @@ static FbxScene* openScene(const char* path, int* errorCode)
         return nullptr;
     }
     FbxScene* s = new FbxScene{scene, {}};
-    wrap(s, scene->mRootNode, aiMatrix4x4());
+    // libassimp's DXF importer turns the scene y-up in the root's transform; a DXF is given as the file holds it.
+    const char* ext = strrchr(path, '.');
+    aiMatrix4x4 top;
+    if (ext && strcasecmp(ext, ".dxf") == 0) top = aiMatrix4x4(scene->mRootNode->mTransformation).Inverse();
+    wrap(s, scene->mRootNode, top);
     *errorCode = FBX_OK;
     return s;
 }

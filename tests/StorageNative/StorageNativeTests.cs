@@ -23,6 +23,10 @@ namespace Weldatix.Tests.StorageNative
             "  PolygonVertexIndex: *4 {\n   a: 0,1,2,-4\n  }\n }\n Model: 200, \"Model::Floor\", \"Mesh\" {\n  Version: 232\n }\n" +
             "}\nConnections:  {\n C: \"OO\",100,200\n C: \"OO\",200,0\n}\n";
 
+        // A 6 by 4 face at height z on a DXF layer of its own (libassimp makes a node of each layer).
+        static string DxfFace(string layer, string z) => "0\n3DFACE\n8\n" + layer + "\n10\n0\n20\n0\n30\n" + z +
+            "\n11\n6\n21\n0\n31\n" + z + "\n12\n6\n22\n4\n32\n" + z + "\n13\n0\n23\n4\n33\n" + z + "\n";
+
         static string Write(string ext, string text)
         {
             string path = Path.Combine(Path.GetTempPath(), "wx-native-" + Guid.NewGuid().ToString("N") + ext);
@@ -45,6 +49,15 @@ namespace Weldatix.Tests.StorageNative
             Assert.Equal(2, mesh.Layers[0].NumFaces);
             if (ext != ".ply")
                 Assert.StartsWith("Floor", mesh.Layers[0].Name);
+        }
+
+        [Fact]
+        public void DxfSlabKeepsItsCoordinates()
+        {
+            string dxf = "0\nSECTION\n2\nENTITIES\n" + DxfFace("Bottom", "0") + DxfFace("Top", "1") + "0\nENDSEC\n0\nEOF\n";
+            ObjectMesh mesh = StorageManager.Singleton.Open(Write(".dxf", dxf), Options(), 0);
+            ObjectLayer top = mesh.Layers[mesh.Layers.IndexOf("Top")];
+            Assert.Equal(new[] { 0f, 0f, 1f, 6f, 4f, 1f }, new[] { top.MinX, top.MinY, top.MinZ, top.MaxX, top.MaxY, top.MaxZ });
         }
 
         [Fact]
