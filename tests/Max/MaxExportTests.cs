@@ -15,8 +15,9 @@ namespace Weldatix.Tests.Max
 
     /// <summary>
     /// The 3ds Max exporter on the stand-in host: a scene of Walls and Chimney (material Brick) and Roof (Tiles),
-    /// in centimetres. The user's settings live under a user folder of the tests' own (XDG_CONFIG_HOME is set
-    /// only while the exporter reads or writes its ini file).
+    /// in centimetres, and a room of Table (mapped) with its child Leg (unmapped), both of material Oak, and Lamp
+    /// (Steel). The user's settings live under a user folder of the tests' own (XDG_CONFIG_HOME is set only while
+    /// the exporter reads or writes its ini file).
     /// </summary>
     [Collection("Max")]
     public class MaxExportTests
@@ -47,13 +48,23 @@ namespace Weldatix.Tests.Max
             GlobalInterface.Instance = max;
             max.Core.CurFileName = Path.Combine(dir, "House.max");
             StdMat brick = new StdMat("Brick");
-            AddBox(max, "Walls", brick, 0);
-            AddBox(max, "Chimney", brick, 300);
-            AddBox(max, "Roof", new StdMat("Tiles"), 0);
+            AddBox(max.Core.Root, "Walls", brick, 0);
+            AddBox(max.Core.Root, "Chimney", brick, 300);
+            AddBox(max.Core.Root, "Roof", new StdMat("Tiles"), 0);
             return max;
         }
 
-        static Node AddBox(Global max, string name, StdMat mtl, float x)
+        static void Room()
+        {
+            Global max = new Global { MasterScale = 0.01 };
+            GlobalInterface.Instance = max;
+            max.Core.CurFileName = Path.Combine(dir, "Room.max");
+            StdMat oak = new StdMat("Oak") { Diffuse = new Point3(0.6f, 0.4f, 0.2f) };
+            AddBox(AddBox(max.Core.Root, "Table", oak, 0, true), "Leg", oak, 0);
+            AddBox(max.Core.Root, "Lamp", new StdMat("Steel"), 300);
+        }
+
+        static Node AddBox(Node parent, string name, StdMat mtl, float x, bool mapped = false)
         {
             Mesh m = new Mesh();
             for (int i = 0; i < 8; i++)
@@ -64,7 +75,12 @@ namespace Weldatix.Tests.Max
                 m.Faces.Add(new Face(quads[i], quads[i + 1], quads[i + 2]));
                 m.Faces.Add(new Face(quads[i], quads[i + 2], quads[i + 3]));
             }
-            Node node = max.Core.Root.AddChild(new Node(name) { ObjectRef = new TriObject(m), Mtl = mtl });
+            for (int i = 0; mapped && i < m.NumFaces; i++)
+            {
+                m.TVerts.Add(new Point3(i % 2, 0, 0));
+                m.TvFace.Add(new TVFace((uint)i, (uint)i, (uint)i));
+            }
+            Node node = parent.AddChild(new Node(name) { ObjectRef = new TriObject(m), Mtl = mtl });
             node.TM = Matrix3.Translation(x, 0, 0);
             return node;
         }
@@ -118,6 +134,19 @@ namespace Weldatix.Tests.Max
             Assert.Equal(24, mesh.Layers[0].NumFaces);
             Assert.Equal(16, mesh.Layers[0].NumVertices);
             Assert.True(File.Exists(Path.Combine(synolin, "tmp", "House.o3d")));
+        }
+
+        [Fact]
+        public void ExportScene_ByNode_BothNodesOfASharedMaterialCarryItsColours()
+        {
+            Room();
+            string synolin = SynolinFolder("shared", true);
+
+            new SynolinExportSceneAction().Execute(null);
+
+            ObjectMesh mesh = Read(Path.Combine(synolin, "tmp", "Room.o3d"));
+            Assert.Equal(new[] { "Table", "Leg", "Lamp" }, mesh.Layers.Cast<ObjectLayer>().Select(l => l.Name));
+            Assert.All(mesh.Layers.Cast<ObjectLayer>().Take(2), l => Assert.Equal(new RGBColor(0.6f, 0.4f, 0.2f), l.Material.DiffuseColor));
         }
 
         [Fact]

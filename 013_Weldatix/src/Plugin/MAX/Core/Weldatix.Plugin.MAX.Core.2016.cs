@@ -869,9 +869,7 @@ namespace Weldatix.Plugin.MAX.Core
         }
 
         /// <summary>
-        /// When the material is already in the set, a fresh, unloaded ExMaterial is still created
-        /// and added. It gets only a name, so its colours and flags stay null or default, and the
-        /// set gains duplicates.
+        /// A material already in the set is returned as it was loaded there.
         /// </summary>
         private ExMaterial loadMaterial(IIGameNode node, IIGameMaterial pGameMaterial)
         {
@@ -885,16 +883,6 @@ namespace Weldatix.Plugin.MAX.Core
                 // The material is added before load runs, so a failing load still leaves an entry
                 // that Get will return later.
                 mat.load(m_params);                                
-            }
-            else
-            {
-                mat = new ExMaterial(node, pGameMaterial, m_params.resPrefix);
-                if (pGameMaterial!=null)
-                    mat.m_name = pGameMaterial.MaterialName;
-                else
-                    mat.m_name = "Default";
-                if (mat.m_name == null || mat.m_name == "") mat.m_name = "Default";
-                materialSet.Add(mat);
             }
             return mat;
         }       
