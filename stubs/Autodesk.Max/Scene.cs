@@ -185,8 +185,8 @@ namespace Autodesk.Max
         public int NumVerts { get { return Verts.Count; } }
         public int NumFaces { get { return faces.Count; } }
         public int NumTVerts { get { return tverts.Count; } }
-        /// <summary>Channel 0 (vertex colours) always, channel 1 when the mesh has UVs.</summary>
-        public int NumMaps { get { return tverts.Count > 0 ? 2 : 1; } }
+        /// <summary>Channels 0 (vertex colours) and 1 (UVs), as in the host, whether the mesh has UVs or not.</summary>
+        public int NumMaps { get { return 2; } }
         public bool MapSupport(int channel) { return channel < NumMaps; }
         public IList<IFace> Faces { get { return faces; } }
         public IList<IPoint3> TVerts { get { return tverts; } }

@@ -150,6 +150,19 @@ namespace Weldatix.Tests.Max
         }
 
         [Fact]
+        public void ExportScene_ByMaterial_JoinsAMappedAndAnUnmappedNode()
+        {
+            Room();
+            string synolin = SynolinFolder("joined", false);
+
+            new SynolinExportSceneAction().Execute(null);
+
+            ObjectMesh mesh = Read(Path.Combine(synolin, "tmp", "Room.o3d"));
+            Assert.Equal(new[] { "Oak", "Steel" }, mesh.Layers.Cast<ObjectLayer>().Select(l => l.Name));
+            Assert.Equal(24, mesh.Layers[0].NumFaces);
+        }
+
+        [Fact]
         public void IniFile_IsSavedAndReadBack()
         {
             GlobalInterface.Instance = new Global();
