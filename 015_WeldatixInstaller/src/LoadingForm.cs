@@ -159,6 +159,9 @@ namespace Weldatix.Installer
 		{
 			FontManager.Singleton.Init();
 			Application.Run(new LoadingForm(args));
+			// Runs the window messages still pending, so the closed window leaves the X server
+			// before Synolin unloads this AppDomain.
+			Application.DoEvents();
 			
 			// Application.Run returns only after the form closes, so this is the final value of
 			// returnCode.
