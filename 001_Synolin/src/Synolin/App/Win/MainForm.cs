@@ -515,6 +515,9 @@ namespace Synolin.App.Win
                         // (100,50), a 30,-10 delta moves it to (130,40).
                         Point newLoc = new Point(mouse_pos.X + (int)(f * delta.X), mouse_pos.Y + (int)(f * delta.Y));
                         this.Location = newLoc;
+                        // A move in Normal mode is the place the close button saves.
+                        if (windowSizeMode == WindowSizeMode.Normal)
+                            normalLoc = newLoc;
                         Application.DoEvents();
                         break;
                 }
