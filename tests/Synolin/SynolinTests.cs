@@ -72,32 +72,8 @@ namespace Weldatix.Tests.Synolin
                 form.Location = new Point(40, 30);
                 Context(form).AskResize(500, 400);
                 Assert.True(WaitFor(() => form.Size == new Size(500, 400)));
-                SWF.Control close = form.Controls["imageButtonClose"];
-                typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(close, new object[] { EventArgs.Empty });
-                Assert.True(form.IsDisposed);
-
-                using (var next = new MainForm(new string[0]))
-                {
-                    next.Show();
-                    Assert.True(WaitFor(() => next.Size == new Size(500, 400)));
-                    Assert.Equal(new Point(40, 30), next.Location);
-                }
-            }
-            finally { File.Delete(GUIContext.WinBoundFile); }
-        }
-
-        [Fact]
-        public void AWindowDraggedByItsTopStripIsSavedWhereItWasLeft()
-        {
-            try
-            {
-                var form = new MainForm(new string[0]);
-                form.Show();
-                form.Location = new Point(40, 30);
-                Context(form).AskResize(500, 400);
-                Assert.True(WaitFor(() => form.Size == new Size(500, 400)));
+                // Dragged by its top strip: the handlers read the pointer's place on the screen, so the pointer is put there first.
                 SWF.Control ctrl = form.Controls["UIControl"];
-                // The handlers read the pointer's place on the screen, so the pointer is put there first.
                 foreach (var (on, x, y) in new[] { ("OnMouseMove", 140, 40), ("OnMouseDown", 140, 40), ("OnMouseMove", 240, 140), ("OnMouseUp", 240, 140) })
                 {
                     SWF.Cursor.Position = new Point(x, y);
@@ -106,10 +82,12 @@ namespace Weldatix.Tests.Synolin
                 Assert.Equal(new Point(140, 130), form.Location);
                 SWF.Control close = form.Controls["imageButtonClose"];
                 typeof(SWF.Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(close, new object[] { EventArgs.Empty });
+                Assert.True(form.IsDisposed);
 
                 using (var next = new MainForm(new string[0]))
                 {
                     next.Show();
+                    Assert.True(WaitFor(() => next.Size == new Size(500, 400)));
                     Assert.Equal(new Point(140, 130), next.Location);
                 }
             }
