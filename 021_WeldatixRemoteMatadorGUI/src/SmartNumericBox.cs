@@ -408,7 +408,8 @@ namespace Weldatix.RemoteMatador.GUI {
                 // "12.345 km", increment 0.1, 5 px right gives 12.845 km, i.e. 12845.
                 if (mouseDragged && dragUpDownDirection == false) {
                     int movedSteps = e.X - mousePos.X;
-                    mousePos.ResumePosition();
+                    // Sent back only when it moved: under Mono each warp raises another move.
+                    if (System.Windows.Forms.Cursor.Position != mousePos.ScreenPos) mousePos.ResumePosition();
 
                     int siPrefixIndex;
                     double value, guiValue;

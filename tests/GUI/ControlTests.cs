@@ -87,6 +87,30 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
+        public void SmartNumericBox_DragLetsThePointerGo()
+        {
+            // No tab stop: the form would focus the box, which then shows its text box instead of the label.
+            SmartNumericBox box = new SmartNumericBox { Width = 140, Height = 22, TabStop = false };
+            box.Init(12345);
+            // Placed away from where other tests' windows open, so that the pointer rests on this box.
+            using (SWF.Form form = new SWF.Form { StartPosition = SWF.FormStartPosition.Manual, Location = new Point(900, 700) })
+            {
+                form.Controls.Add(box);
+                form.Show();
+                SWF.Control view = box.Controls[0];
+                int moves = 0;
+                // Under Mono each pointer warp raises a move; a drag that warps on every move never ends.
+                box.MouseMove += (s, e) => { if (++moves == 100) Raise(view, "OnMouseUp", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 15, 5, 0)); };
+                SWF.Cursor.Position = view.PointToScreen(new Point(10, 5));
+                Raise(view, "OnMouseDown", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 10, 5, 0));
+                SWF.Cursor.Position = view.PointToScreen(new Point(15, 5));
+                for (int i = 0; i < 5; i++) SWF.Application.DoEvents();
+                Assert.InRange(moves, 1, 20);
+                Assert.Equal(12845, box.NumericValue, 6);
+            }
+        }
+
+        [Fact]
         public void CursorPosition_IsCapturedAndRestored()
         {
             SWF.Cursor.Position = new Point(100, 120);
