@@ -17,6 +17,13 @@ namespace Weldatix.RemoteMatador.GUI
         private string styleClass;
         private ContentAlignment textAlign = ContentAlignment.TopLeft;
 
+        public Label()
+        {
+            // Takes no focus, as a WinForms label: under Mono a refused Tab out of one SmartNumericBox
+            // selected the next box's label and left that box pointing at the first box's text box.
+            SetStyle(ControlStyles.Selectable, false);
+        }
+
         public ContentAlignment TextAlign
         {
             get { return textAlign; }

@@ -111,6 +111,31 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
+        public void SmartNumericBox_TabAfterARefusedValueKeepsTheFormOpen()
+        {
+            SmartNumericBox a = new SmartNumericBox(), b = new SmartNumericBox { Top = 30 };
+            using (SWF.Form form = new SWF.Form())
+            {
+                form.Controls.AddRange(new SWF.Control[] { a, b });
+                form.Show();
+                SWF.Control text = a.Controls[1];
+                Raise(a.Controls[0], "OnMouseUp", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 5, 5, 0));
+                // Typed and left with Tab (handed on as the message loop does); the refused Tab once left b
+                // pointing at a's text box under Mono, and b's focus then threw and Mono closed the form.
+                foreach (string s in new[] { "2 hm", "3,5" })
+                {
+                    text.Select();
+                    text.Text = s;
+                    SWF.Message tab = SWF.Message.Create(text.Handle, 0x100, (IntPtr)SWF.Keys.Tab, IntPtr.Zero);
+                    text.PreProcessMessage(ref tab);
+                    SWF.Application.DoEvents();
+                }
+                Assert.Equal(3.5, a.NumericValue);
+                Assert.False(form.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void CursorPosition_IsCapturedAndRestored()
         {
             SWF.Cursor.Position = new Point(100, 120);
