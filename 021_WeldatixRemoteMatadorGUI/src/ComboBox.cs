@@ -9,7 +9,7 @@ namespace Weldatix.RemoteMatador.GUI
     /// </summary>
     public class ComboBox : ControlBase
     {
-        internal int selectedIndex = -1;
+        private object selectedItem;
         private CheckBoxItemCollection items;
 
         public CheckBoxItemCollection Items { get { return items; } }
@@ -21,6 +21,16 @@ namespace Weldatix.RemoteMatador.GUI
             ForeColor = Colors.TextBoxForeColor;
         }
 
+        /// <summary>
+        /// The selected object is kept, so removing another item leaves it selected; CheckBoxItemCollection
+        /// sets -1 to clear it.
+        /// </summary>
+        internal int selectedIndex
+        {
+            get { return ((System.Collections.IList)items).IndexOf(selectedItem); }
+            set { selectedItem = value >= 0 && value < items.Count ? items[value] : null; }
+        }
+
         public int SelectedIndex
         {
             get { return selectedIndex; }
@@ -29,7 +39,7 @@ namespace Weldatix.RemoteMatador.GUI
 
         public object SelectedItem
         {
-            get { return selectedIndex >= 0 && selectedIndex < items.Count ? items[selectedIndex] : null; }
+            get { return selectedItem; }
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -220,12 +220,14 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
-        public void CheckBoxItemCollection_DropsTheSelectionOfRemovedItems()
+        public void CheckBoxItemCollection_KeepsTheSelectedItemUntilItIsRemoved()
         {
             ComboBox cb = new ComboBox();
             cb.Items.Add("x", 1, false);
             cb.Items.Add("y", 2, false);
+            cb.Items.Add("z", 3, false);
             cb.SelectedIndex = 1;
+            cb.Items.Remove(cb.Items[0]);
             Assert.Equal("y", cb.SelectedItem.ToString());
             cb.Items.Remove(cb.SelectedItem);
             Assert.Null(cb.SelectedItem);
