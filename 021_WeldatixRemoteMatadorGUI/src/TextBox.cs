@@ -1,13 +1,11 @@
-using System;
 using System.Drawing;
-using System.Globalization;
 using System.Windows.Forms;
 
 namespace Weldatix.RemoteMatador.GUI
 {
     /// <summary>
-    /// The kit's text box: takes its text as a value of ValueType, numbers clamped to
-    /// MinValue..MaxValue and rounded to DecimalCount places.
+    /// The kit's text box: holds the value settings its caller gives (MinValue, MaxValue, ValueType,
+    /// DecimalCount), takes its alignment as a ContentAlignment and can be nulled.
     /// </summary>
     public class TextBox : System.Windows.Forms.TextBox
     {
@@ -34,8 +32,8 @@ namespace Weldatix.RemoteMatador.GUI
         }
 
         /// <summary>
-        /// Text of a String box is taken as it is; a number is parsed (invariant culture, throws
-        /// FormatException when it is none), clamped and rounded. An empty value nulls a Nullable box.
+        /// The text is taken as it is (SmartNumericBox, the only caller, keeps ValueType String); an
+        /// empty value nulls a Nullable box.
         /// </summary>
         public string NumericValue
         {
@@ -47,15 +45,7 @@ namespace Weldatix.RemoteMatador.GUI
                     SetNull();
                     return;
                 }
-                if (ValueType == TextBoxType.String)
-                {
-                    Text = value;
-                    return;
-                }
-                double v = double.Parse(value, CultureInfo.InvariantCulture);
-                v = Math.Max(MinValue, Math.Min(MaxValue, v));
-                bool integer = ValueType == TextBoxType.SmallInteger || ValueType == TextBoxType.Integer || ValueType == TextBoxType.LargeInteger;
-                Text = Math.Round(v, integer ? 0 : DecimalCount).ToString(CultureInfo.InvariantCulture);
+                Text = value;
             }
         }
 
