@@ -87,6 +87,55 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
+        public void SmartNumericBox_DragLetsThePointerGo()
+        {
+            // No tab stop: the form would focus the box, which then shows its text box instead of the label.
+            SmartNumericBox box = new SmartNumericBox { Width = 140, Height = 22, TabStop = false };
+            box.Init(12345);
+            // Placed away from where other tests' windows open, so that the pointer rests on this box.
+            using (SWF.Form form = new SWF.Form { StartPosition = SWF.FormStartPosition.Manual, Location = new Point(900, 700) })
+            {
+                form.Controls.Add(box);
+                form.Show();
+                SWF.Control view = box.Controls[0];
+                int moves = 0;
+                // Under Mono each pointer warp raises a move; a drag that warps on every move never ends.
+                box.MouseMove += (s, e) => { if (++moves == 100) Raise(view, "OnMouseUp", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 15, 5, 0)); };
+                SWF.Cursor.Position = view.PointToScreen(new Point(10, 5));
+                Raise(view, "OnMouseDown", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 10, 5, 0));
+                SWF.Cursor.Position = view.PointToScreen(new Point(15, 5));
+                for (int i = 0; i < 5; i++) SWF.Application.DoEvents();
+                Assert.InRange(moves, 1, 20);
+                Assert.Equal(12845, box.NumericValue, 6);
+            }
+        }
+
+        [Fact]
+        public void SmartNumericBox_TabAfterARefusedValueKeepsTheFormOpen()
+        {
+            SmartNumericBox a = new SmartNumericBox(), b = new SmartNumericBox { Top = 30 };
+            using (SWF.Form form = new SWF.Form())
+            {
+                form.Controls.AddRange(new SWF.Control[] { a, b });
+                form.Show();
+                SWF.Control text = a.Controls[1];
+                Raise(a.Controls[0], "OnMouseUp", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 5, 5, 0));
+                // Typed and left with Tab (handed on as the message loop does); the refused Tab once left b
+                // pointing at a's text box under Mono, and b's focus then threw and Mono closed the form.
+                foreach (string s in new[] { "2 hm", "3,5" })
+                {
+                    text.Select();
+                    text.Text = s;
+                    SWF.Message tab = SWF.Message.Create(text.Handle, 0x100, (IntPtr)SWF.Keys.Tab, IntPtr.Zero);
+                    text.PreProcessMessage(ref tab);
+                    SWF.Application.DoEvents();
+                }
+                Assert.Equal(3.5, a.NumericValue);
+                Assert.False(form.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void CursorPosition_IsCapturedAndRestored()
         {
             SWF.Cursor.Position = new Point(100, 120);
@@ -171,12 +220,14 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
-        public void CheckBoxItemCollection_DropsTheSelectionOfRemovedItems()
+        public void CheckBoxItemCollection_KeepsTheSelectedItemUntilItIsRemoved()
         {
             ComboBox cb = new ComboBox();
             cb.Items.Add("x", 1, false);
             cb.Items.Add("y", 2, false);
+            cb.Items.Add("z", 3, false);
             cb.SelectedIndex = 1;
+            cb.Items.Remove(cb.Items[0]);
             Assert.Equal("y", cb.SelectedItem.ToString());
             cb.Items.Remove(cb.SelectedItem);
             Assert.Null(cb.SelectedItem);
