@@ -2,7 +2,9 @@
 // which is not in the repository): the C entry points that 020's FBXReader and FBXReader2 declare. The file is read
 // by Debian's libassimp; its node tree is walked as the FBX scene graph, each node with meshes being one mesh
 // (vertices in world space, triangles, UVs per triangle corner, a material per triangle when it has several); a
-// .dxf keeps the file's coordinates (libassimp's y-up turn of its root is undone).
+// .dxf keeps the file's coordinates (libassimp's y-up turn of its root is undone). As in an FBX scene, the root holds
+// no mesh: meshes that libassimp puts on its root (a DXF whose entities are all on one layer) are given as a child of
+// the root, named after the mesh (the DXF layer).
 // FBX_convert writes the same meshes as an OBJ file plus a layer map. Built from source with g++ by
 // stubs/AssimpNet/AssimpNet.csproj into libWeldatix.Open3D.Storage.FBX.so.
 #include <assimp/cimport.h>
@@ -30,6 +32,7 @@ struct FbxNode
     const aiNode* node;
     aiMatrix4x4 global;
     std::vector<FbxNode*> children;
+    unsigned numMeshes; // of node's meshes, those this node gives (none on the root)
 };
 
 struct FbxScene
@@ -45,7 +48,7 @@ struct FbxManager
 
 static FbxNode* wrap(FbxScene* s, const aiNode* n, const aiMatrix4x4& parent)
 {
-    FbxNode* w = new FbxNode{s->scene, n, parent * n->mTransformation, {}};
+    FbxNode* w = new FbxNode{s->scene, n, parent * n->mTransformation, {}, n->mNumMeshes};
     s->nodes.push_back(w);
     for (unsigned i = 0; i < n->mNumChildren; i++) w->children.push_back(wrap(s, n->mChildren[i], w->global));
     return w;
@@ -66,7 +69,14 @@ static FbxScene* openScene(const char* path, int* errorCode)
     const char* ext = strrchr(path, '.');
     aiMatrix4x4 top;
     if (ext && strcasecmp(ext, ".dxf") == 0) top = aiMatrix4x4(scene->mRootNode->mTransformation).Inverse();
-    wrap(s, scene->mRootNode, top);
+    FbxNode* root = wrap(s, scene->mRootNode, top);
+    if (root->numMeshes)
+    {
+        FbxNode* meshes = new FbxNode{scene, scene->mRootNode, root->global, {}, root->numMeshes};
+        root->numMeshes = 0;
+        root->children.push_back(meshes);
+        s->nodes.push_back(meshes);
+    }
     *errorCode = FBX_OK;
     return s;
 }
@@ -89,8 +99,8 @@ static std::string materialName(const aiScene* scene, unsigned index)
 
 static std::string nodeName(const FbxNode* n)
 {
-    std::string name = n->node->mName.C_Str();
-    if (name.empty() && n->node->mNumMeshes) name = n->scene->mMeshes[n->node->mMeshes[0]]->mName.C_Str();
+    std::string name = n->node == n->scene->mRootNode ? "" : n->node->mName.C_Str();
+    if (name.empty() && n->numMeshes) name = n->scene->mMeshes[n->node->mMeshes[0]]->mName.C_Str();
     return name;
 }
 
@@ -98,7 +108,7 @@ static std::string nodeName(const FbxNode* n)
 static void counts(const FbxNode* n, int& v, int& t, int& uv, std::set<unsigned>& materials)
 {
     v = t = uv = 0;
-    for (unsigned i = 0; i < n->node->mNumMeshes; i++)
+    for (unsigned i = 0; i < n->numMeshes; i++)
     {
         const aiMesh* m = n->scene->mMeshes[n->node->mMeshes[i]];
         if (!(m->mPrimitiveTypes & aiPrimitiveType_TRIANGLE)) continue;
@@ -113,7 +123,7 @@ static void counts(const FbxNode* n, int& v, int& t, int& uv, std::set<unsigned>
 static void meshData(const FbxNode* n, double* vertex, int* triangles, double* uv, int* matMap)
 {
     int vBase = 0, t = 0;
-    for (unsigned i = 0; i < n->node->mNumMeshes; i++)
+    for (unsigned i = 0; i < n->numMeshes; i++)
     {
         const aiMesh* m = n->scene->mMeshes[n->node->mMeshes[i]];
         if (!(m->mPrimitiveTypes & aiPrimitiveType_TRIANGLE)) continue;

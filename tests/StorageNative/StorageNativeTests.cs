@@ -61,6 +61,22 @@ namespace Weldatix.Tests.StorageNative
         }
 
         [Fact]
+        public void DxfOnOneLayerReadsAsThatLayer()
+        {
+            // libassimp puts the mesh of a one-layer DXF on its root; the scene reader and FBX_convert both see layer Slab.
+            string path = Write(".dxf", "0\nSECTION\n2\nENTITIES\n" + DxfFace("Slab", "3") + "0\nENDSEC\n0\nEOF\n");
+            ObjectMesh direct = StorageManager.Singleton.Open(path, Options(), 0);
+            ObjectMesh converted = new FBXReader().Load(path, new ObjectFormat("DXF", ".dxf"), Options(), null, true);
+            foreach (ObjectMesh mesh in new[] { direct, converted })
+            {
+                Assert.Equal(1, mesh.Layers.Count);
+                Assert.Equal("Slab", mesh.Layers[0].Name);
+                Assert.Equal(2, mesh.Layers[0].NumFaces);
+            }
+            Assert.Equal(new[] { 3f, 3f }, new[] { direct.Layers[0].MinZ, direct.Layers[0].MaxZ });
+        }
+
+        [Fact]
         public void FbxConvertPathGivesTheSameLayers()
         {
             string path = Write(".fbx", Fbx);
