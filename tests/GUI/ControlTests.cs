@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.Reflection;
@@ -10,7 +11,12 @@ using SWF = System.Windows.Forms;
 
 namespace Weldatix.Tests.GUI
 {
-    // Needs an X display (DISPLAY): the controls read and move the mouse pointer.
+    [CollectionDefinition("GUI", DisableParallelization = true)]
+    public class GUICollection { }
+
+    // Needs an X display (DISPLAY): the controls read and move the mouse pointer. Runs apart: under Mono,
+    // another test's window pumped on another thread at the same time can make this one's drag slide twice.
+    [Collection("GUI")]
     public class ControlTests
     {
         static void Raise(SWF.Control c, string method, EventArgs e) =>
@@ -104,6 +110,10 @@ namespace Weldatix.Tests.GUI
                 SWF.Cursor.Position = view.PointToScreen(new Point(10, 5));
                 Raise(view, "OnMouseDown", new SWF.MouseEventArgs(SWF.MouseButtons.Left, 1, 10, 5, 0));
                 SWF.Cursor.Position = view.PointToScreen(new Point(15, 5));
+                // The moves come in when the X server sends them: pumped until the slide took one (5 s at most),
+                // then a few times more for the moves that a drag still warping the pointer would raise.
+                Stopwatch wait = Stopwatch.StartNew();
+                while (box.NumericValue == 12345 && wait.ElapsedMilliseconds < 5000) SWF.Application.DoEvents();
                 for (int i = 0; i < 5; i++) SWF.Application.DoEvents();
                 Assert.InRange(moves, 1, 20);
                 Assert.Equal(12845, box.NumericValue, 6);
