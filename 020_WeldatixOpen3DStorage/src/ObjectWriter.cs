@@ -39,10 +39,7 @@ namespace Weldatix.Open3D.Storage
 			{
 				#region Cancello tutti i vecchi file 3ds
 				// delete all 3ds layer files but those of the layers that are not saved
-				List<string> kept = new List<string>();
-				foreach (ObjectLayer layer in obj.Layers)
-					if (saveOnlyModified && layer.Modified == false)
-						kept.Add(Path.GetFileName(StorageManager.EachLayerAsSeparateFile_GetLayerFile(filePath, layer.Id)));
+				List<string> kept = StorageManager.EachLayerAsSeparateFile_GetKeptFiles(obj, filePath, saveOnlyModified);
 				try
 				{
 					string[] files = System.IO.Directory.GetFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath));

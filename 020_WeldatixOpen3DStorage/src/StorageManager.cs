@@ -449,10 +449,7 @@ namespace Weldatix.Open3D.Storage
                 if (tmpFile.Contains("*"))
                 {
                     // Taken before the save, which clears the Modified flags.
-                    List<string> kept = new List<string>();
-                    foreach (ObjectLayer layer in obj.Layers)
-                        if (saveOnlyModified && layer.Modified == false)
-                            kept.Add(EachLayerAsSeparateFile_GetLayerFile(tmpFile, layer.Id));
+                    List<string> kept = EachLayerAsSeparateFile_GetKeptFiles(obj, tmpFile, saveOnlyModified);
                     Singleton.Save(obj, tmpPath, saveOnlyModified);
                     foreach (string fileName in Directory.GetFiles(tmpDir, tmpFile))
                     {
@@ -535,6 +532,17 @@ namespace Weldatix.Open3D.Storage
         public static string EachLayerAsSeparateFile_GetLayerFile(string filePath, Int32 layerId) {
             // Example: "model_*.o3d" with layerId 3 gives "model_3.o3d".
             return filePath.Replace("*", layerId.ToString());
+        }
+
+        /// <summary>
+        /// The file names (no folder) of the layers that a save with saveOnlyModified leaves as they are.
+        /// </summary>
+        internal static List<string> EachLayerAsSeparateFile_GetKeptFiles(ObjectMesh obj, string filePath, bool saveOnlyModified) {
+            List<string> kept = new List<string>();
+            foreach (ObjectLayer layer in obj.Layers)
+                if (saveOnlyModified && layer.Modified == false)
+                    kept.Add(Path.GetFileName(EachLayerAsSeparateFile_GetLayerFile(filePath, layer.Id)));
+            return kept;
         }
 
         public static int EachLayerAsSeparateFile_GetLayerId(string filePath) {
