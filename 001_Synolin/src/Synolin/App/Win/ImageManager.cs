@@ -64,7 +64,8 @@ namespace Synolin.App.Win
 			try
 			{
 				Stream s = assemblyObj.GetType().Assembly.GetManifestResourceStream(path);
-				Bitmap img = (Bitmap)Bitmap.FromStream(s); ;
+				Bitmap img;
+				using (Image loaded = Bitmap.FromStream(s)) img = new Bitmap(loaded);
 				imageMap[name] = img;
 				imageOverMap[name] = img;
 				s.Close();
@@ -135,7 +136,7 @@ namespace Synolin.App.Win
 				s = assemblyObj.GetType().Assembly.GetManifestResourceStream(buttonName + "." + pushFileName);
 				if (s != null)
 				{
-					img = (Bitmap)Bitmap.FromStream(s);
+					using (Image loaded = Bitmap.FromStream(s)) img = new Bitmap(loaded);
 					imagePressedMap[Path.GetFileNameWithoutExtension(buttonImages[i]).ToLower()] = img;
 				}
 				else
@@ -149,7 +150,7 @@ namespace Synolin.App.Win
 				s = assemblyObj.GetType().Assembly.GetManifestResourceStream(buttonName + "." + overFileName);
 				if (s != null)
 				{
-					img = (Bitmap)Bitmap.FromStream(s);
+					using (Image loaded = Bitmap.FromStream(s)) img = new Bitmap(loaded);
 					imageOverMap[Path.GetFileNameWithoutExtension(buttonImages[i]).ToLower()] = img;
 				}
 				else
@@ -178,7 +179,8 @@ namespace Synolin.App.Win
 		/// <summary>
 		/// Copies the bitmap while recoloring it. 32-bit ARGB input ignores the threshold and
 		/// color, and only shifts RGB by gradient where alpha is above zero. Any other format is
-		/// read as 3 bytes per pixel. The byte casts wrap, so 230 + 50 gives 24.
+		/// read as 3 bytes per pixel. The ARGB shift is clamped to 0-255; elsewhere the byte casts
+		/// wrap, so 230 + 50 gives 24.
 		/// </summary>
 		unsafe private Bitmap BuildImage(Bitmap src_btm, int soglia, BuildImageCkeck check, Color color, int gradient)
 		{
@@ -205,9 +207,9 @@ namespace Synolin.App.Win
 							}
 							else
 							{
-								r = (byte)(r + gradient);
-								g = (byte)(g + gradient);
-								b = (byte)(b + gradient);
+								r = (byte)Math.Max(0, Math.Min(255, r + gradient));
+								g = (byte)Math.Max(0, Math.Min(255, g + gradient));
+								b = (byte)Math.Max(0, Math.Min(255, b + gradient));
 							}
 						}
 						((byte*)(d.Scan0.ToPointer()))[d.Stride * j + i * 4] = b;
@@ -232,11 +234,10 @@ namespace Synolin.App.Win
 						{
 							if (gradient == 0)
 							{
-								// The color's R goes to the blue byte and its B to the red byte,
-								// so R and B are swapped in the output.
-								b = color.R;
+								// The color's B goes to the blue byte and its R to the red byte.
+								b = color.B;
 								g = color.G;
-								r = color.B;
+								r = color.R;
 							}
 							else
 							{
@@ -282,8 +283,12 @@ namespace Synolin.App.Win
 			Stream s = assemblyObj.GetType().Assembly.GetManifestResourceStream(path);
 			if (s != null)
 			{
-				using (Bitmap src_btm = (Bitmap)Bitmap.FromStream(s))
+				using (Bitmap loaded = (Bitmap)Bitmap.FromStream(s))
+				using (Bitmap src_btm = loaded.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb ? new Bitmap(loaded) : new Bitmap(loaded.Width, loaded.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
 				{
+					// Any other format is drawn into the 24-bit copy (Clone keeps the format under Mono).
+					if (loaded.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb)
+						using (Graphics g = Graphics.FromImage(src_btm)) g.DrawImage(loaded, 0, 0, loaded.Width, loaded.Height);
 					imageMap[name.ToLower()] = BuildImage(src_btm, 255, BuildImageCkeck.Up, Color.White, 0);
 					imageOverMap[name.ToLower()] = BuildImage(src_btm, soglia, upSide == true ? BuildImageCkeck.Up : BuildImageCkeck.Down, Colors.StdForeOverColor, 50);
 					imagePressedMap[name.ToLower()] = BuildImage(src_btm, soglia, upSide == true ? BuildImageCkeck.Up : BuildImageCkeck.Down, Colors.StdForeSelectedColor, 0);
