@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace Weldatix.Open3D.MeshVCG
 {
     /// <summary>
-    /// Owns a native object pointer and frees it once, through Dispose or the finalizer. The static
-    /// dictionaries are not synchronized.
+    /// Owns a native object pointer and frees it once, through Dispose or the finalizer. The instance
+    /// counters are synchronized; the native object dictionary is not.
     /// </summary>
     public abstract class NativeWrapper : IDisposable
     {
@@ -20,8 +20,11 @@ namespace Weldatix.Open3D.MeshVCG
         public NativeWrapper()
         {
             var t = this.GetType();
-            if (NativeWrapper.instancesCounters.ContainsKey(t.Name)) NativeWrapper.instancesCounters[t.Name]++;
-            else NativeWrapper.instancesCounters.Add(t.Name, 1);
+            lock (NativeWrapper.instancesCounters)
+            {
+                if (NativeWrapper.instancesCounters.ContainsKey(t.Name)) NativeWrapper.instancesCounters[t.Name]++;
+                else NativeWrapper.instancesCounters.Add(t.Name, 1);
+            }
         }
         public NativeWrapper(IntPtr nativePtr) : this()
         {
@@ -32,7 +35,10 @@ namespace Weldatix.Open3D.MeshVCG
         {
             this.Dispose();
             var t = this.GetType();
-            NativeWrapper.instancesCounters[t.Name]--;
+            lock (NativeWrapper.instancesCounters)
+            {
+                NativeWrapper.instancesCounters[t.Name]--;
+            }
         }
 
         public void Dispose()
