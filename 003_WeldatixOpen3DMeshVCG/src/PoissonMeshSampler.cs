@@ -171,6 +171,10 @@ namespace Weldatix.Open3D.MeshVCG
                 List<MeshSamplerDartList> dartListArray = new List<MeshSamplerDartList>();
                 if (setup.mode == Poison_Mode.RaySet)
                 {
+                    setup.min_radiusList = setup.min_radiusList.ToArray();
+                    setup.max_radiusList = setup.max_radiusList.ToArray();
+                    setup.isIslandList = setup.isIslandList.ToArray();
+                    setup.probList = setup.probList.ToArray();
                     List<float> minRayList2 = new List<float>();
                     List<float> maxRayList2 = new List<float>();
                     List<int> islandList2 = new List<int>();
@@ -193,7 +197,12 @@ namespace Weldatix.Open3D.MeshVCG
                             // A single class gets the highest probability weight.
                             custom_setup2.probList[0] = 100;
                             sampleIndexMap[0] = i;
-                            _SamplePoissonDisk(custom_setup2, dartListArray, maxLimitPoints, sampleIndexMap);
+                            if (!_SamplePoissonDisk(custom_setup2, dartListArray, maxLimitPoints, sampleIndexMap))
+                            {
+                                lock (this)
+                                    workThread = null;
+                                return false;
+                            }
                         }
                         else
                         {
@@ -219,11 +228,23 @@ namespace Weldatix.Open3D.MeshVCG
                         Array.Copy(iTemp, 0, setup.isIslandList, 0, iTemp.Length);
                         iTemp = remapIndices.ToArray();
                         Array.Copy(iTemp, 0, sampleIndexMap, 0, iTemp.Length);
-                        _SamplePoissonDisk(setup, dartListArray, maxLimitPoints, sampleIndexMap);
+                        if (!_SamplePoissonDisk(setup, dartListArray, maxLimitPoints, sampleIndexMap))
+                        {
+                            lock (this)
+                                workThread = null;
+                            return false;
+                        }
                     }
                 }
                 else
-                    _SamplePoissonDisk(setup, dartListArray, maxLimitPoints, null);
+                {
+                    if (!_SamplePoissonDisk(setup, dartListArray, maxLimitPoints, null))
+                    {
+                        lock (this)
+                            workThread = null;
+                        return false;
+                    }
+                }
 
                 int count = 0;
                 foreach (var dl in dartListArray)

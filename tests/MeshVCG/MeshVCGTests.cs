@@ -78,6 +78,21 @@ namespace Weldatix.Tests.MeshVCG
         }
 
         [Fact]
+        public void RaySetLeavesTheCallersClassesForTheNextRun()
+        {
+            Grid(1, 10, false, out float[] v, out int[] f);
+            var mesh = new Mesh();
+            mesh.ConcatGeometry(v, new float[v.Length], f);
+            var setup = new Poison_setup(0.5f, 0) { mode = Poison_Mode.RaySet };
+            setup.AddRay(1f, 1f, true, 1);
+            setup.AddRay(0.3f, 0.4f, false, 1);
+            var dl = new MeshSamplerDartList();
+            new PoissonMeshSampler(mesh).SamplePoissonDisk(setup, ref dl, 1000);
+            Assert.Equal(new[] { 1f, 0.3f }, setup.min_radiusList.Take(2));
+            Assert.Equal(new[] { 1, 0 }, setup.isIslandList.Take(2));
+        }
+
+        [Fact]
         public void PointsMeshAndReduce()
         {
             Grid(4, 4, false, out float[] pts, out int[] unused);
