@@ -42,8 +42,8 @@ namespace Weldatix.Open3D.MeshVCG
                 // Decodes the whole buffer and keeps only the part before the first zero byte.
                 if (buff[i] == 0) return System.Text.Encoding.ASCII.GetString(buff).Substring(0, i);
             }
-            // A buffer with no zero byte returns this fixed text, not its contents.
-            return "Bo";
+            // A buffer with no zero byte returns its whole contents.
+            return System.Text.Encoding.ASCII.GetString(buff);
         }
 
         public static byte[] ColorToArray(System.Drawing.Color color)

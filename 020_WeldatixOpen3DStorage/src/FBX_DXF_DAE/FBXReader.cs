@@ -197,7 +197,7 @@ namespace Weldatix.Open3D.Storage.FBX_DXF_DAE
         }
 
         /// <summary>
-        /// Stops at the first zero byte. If there is none, "Bo" is returned.
+        /// Stops at the first zero byte. If there is none, the whole buffer is returned.
         /// </summary>
         public static string BytesToString(Byte[] buff)
         {
@@ -208,7 +208,7 @@ namespace Weldatix.Open3D.Storage.FBX_DXF_DAE
                     return System.Text.ASCIIEncoding.ASCII.GetString(buff).Substring(0, i);
                 }
             }
-            return "Bo";
+            return System.Text.ASCIIEncoding.ASCII.GetString(buff);
         }
 
         #endregion
