@@ -9,6 +9,7 @@ namespace Weldatix.SynolinForRhino.RhinoToO3dExporter
         UnitSystem unit;
         public UnitSystem Unit { get { return unit; } set { unit = value; label_unit.Text = "1 " + unit.ToString() + " = "; } }
         public float scale =1;
+        bool updating;
 
         public FormGetScale()
         {
@@ -22,20 +23,24 @@ namespace Weldatix.SynolinForRhino.RhinoToO3dExporter
         private void textBox_meters_TextChanged(object sender, EventArgs e)
         {
             float val_meters;
-            if (float.TryParse(textBox_meters.Text, out val_meters))
+            if (!updating && float.TryParse(textBox_meters.Text, out val_meters))
             {
                 scale= 1 / val_meters;
+                updating = true;
                 textBox_scale.Text = scale.ToString();
+                updating = false;
             }
         }
 
         private void textBox_scale_TextChanged(object sender, EventArgs e)
         {
             float val_scale;
-            if (float.TryParse(textBox_scale.Text, out val_scale))
+            if (!updating && float.TryParse(textBox_scale.Text, out val_scale))
             {
                 scale = val_scale;
+                updating = true;
                 textBox_meters.Text = (1 / scale).ToString();
+                updating = false;
             }
         }
     }

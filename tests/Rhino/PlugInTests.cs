@@ -161,6 +161,25 @@ namespace Weldatix.Tests.Rhino
         }
 
         [Fact]
+        public void TheScaleDialogKeepsTheTypedMeters()
+        {
+            doc.ModelUnitSystem = UnitSystem.Angstroms;
+            Load("O3dFileExportPlugIn.dll");
+            string typed = null;
+            UserAnswers.Add("Get scale", f =>
+            {
+                var meters = f.Controls.Find("textBox_meters", true)[0];
+                meters.Text = "7";
+                typed = meters.Text;
+                UserAnswers.Press("OK")(f);
+            });
+            UserAnswers.Add("Warn", UserAnswers.Press("Yes"));
+
+            Assert.True(doc.Export(Path.Combine(dir, "house.o3d")));
+            Assert.Equal("7", typed);
+        }
+
+        [Fact]
         public void NothingSelectedAsksSelectAllAndNoWritesNothing()
         {
             Load("O3dFileExportPlugIn.dll");
