@@ -229,7 +229,7 @@ namespace Weldatix.SynolinForRhino.RhinoToO3dExporter
 
 
 
-            if (vertex.Length == 0)
+            if (vertex == null || vertex.Length == 0)
                 return null;
             
             
