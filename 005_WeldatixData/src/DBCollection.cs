@@ -230,7 +230,11 @@ namespace Weldatix.Data
                             obj.SetStateRow(fieldDBName[i], null);
                         break;
                     default:
-                        obj.SetStateRow(fieldDBName[i], Convert.ToInt32(reader.GetValue(i + add)));
+                        val = reader.GetValue(i + add);
+                        if (val != System.DBNull.Value)
+                            obj.SetStateRow(fieldDBName[i], Convert.ToInt32(val));
+                        else
+                            obj.SetStateRow(fieldDBName[i], null);
                         break;
                 }
             }
@@ -286,7 +290,11 @@ namespace Weldatix.Data
                             obj.SetStateRow(fieldDBName[i], null);
                         break;
                     default:
-                        obj.SetStateRow(fieldDBName[i], Convert.ToInt32(reader.GetValue(add)));
+                        val = reader.GetValue(add);
+                        if (val != System.DBNull.Value)
+                            obj.SetStateRow(fieldDBName[i], Convert.ToInt32(val));
+                        else
+                            obj.SetStateRow(fieldDBName[i], null);
                         break;
                 }
 

@@ -120,7 +120,10 @@ namespace Weldatix.Data
                             else
                                 return DateTime.MinValue;
                         default:
-                            return Convert.ToInt32(val);
+                            if (val != System.DBNull.Value)
+                                return Convert.ToInt32(val);
+                            else
+                                return null;
                     }
                 }
             }
@@ -135,10 +138,10 @@ namespace Weldatix.Data
 
         public bool SetState_DoCheck(string name, object val)
         {
-            if (val.Equals(state[name]))
+            if (object.Equals(val, state[name]))
                 return false;
 
-            if (val.GetType() == typeof(float))
+            if (val != null && val.GetType() == typeof(float))
                 if (val.Equals(Convert.ToSingle(state[name])))
                     return false;
 

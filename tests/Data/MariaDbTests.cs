@@ -105,6 +105,22 @@ namespace Weldatix.Tests.Data {
 			Assert.Equal(new byte[] { 9 }, q.GetState("data"));
 		}
 
+		public class Counter : DBObject {
+			public override string[] FieldDBName { get { return new[] { "n" }; } }
+			public override string[] FieldDBType { get { return new[] { "i" }; } }
+			public override string[] FieldDBDefault { get { return new[] { "NULL" }; } }
+			public override bool[] FieldDBIsVariabile { get { return new[] { true }; } }
+			public override string TableName { get { return "t_counter"; } }
+		}
+		class Counters : DBCollection { protected override Type DBClass { get { return typeof(Counter); } } }
+
+		[Fact]
+		public void DBObject_Int_Field_Holding_Null_Loads_And_Reads_As_Null() {
+			db.ExecuteCommand("create table t_counter (id int auto_increment primary key, n int)");
+			Counter c = (Counter)new Counters().New();
+			Assert.Null(c.GetState("n"));
+		}
+
 		[Fact]
 		public void EventLogger_Logs_Finds_And_Clears() {
 			EventLogger old = new EventLogger(db);
