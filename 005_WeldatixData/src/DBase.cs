@@ -527,6 +527,8 @@ namespace Weldatix.Data
 						s+=FormatReal((double)args[a]);
 					} else if ( args[a] is string ) {
 						s+=FormatString((string)args[a],false);
+					} else if ( args[a] is decimal ) {
+						s+=Convert.ToString((decimal)args[a],en_cultureInfo);
 					} else
 						s+=args[a]?.ToString();
 					continue;

@@ -54,6 +54,15 @@ namespace Weldatix.Tests.Data {
 		}
 
 		[Fact]
+		public void DBase_ParseSQL_Writes_A_Decimal_With_A_Point() {
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
+			try {
+				Assert.Equal("insert into t values (1.5, 2)", DBase.ParseSQL("insert into t values ({0}, {1})", 1.5m, 2));
+			} finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+		}
+
+		[Fact]
 		public void Event_Collection_New_Find_Update_Reload_Delete() {
 			Events c = new Events();
 			int deleted = 0;
