@@ -207,12 +207,21 @@ namespace Weldatix.Data
         }
         public void Clear(int filterMask, ClearMode mode, int appID)
         {
+            string typeFilter = "";
+            if (filterMask > 0)
+            {
+                for (int type = 0; type < 4; type++)
+                    if ((filterMask & (0x01 << type)) != 0)
+                        typeFilter += (typeFilter.Length == 0 ? " and (" : " or ") + "type=" + (type + 1);
+                typeFilter = typeFilter.Length > 0 ? typeFilter + ")" : " and 1=2";
+            }
+
             if (mode == ClearMode.ALL)
-                db.ExecuteCommand("delete from log");
+                db.ExecuteCommand("delete from log where 1=1" + typeFilter);
             else if (mode == ClearMode.CURRENT)
-                db.ExecuteCommand("delete from log where application_id=" + appID);
+                db.ExecuteCommand("delete from log where application_id=" + appID + typeFilter);
             else if (mode == ClearMode.PREVIOUS)
-                db.ExecuteCommand("delete from log where application_id<" + appID);
+                db.ExecuteCommand("delete from log where application_id<" + appID + typeFilter);
         }
 
         private void Add(EventType type, string message)

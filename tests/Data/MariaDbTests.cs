@@ -151,6 +151,15 @@ namespace Weldatix.Tests.Data {
 		}
 
 		[Fact]
+		public void EventLogger_Clears_Only_The_Types_Of_The_Mask() {
+			EventLogger log = new EventLogger(db);
+			log.Info("i");
+			log.Error("e");
+			log.Clear(0x08, ClearMode.CURRENT);
+			Assert.Equal(EventType.INFO, Assert.Single(log.FindEvents(0x0F, EventOrder.DATE_OLD)).Type);
+		}
+
+		[Fact]
 		public void Statistics_Register_Change_LastValue() {
 			StatisticsManager stats = new StatisticsManager(db);
 			stats.RegisterVariabile("parts", "parts made", 1);
