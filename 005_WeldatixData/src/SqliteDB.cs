@@ -77,6 +77,7 @@ namespace Weldatix.Data {
 				if (!isDbExists)
 					if (File.Exists(dbFilePath))
 						File.Delete(dbFilePath);
+				throw;
 			}
 		}
 
@@ -190,9 +191,8 @@ namespace Weldatix.Data {
 		}
 
 		private void CheckIfDBFileIsCorrupted(string sql, Exception err) {
-			if (err.Message == "file is encrypted or is not a database"
-				|| err.Message.StartsWith("malformed database schema")
-				|| sql.ToLower().StartsWith("create table")) {
+			if (err.Message.Contains("is not a database")
+				|| err.Message.Contains("malformed database schema")) {
 				log.Debug("ERR message" + err.Message + " sql: " + sql);
 				log.Error(err.ToString());
 

@@ -40,5 +40,17 @@ namespace Weldatix.Tests.Data {
 			Assert.ThrowsAny<Exception>(() => db.ExecuteCommand("CREATE TABLE IF NOT EXISTS file_cache (file_path TEXT)"));
 			Assert.False(File.Exists(path));
 		}
+
+		[Fact]
+		public void SqliteDB_Keeps_The_File_When_A_Table_Exists() {
+			string path = NewPath();
+			SqliteDB.Init(path, false);
+			SqliteDB db = SqliteDB.Singleton;
+			db.Connect();
+			db.ExecuteCommand("CREATE TABLE runs (dt TEXT)");
+			Assert.ThrowsAny<Exception>(() => db.ExecuteCommand("CREATE TABLE runs (dt TEXT)"));
+			Assert.True(File.Exists(path));
+			db.Dispose();
+		}
 	}
 }
