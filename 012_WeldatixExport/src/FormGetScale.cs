@@ -18,25 +18,31 @@ namespace Weldatix.Export
 		}
 
         /// <summary>
-        /// Each handler rewrites the other box; the echo stops once the written text matches.
+        /// Each handler rewrites the other box; the flag keeps that write from echoing back.
         /// </summary>
+        private bool updating;
+
         private void textBox_meters_TextChanged(object sender, EventArgs e)
         {
             float temp;
-            if (float.TryParse(textBox_meters.Text, out temp))
+            if (!updating && float.TryParse(textBox_meters.Text, out temp))
             {
                 scale = 1 / temp;
+                updating = true;
                 textBox_scale.Text = scale.ToString();
+                updating = false;
             }
         }
 
         private void textBox_scale_TextChanged(object sender, EventArgs e)
         {
             float temp;
-            if (float.TryParse(textBox_scale.Text, out temp))
+            if (!updating && float.TryParse(textBox_scale.Text, out temp))
             {
                 scale = temp;
+                updating = true;
                 textBox_meters.Text = (1/scale).ToString();
+                updating = false;
             }
         }
 

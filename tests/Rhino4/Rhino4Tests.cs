@@ -210,6 +210,25 @@ namespace Weldatix.Tests.Rhino4
             Assert.Equal(200f, StorageManager.Singleton.Open(Path.Combine(dir, "house.o3d"), new ReadOptions(LoadOptionsAssemblyMode.Layers_Pure), 0).Layers[0].Vertices.Max());
         }
 
+        [Fact]
+        public void TheScaleDialogKeepsTheTypedMeters()
+        {
+            doc.ModelUnitSystem = UnitSystem.Angstroms;
+            Load("ExportModel.dll");
+            SelectAll();
+            string typed = null;
+            UserAnswers.Add("Get scale", f =>
+            {
+                Control meters = f.Controls.Find("textBox_meters", true)[0];
+                meters.Text = "7.";
+                typed = meters.Text;
+                UserAnswers.Press("OK")(f);
+            });
+
+            Assert.True(rmaDoc.Export(Path.Combine(dir, "house.o3d")));
+            Assert.Equal("7.", typed);
+        }
+
         // SynolinForRhino: RhinoCommon commands writing through 012 on the wrapped document.
         [Theory]
         [InlineData("SynolinSceneExport", "Geometry")]
