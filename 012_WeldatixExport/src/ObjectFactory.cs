@@ -573,6 +573,8 @@ namespace Weldatix.Export
             float[] uv = null;
 
             getLayerFaces(ref doc, rl, out faces, out vertex, out uv);
+            if (vertex == null)
+                return null;
 
             mLayer.Vertices = vertex;
             mLayer.Faces = faces;
@@ -609,6 +611,8 @@ namespace Weldatix.Export
             float[] uv = null;
 
             getLayerFaces(ref doc, meshes, rl, out faces, out vertex, out uv);
+            if (vertex == null)
+                return null;
 
             mLayer.Vertices = vertex;
             mLayer.Faces = faces;
