@@ -65,7 +65,20 @@ namespace Weldatix.IO
 			if (!this.fileOpenMap.ContainsKey(path))
 			{
 				FileSyncEntry entry = new FileSyncEntry(path, mode);
-				this.fileOpenMap[path] = entry;
+				bool added = false;
+				lock (this.fileOpenMap)
+				{
+					if (!this.fileOpenMap.ContainsKey(path))
+					{
+						this.fileOpenMap[path] = entry;
+						added = true;
+					}
+				}
+				if (!added)
+				{
+					LockFile(path, mode);
+					return;
+				}
 
 				try
 				{
@@ -108,6 +121,8 @@ namespace Weldatix.IO
 						UnlockFile(entry.filePath);
 					}
 
+					Monitor.Exit(entry);
+
 					// The wait is 2 seconds between retries, and each retry recurses, so a long
 					// wait grows the call stack.
 					Thread.Sleep(2000);
@@ -139,7 +154,10 @@ namespace Weldatix.IO
 
 				if (unlock)
 				{
-					this.fileOpenMap.Remove(path);
+					lock (this.fileOpenMap)
+					{
+						this.fileOpenMap.Remove(path);
+					}
 
 					try
 					{
@@ -156,16 +174,31 @@ namespace Weldatix.IO
 
 		private FileStream _Open(string path, FileMode mode, FileAccess fileAccess)
 		{
-			// The lock is taken before File.Open; if File.Open throws, the entry stays locked
-			// until Close or the 20-minute release.
+			// The lock is taken before File.Open; if File.Open throws, it is released again.
 			LockFile(path, fileAccess);
-			return File.Open(path, mode, fileAccess);
+			try
+			{
+				return File.Open(path, mode, fileAccess);
+			}
+			catch
+			{
+				UnlockFile(path);
+				throw;
+			}
 		}
 
 		private FileStream _Open(string path, FileMode mode, FileAccess fileAccess, FileShare fileShare)
 		{
 			LockFile(path, fileAccess);
-			return File.Open(path, mode, fileAccess, fileShare);
+			try
+			{
+				return File.Open(path, mode, fileAccess, fileShare);
+			}
+			catch
+			{
+				UnlockFile(path);
+				throw;
+			}
 		}
 
 		/// <summary>
