@@ -253,7 +253,7 @@ namespace Weldatix.IO
 		{
 			string cmdLineArgs = "info " + QuoteArgument(deltaFilePath);
 
-			return xDelta_runDeltaCommand(cmdLineArgs, Version, out deltaInfo);
+			return xDelta_runDeltaCommand(cmdLineArgs, XDelta.GetDeltaVersion(deltaFilePath), out deltaInfo);
 		}
 
 
