@@ -66,6 +66,17 @@ namespace Weldatix.Tests.MathLib
         }
 
         [Fact]
+        public void NaturalSplineFromANegativeKey()
+        {
+            // The same curve moved one to the left.
+            SplineFunction f = new SplineFunction();
+            f.AddKnownSample(-1, 0);
+            f.AddKnownSample(0, 1);
+            f.AddKnownSample(1, 0);
+            Assert.Equal(0.6875, f.GetValue(-0.5), 9);
+        }
+
+        [Fact]
         public void LagrangeThroughThreePoints()
         {
             // (0,1), (1,3), (2,7) lie on x^2 + x + 1.

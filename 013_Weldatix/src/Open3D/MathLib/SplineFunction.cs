@@ -61,10 +61,10 @@ namespace Weldatix.Open3D.MathLib
                 initialized = true;
             }
 
-            // index_a ends one past the largest key lying strictly between 0 and x; if no key
-            // does, interval 1 is used, measured from 0.
+            // index_a ends one past the largest key lying strictly between the first key and x; if
+            // no key does, interval 1 is used, measured from the first key.
             int index_a = 1;
-            double x_start = 0.0;
+            double x_start = knownSamples[0].Key;
             for (int i = 0; i < knownSamples.Count; i++)
             {
                 if (knownSamples[i].Key < x && knownSamples[i].Key > x_start)
