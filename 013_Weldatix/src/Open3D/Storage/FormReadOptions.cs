@@ -115,6 +115,7 @@ namespace Weldatix.Open3D.Storage
 			if(objMesh == null) return;
 
 			listView.Items.Clear();
+			while(listView.Controls.Count > 0) listView.Controls[0].Dispose();
 			foreach(ObjectLayer layer in objMesh.Layers)
 			{
 				ListViewItem item = new ListViewItem(layer.Name);
