@@ -190,6 +190,7 @@ namespace Weldatix.Open3D.Storage
 		    k=0;
 		    normalIndex=0;
 			v= new GLMnode[nv];
+			GLMnode[] cut = new GLMnode[nv];
 			
 			outFaceNormals = new int[nf*3];
 			
@@ -231,7 +232,8 @@ namespace Weldatix.Open3D.Storage
 		   }
 
 		    for (k=0; k<nv; k++) {
-				// A vertex with more than 101 corners keeps only its 100 most recent ones.
+				// A vertex with more than 101 corners averages only its 100 most recent ones; the
+				// rest take their own face normal.
 				if (v[k]!=null && v[k].count >100) {
 					vnode = v[k];
 					for(int count =0; count <99; count++)
@@ -240,6 +242,7 @@ namespace Weldatix.Open3D.Storage
 						if (count==99)
 							logger.Debug("piu lungo di 100. tronco");
 					}
+					cut[k] = vnode.next;
 					vnode.next = null;
 				}
 			}
@@ -306,6 +309,13 @@ namespace Weldatix.Open3D.Storage
 				    	normalIndex += 3;
 				    }
 				    vnode = vnode.next;
+				}
+				for (vnode = cut[k]; vnode != null; vnode = vnode.next) {
+					outNormals[normalIndex    ] = faceNormals[vnode.faceIdx    ];
+					outNormals[normalIndex + 1] = faceNormals[vnode.faceIdx + 1];
+					outNormals[normalIndex + 2] = faceNormals[vnode.faceIdx + 2];
+					outFaceNormals[vnode.normIdx] = normalIndex/3;
+					normalIndex += 3;
 				}
 		    }
 		    nv1=normalIndex/3;
