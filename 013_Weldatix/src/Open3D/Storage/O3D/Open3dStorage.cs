@@ -54,8 +54,9 @@ namespace Weldatix.Open3D.Storage.O3D
             {
                 case BlockType.Layer:
                     block = new BlockLayer(version);
+                    long namePos = reader.BaseStream.Position;
                     ((BlockLayer)block).ObjectLayer.Name = reader.ReadString();
-                    blockLen = len - (((BlockLayer)block).ObjectLayer.Name.Length + 1);
+                    blockLen = len - (int)(reader.BaseStream.Position - namePos);
                     break;
                 case BlockType.Faces:
                     block = new BlockFaces(version);
@@ -80,6 +81,9 @@ namespace Weldatix.Open3D.Storage.O3D
                     break;
                 case BlockType.TextureBuilder:
                     block = new BlockTxtBuilder(version);
+                    break;
+                case BlockType.ScatteringDarts:
+                    block = new BlockScatteringDarts(version);
                     break;
             }
 
@@ -591,6 +595,7 @@ namespace Weldatix.Open3D.Storage.O3D
             if (magic != magicNumber)
                 throw new Exception("File is not in 'Open3d' Format");
             version = (int)reader.ReadUInt32();
+            encrypted = false;
 
             if (version >= 3)
             {
