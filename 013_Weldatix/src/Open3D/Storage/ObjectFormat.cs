@@ -53,7 +53,7 @@ namespace Weldatix.Open3D.Storage
 		}
 		
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return desc == null ? 0 : desc.GetHashCode();
 		}
 	}
 }
