@@ -134,5 +134,48 @@ namespace Weldatix.Tests.Storage
             Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, back.Layers[1].Faces);
             Assert.Equal(2, back.Layers[1].ScatteringDarts.Count);
         }
+
+        [Fact]
+        public void LayerMergedThenAddedKeepsAllItsVerticesAndFaces()
+        {
+            ObjectLayer layer = StorageTestData.Square("Floor", 0, 1, 0, 0);
+            layer.Merge(StorageTestData.Square("Roof", 2, 0, 0.5f, 1));
+            layer.Add(StorageTestData.Square("Step", 1, 0, 1, 0));
+
+            Assert.Equal(12, layer.NumVertices);
+            Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 4, 5, 6, 4, 6, 7, 8, 9, 10, 8, 10, 11 }, layer.Faces);
+        }
+
+        [Fact]
+        public void AddingALayerWithoutUVsGivesItsCornersZeroUVs()
+        {
+            ObjectLayer layer = StorageTestData.Square("Floor", 0, 1, 0, 0);
+            ObjectLayer bare = StorageTestData.Square("Roof", 2, 0, 0.5f, 1);
+            bare.Textures = null;
+            layer.Add(bare);
+
+            Assert.Equal(new float[] { 0, 0, 1, 0, 1, 1, 0, 0, 1, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, layer.Textures);
+            Assert.Equal(12, layer.NumTextures);
+        }
+
+        [Fact]
+        public void TransformedNormalsStayNormalToTheFace()
+        {
+            ObjectLayer layer = new ObjectLayer();
+            layer.Vertices = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 1 };
+            layer.Faces = new int[] { 0, 1, 2 };
+            layer.Normals = GeomUtils.ComputeFaceNormals(layer.Vertices, layer.Faces, false);
+            Matrix4 m = Matrix4.Identity;
+            m.m11 = 2;
+            m.m03 = 5;
+
+            layer.TrasformVertices(m);
+
+            // The face (5,0,0), (6,0,0), (5,2,1) has the normal (0,-1,2)/sqrt(5).
+            float s = (float)System.Math.Sqrt(5);
+            Assert.Equal(0, layer.Normals[0], 4);
+            Assert.Equal(-1 / s, layer.Normals[1], 4);
+            Assert.Equal(2 / s, layer.Normals[2], 4);
+        }
     }
 }

@@ -667,7 +667,7 @@ namespace Weldatix.Open3D.Storage
                 // The layer's own part is sized as six floats per existing face. If it had no
                 // textures, that region is zero-filled so the other layer's coordinates stay
                 // aligned to their faces.
-                float[] n_uv = new float[(this.numFaces * 3 + layer.numTextures) * 2];
+                float[] n_uv = new float[(this.numFaces * 3 + Math.Max(layer.numTextures, layer.NumFaces * 3)) * 2];
                 if (this.textures == null)
                 {
                     for (int i = 0; i < this.numFaces * 3 * 2; i++)
@@ -681,8 +681,9 @@ namespace Weldatix.Open3D.Storage
                 
                 // The other layer's coordinates begin right after this layer's per-face region.
                 o = this.numFaces * 3 * 2;
-                for (int i = 0; i < uv.Length; i++)
-                    n_uv[o + i] = uv[i];
+                if (uv != null)
+                    for (int i = 0; i < uv.Length; i++)
+                        n_uv[o + i] = uv[i];
 
                 this.textures = n_uv;
 
@@ -690,7 +691,7 @@ namespace Weldatix.Open3D.Storage
 
             this.numVertices += layer.NumVertices;
             this.numFaces += layer.NumFaces;
-            this.numTextures += layer.numTextures;
+            this.numTextures = (this.textures == null) ? 0 : this.textures.Length / 2;
 
 
 
@@ -819,15 +820,14 @@ namespace Weldatix.Open3D.Storage
         public bool ContainsDuplicateTriangles()
         {
             Hashtable hashtable = new Hashtable();
+            Hashtable triangles = new Hashtable();
 
             for (int i = 0; i < faces.Length; i += 3)
             {
                 bool duplicateTriangle = true;
 
                 // vertex 1
-                long key = (int)(vertices[faces[i] * 3] * 1000) +
-                    ((int)(vertices[faces[i] * 3 + 1] * 1000) << 16) +
-                    (int)(vertices[faces[i] * 3 + 2] * 1000);
+                string key = VertexKey(faces[i]);
                 if (!hashtable.Contains(key))
                 {
                     hashtable.Add(key, 0);
@@ -835,9 +835,7 @@ namespace Weldatix.Open3D.Storage
                 }
 
                 // vertex 2
-                key = (int)(vertices[faces[i + 1] * 3] * 1000) +
-                    ((int)(vertices[faces[i + 1] * 3 + 1] * 1000) << 16) +
-                    (int)(vertices[faces[i + 1] * 3 + 2] * 1000);
+                key = VertexKey(faces[i + 1]);
                 if (!hashtable.Contains(key))
                 {
                     hashtable.Add(key, 0);
@@ -845,12 +843,20 @@ namespace Weldatix.Open3D.Storage
                 }
 
                 // vertex 3
-                key = (int)(vertices[faces[i + 2] * 3] * 1000) +
-                    ((int)(vertices[faces[i + 2] * 3 + 1] * 1000) << 16) +
-                    (int)(vertices[faces[i + 2] * 3 + 2] * 1000);
+                key = VertexKey(faces[i + 2]);
                 if (!hashtable.Contains(key))
                 {
                     hashtable.Add(key, 0);
+                    duplicateTriangle = false;
+                }
+
+                // triangle: the same three positions, in any order
+                string[] keys = new string[] { VertexKey(faces[i]), VertexKey(faces[i + 1]), VertexKey(faces[i + 2]) };
+                Array.Sort(keys, StringComparer.Ordinal);
+                string triangleKey = string.Join(";", keys);
+                if (!triangles.Contains(triangleKey))
+                {
+                    triangles.Add(triangleKey, 0);
                     duplicateTriangle = false;
                 }
 
@@ -858,6 +864,14 @@ namespace Weldatix.Open3D.Storage
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Key of a vertex position, rounded to thousandths.
+        /// </summary>
+        private string VertexKey(int index)
+        {
+            return (int)(vertices[index * 3] * 1000) + "|" + (int)(vertices[index * 3 + 1] * 1000) + "|" + (int)(vertices[index * 3 + 2] * 1000);
         }
 
         /// <summary>
@@ -1295,14 +1309,14 @@ namespace Weldatix.Open3D.Storage
             float[] newVertices = new float[vertices.Length + layerB.vertices.Length];
             vertices.CopyTo(newVertices, 0);
             layerB.vertices.CopyTo(newVertices, vertices.Length);
-            vertices = newVertices;
+            Vertices = newVertices;
 
             // merge faces
             int[] newFaces = new int[faces.Length + layerB.faces.Length];
             faces.CopyTo(newFaces, 0);
             for (int i = 0; i < layerB.faces.Length; i++)
                 newFaces[i + faces.Length] = layerB.faces[i] + v;
-            faces = newFaces;
+            Faces = newFaces;
 
             // merge normals
             if ((normals != null) && (layerB.normals != null))
@@ -1318,10 +1332,11 @@ namespace Weldatix.Open3D.Storage
             // merge textures
             if (textures != null)
             {
-                float[] newTextures = new float[textures.Length + layerB.textures.Length];
+                float[] newTextures = new float[textures.Length + (layerB.textures != null ? layerB.textures.Length : layerB.faces.Length * 2)];
                 textures.CopyTo(newTextures, 0);
-                layerB.textures.CopyTo(newTextures, textures.Length);
-                textures = newTextures;
+                if (layerB.textures != null)
+                    layerB.textures.CopyTo(newTextures, textures.Length);
+                Textures = newTextures;
             }
         }
 
@@ -1380,10 +1395,9 @@ namespace Weldatix.Open3D.Storage
 
             float[] normalsHelper = GeomUtils.ComputeFaceNormals(Vertices, (int[])listaErrors.ToArray(typeof(int)), false);
 
-            // The array is sized from the face count rather than the normal count, and its first
-            // part is filled by copying Normals. The tail holds the face normals of the new border
-            // triangles.
-            float[] newNormal = new float[Faces.Length + listaErrors.Count];
+            // The first part is filled by copying Normals. The tail holds the face normals of the
+            // new border triangles.
+            float[] newNormal = new float[Normals.Length + normalsHelper.Length];
             Normals.CopyTo(newNormal, 0);
             normalsHelper.CopyTo(newNormal, Normals.Length);
             this.Normals = newNormal;
@@ -1482,8 +1496,7 @@ namespace Weldatix.Open3D.Storage
                     v.y = vertices[p + 1];
                     v.z = vertices[p + 2];
 
-                    // The same full matrix is applied to normals, so a translation or non-uniform
-                    // scale in trx also moves or skews them.
+                    // Normals are handled below with the linear part of trx only.
                     v = trx * v;
 
                     vertices[p] = v.x;
@@ -1494,6 +1507,11 @@ namespace Weldatix.Open3D.Storage
 
             if (normals != null)
             {
+                // Images of the axes without translation; normals use their cofactor matrix.
+                Vector3 o = trx * Vector3.Zero;
+                Vector3 a = trx * new Vector3(1f, 0f, 0f) - o;
+                Vector3 b = trx * new Vector3(0f, 1f, 0f) - o;
+                Vector3 c = trx * new Vector3(0f, 0f, 1f) - o;
                 int len = normals.Length;
                 for (int p = 0; p < len; p += 3)
                 {
@@ -1501,11 +1519,16 @@ namespace Weldatix.Open3D.Storage
                     v.y = normals[p + 1];
                     v.z = normals[p + 2];
 
-                    v = trx * v;
+                    float nx = v.x * (b.y * c.z - b.z * c.y) + v.y * (c.y * a.z - c.z * a.y) + v.z * (a.y * b.z - a.z * b.y);
+                    float ny = v.x * (b.z * c.x - b.x * c.z) + v.y * (c.z * a.x - c.x * a.z) + v.z * (a.z * b.x - a.x * b.z);
+                    float nz = v.x * (b.x * c.y - b.y * c.x) + v.y * (c.x * a.y - c.y * a.x) + v.z * (a.x * b.y - a.y * b.x);
+                    float l0 = VectorLength(new float[] { v.x, v.y, v.z });
+                    float l1 = VectorLength(new float[] { nx, ny, nz });
+                    float f = l1 > 0 ? l0 / l1 : 0f;
 
-                    normals[p] = v.x;
-                    normals[p + 1] = v.y;
-                    normals[p + 2] = v.z;
+                    normals[p] = nx * f;
+                    normals[p + 1] = ny * f;
+                    normals[p + 2] = nz * f;
                 }
             }
         }
