@@ -149,6 +149,9 @@ namespace Weldatix.Open3D.Storage
 					FileSync.Close(file, stream);
 				}
 			}
+			if (differentLayerMap != null)
+				mesh.DifferentLayerMap = differentLayerMap;
+
 			mesh.Version = this.Version;
 
 			// Normalize runs once, after all layers are added, so it sees the full mesh.
