@@ -46,12 +46,14 @@ namespace Weldatix.Open3D.Storage
 			//EXPORT EACH LAYER AS SEPARATE FILE
 			if (filePath.Contains("*"))
 			{
-				//first delete all occurances of this filepath then recreate them using the export method
+				//first delete the occurances of this filepath that will be rewritten, then recreate them using the export method
 				try
 				{
 					string[] existingFiles = Directory.GetFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath));
 					foreach (string existingFile in existingFiles)
 					{
+						if (saveOnlyModified && IsUnmodifiedLayerFile(obj, filePath, existingFile))
+							continue;
 						File.SetAttributes(existingFile, FileAttributes.Normal);
 						FileSync.Delete(existingFile);
 					}
@@ -63,8 +65,8 @@ namespace Weldatix.Open3D.Storage
 
 				foreach (ObjectLayer layer in obj.Layers)
 				{
-					// When only modified layers are saved, files of unmodified layers are still
-					// deleted above and are not rewritten.
+					// When only modified layers are saved, files of unmodified layers are kept
+					// above and are not rewritten.
 					if (saveOnlyModified && !layer.Modified)//non salviamo se modificato = false
 						continue;
 
@@ -120,6 +122,19 @@ namespace Weldatix.Open3D.Storage
 			//OTHER
 			else
 				Save(obj, filePath, format);
+		}
+
+		private static bool IsUnmodifiedLayerFile(ObjectMesh obj, string filePath, string file)
+		{
+			foreach (ObjectLayer layer in obj.Layers)
+			{
+				if (layer.Modified || layer.Id == -1)
+					continue;
+				string layerFile = StorageManager.EachLayerAsSeparateFile_GetLayerFile(filePath, layer.Id);
+				if (string.Equals(Path.GetFullPath(layerFile), Path.GetFullPath(file), StringComparison.OrdinalIgnoreCase))
+					return true;
+			}
+			return false;
 		}
 	}
 }
