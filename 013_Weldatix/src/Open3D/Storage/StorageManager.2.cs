@@ -201,7 +201,7 @@ namespace Weldatix.Open3D.Storage {
         try {
           DateTime start = DateTime.Now;
           if (!FileExists(filePath))
-            new Exception("file \"" + filePath + "\" not found");
+            throw new Exception("file \"" + filePath + "\" not found");
 
           // With no usable format, the reader is chosen from the file's extension.
           if (format == null || format.Formats.Length == 0) {
@@ -274,7 +274,7 @@ namespace Weldatix.Open3D.Storage {
           DateTime start = DateTime.Now;
           foreach (string filePath in filePaths)
             if (!FileExists(filePath))
-              new Exception("file \"" + filePath + "\" not found");
+              throw new Exception("file \"" + filePath + "\" not found");
 
           if (format == null || format.Formats.Length == 0) {
             StorageManagerEntry storageEntry = (StorageManagerEntry)inExtToType[Path.GetExtension(filePaths[0]).ToUpper()];
@@ -377,13 +377,17 @@ namespace Weldatix.Open3D.Storage {
       try {
 
         // A "*" pattern means one file per layer. The writer produces "_"-prefixed layer files,
-        // the old matching files (except names ending "~") are deleted, and the new files are then
-        // renamed.
+        // the old matching files (except names ending "~" and those of the layers not saved, taken
+        // before Save clears the Modified flags) are deleted, and the new files are then renamed.
         if (destFile.Contains("*")) {
+          List<string> kept = new List<string>();
+          foreach (ObjectLayer layer in obj.Layers)
+            if (saveOnlyModified && !layer.Modified)
+              kept.Add(Path.GetFileName(EachLayerAsSeparateFile_GetLayerFile(destPath, layer.Id)));
           Singleton.Save(obj, tmpFile, saveOnlyModified, null);
                     
           foreach (string file in Directory.GetFiles(destDir, destFile)) {
-            if (!file.EndsWith("~")) {
+            if (!file.EndsWith("~") && !kept.Contains(Path.GetFileName(file))) {
               File.SetAttributes(file, FileAttributes.Normal);
               Weldatix.IO.FileSync.Delete(file);
             }
