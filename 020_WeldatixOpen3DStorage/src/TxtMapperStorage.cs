@@ -10,8 +10,8 @@ namespace Weldatix.Open3D.Storage
 	public class TxtMapperStorage
 	{
 		/// <summary>
-		/// count is the number of assigned triangles, while rotCount and nurbsCount count triangles
-		/// in Add and ClearAll but distinct operations in Set and Clear(int).
+		/// count is the number of assigned triangles, while rotCount and nurbsCount count distinct
+		/// operations.
 		/// </summary>
 		int triNumber, count, rotCount, nurbsCount;
 		float[] txtSize = { 1, 1, 1 };
@@ -88,14 +88,14 @@ namespace Weldatix.Open3D.Storage
 			count += op.Count;
 			if (op.IsRotation)
             {
-				rotCount += op.Count;
+				rotCount++;
 				// A later list with an equal key replaces this one in the map, but triangles
 				// already pointing at the old list keep it.
 				operationToIndexMap[new OperationIndexRangeListKey(op.Rotation, op.Origin)] = op;
 			}
 			else
             {
-				nurbsCount += op.Count;
+				nurbsCount++;
 				operationToIndexMap[new OperationIndexRangeListKey(op.Nurbs)] = op;
 			}
 			
@@ -288,27 +288,26 @@ namespace Weldatix.Open3D.Storage
 	
 		public void Clear(OperationIndexRangeList triIndexRanges)
 		{
-			// Does not touch count, which therefore keeps these triangles until SetCapacity or
-			// another reset.
 			foreach (int idx in triIndexRanges)
 			    indexToOperation[idx] = null;
+			count -= triIndexRanges.Count;
 			if (triIndexRanges.IsRotation)
 			{
 				operationToIndexMap.Remove(new OperationIndexRangeListKey(triIndexRanges.Rotation, triIndexRanges.Origin));
-				rotCount -= triIndexRanges.Count;
+				rotCount--;
 			}
 			else
 			{
 				operationToIndexMap.Remove(new OperationIndexRangeListKey(triIndexRanges.Nurbs));
-				nurbsCount -= triIndexRanges.Count;
+				nurbsCount--;
 			}
 		}
 		
 		public void ClearAll()
 		{
-			// count is kept as it was, which later makes SetCapacity take its rebuild path.
 			for (int t = 0; t < indexToOperation.Length; t++)
 				indexToOperation[t] = null;
+			count = 0;
 			rotCount = 0;
 			nurbsCount = 0;
 			operationToIndexMap.Clear();

@@ -84,8 +84,8 @@ namespace Weldatix.Open3D.Storage
 		}
 
 		/// <summary>
-		/// Registers a whole operation at once: count, rotCount and nurbsCount grow by its triangle
-		/// count, and every triangle it lists is pointed at it.
+		/// Registers a whole operation at once: count grows by its triangle count, rotCount or
+		/// nurbsCount by one, and every triangle it lists is pointed at it.
 		/// </summary>
 		public void Add(OperationIndexRangeList op)
 		{
@@ -95,7 +95,7 @@ namespace Weldatix.Open3D.Storage
 			count += op.Count;
 			if (op.IsRotation)
 			{
-				rotCount += op.Count;
+				rotCount++;
 				// An operation with an equal key replaces the earlier map entry, but the triangles
 				// still pointing at the earlier one keep doing so.
 				operationToIndexMap[new OperationIndexRangeListKey(op.Rotation, op.Origin)] = op;
@@ -103,7 +103,7 @@ namespace Weldatix.Open3D.Storage
 
 			else
 			{
-				nurbsCount += op.Count;
+				nurbsCount++;
 				operationToIndexMap[new OperationIndexRangeListKey(op.Nurbs)] = op;
 			}
 
@@ -327,31 +327,32 @@ namespace Weldatix.Open3D.Storage
 		}
 
 		/// <summary>
-		/// Drops a whole operation; its triangles become null. Count is not reduced here.
+		/// Drops a whole operation; its triangles become null. Count drops by its triangle count.
 		/// </summary>
 		public void Clear(OperationIndexRangeList triIndexRanges)
 		{
 			foreach (int iTri in triIndexRanges)
 				indexToOperation[iTri] = null;
+			count -= triIndexRanges.Count;
 
 
 
 			if (triIndexRanges.IsRotation)
 			{
 				operationToIndexMap.Remove(new OperationIndexRangeListKey(triIndexRanges.Rotation, triIndexRanges.Origin));
-				rotCount -= triIndexRanges.Count;
+				rotCount--;
 			}
 
 			else
 			{
 				operationToIndexMap.Remove(new OperationIndexRangeListKey(triIndexRanges.Nurbs));
-				nurbsCount -= triIndexRanges.Count;
+				nurbsCount--;
 			}
 
 		}
 
 		/// <summary>
-		/// Count is left unchanged here, unlike rotCount and nurbsCount.
+		/// Count is reset here, like rotCount and nurbsCount.
 		/// </summary>
 		public void ClearAll()
 		{
@@ -359,6 +360,7 @@ namespace Weldatix.Open3D.Storage
 			{
 				indexToOperation[iTri] = null;
 			}
+			count = 0;
 			rotCount = 0;
 			nurbsCount = 0;
 			operationToIndexMap.Clear();
