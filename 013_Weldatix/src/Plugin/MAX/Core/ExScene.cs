@@ -68,7 +68,7 @@ namespace Weldatix.Plugin.MAX.Core
 				{
 					firstPos = ap.T;
 					fFirstAngle = fAngle;
-					firstAxis = axis;
+					firstAxis = ExTools.new_Point3(axis.X, axis.Y, axis.Z);
 					firstScale = ap.K;
 				}
 				else
