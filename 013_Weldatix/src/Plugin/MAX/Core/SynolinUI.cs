@@ -109,6 +109,7 @@ namespace Weldatix.Plugin.MAX.Core
         /// </summary>
         public override object CreateDockableContent()
         {
+            _view = new SynolinUserControl();
             return _view;
         }
 
