@@ -97,5 +97,12 @@ namespace Weldatix.Tests.Weldatix
             System.IO.Directory.CreateDirectory(Path.Combine(dir, "local"));
             Assert.Throws<Exception>(() => new FileCashWithDiskLimit(Config(dir, "<Type>WithDiskLimit</Type><FreeSpaceLimit>100%</FreeSpaceLimit>")));
         }
+
+        [Fact]
+        public void CacheConfigReadsADecimalFreeSpaceLimitAndRefusesAnUnknownUnit()
+        {
+            Assert.Equal(1.5, Config(Temp.Dir(), "<Type>WithDiskLimit</Type><FreeSpaceLimit>1.5GB</FreeSpaceLimit>").FreeSpaceLimit);
+            Assert.Throws<Exception>(() => Config(Temp.Dir(), "<Type>WithDiskLimit</Type><FreeSpaceLimit>20MB</FreeSpaceLimit>"));
+        }
     }
 }

@@ -36,7 +36,7 @@ namespace Weldatix.IO
 
 
         private string directory;
-        private long freeSpaceLimit;
+        private double freeSpaceLimit;
         private FreeSpaceLimitCacheWithDiskLimitType freeSpaceLimitType;
         public FreeSpaceLimitCacheWithDiskLimitType FreeSpaceLimitType { get { return freeSpaceLimitType; } }
         public double FreeSpaceLimit { get { return freeSpaceLimit; } }
@@ -48,8 +48,8 @@ namespace Weldatix.IO
             try
             {
                 // A missing or unreadable Type element falls through to the catch and leaves the
-                // cache Simple. An error from the FreeSpaceLimit message below is swallowed the
-                // same way.
+                // cache Simple. An error from parsing the FreeSpaceLimit value below is passed on
+                // to the caller.
                 switch (reader.ReadElementString("Type"))
                 {
                     case "WithDiskLimit":
@@ -59,20 +59,19 @@ namespace Weldatix.IO
                         {
                             freeSpaceLimitType = FreeSpaceLimitCacheWithDiskLimitType.Percent;
                             // For example, "15%" gives the Percent type with a value of 15, and
-                            // "20GB" gives the GB type with a value of 20. Convert.ToInt64 accepts
-                            // only whole numbers, so a value like "1.5GB" fails to parse.
-                            freeSpaceLimit = System.Convert.ToInt64(sFreeSpaceLimit.Substring(0, sFreeSpaceLimit.Length - 1));
+                            // "20GB" gives the GB type with a value of 20, "1.5GB" a value of 1.5.
+                            freeSpaceLimit = System.Convert.ToDouble(sFreeSpaceLimit.Substring(0, sFreeSpaceLimit.Length - 1), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (sFreeSpaceLimit.ToUpper().EndsWith("GB"))
                         {
                             freeSpaceLimitType = FreeSpaceLimitCacheWithDiskLimitType.GB;
-                            freeSpaceLimit = System.Convert.ToInt64(sFreeSpaceLimit.Substring(0, sFreeSpaceLimit.Length - 2));
+                            freeSpaceLimit = System.Convert.ToDouble(sFreeSpaceLimit.Substring(0, sFreeSpaceLimit.Length - 2), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else
                         {
                             // A bare number is taken as GB.
                             freeSpaceLimitType = FreeSpaceLimitCacheWithDiskLimitType.GB;
-                            try { freeSpaceLimit = System.Convert.ToInt64(sFreeSpaceLimit); }
+                            try { freeSpaceLimit = System.Convert.ToDouble(sFreeSpaceLimit, System.Globalization.CultureInfo.InvariantCulture); }
                             catch
                             {
                                 throw new Exception("ERROR, FreeSpaceLimit should have the unit of measurement:\nYou can indicate a double number followed by GB or %\nYou have inserted: " + sFreeSpaceLimit);
@@ -87,7 +86,7 @@ namespace Weldatix.IO
                         break;
                 }
             }
-            catch { fileCacheType = FileCacheType.Simple;}
+            catch (XmlException) { fileCacheType = FileCacheType.Simple;}
 
 			// Type and FreeSpaceLimit are read before the Cache start element, so the reader must
 			// already sit on them when the constructor is called.
