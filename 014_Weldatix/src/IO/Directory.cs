@@ -26,7 +26,8 @@ namespace Weldatix.IO
                 if (System.IO.File.Exists(destinationDir))
                     System.IO.File.Delete(destinationDir);
                 // copy sourceDir to destinationDir RECURSIVELY
-                Copy(sourceDir, destinationDir, true);
+                if (!Copy(sourceDir, destinationDir, true))
+                    throw new IOException("Directory copy incomplete, source kept: " + sourceDir);
                 // delete the source recursivelly
                 System.IO.Directory.Delete(sourceDir, true);
             }
