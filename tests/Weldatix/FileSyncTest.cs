@@ -39,5 +39,30 @@ namespace Weldatix.Tests.Weldatix
             Assert.Equal("y", File.ReadAllText(d));
             Assert.Equal(0, FileSync.Singleton.Count);
         }
+
+        [Fact]
+        public void FileSyncLetsEveryWaitingWriterThrough()
+        {
+            string a = Temp.Write(Path.Combine(Temp.Dir(), "a.txt"), "");
+            var held = FileSync.Open(a, FileMode.Open, FileAccess.Write);
+            var writers = new Thread[2];
+            for (int i = 0; i < writers.Length; i++)
+            {
+                writers[i] = new Thread(() => FileSync.Close(a, FileSync.Open(a, FileMode.Append, FileAccess.Write))) { IsBackground = true };
+                writers[i].Start();
+            }
+            Thread.Sleep(1000);
+            FileSync.Close(a, held);
+            Assert.True(writers[0].Join(20000));
+            Assert.True(writers[1].Join(20000));
+        }
+
+        [Fact]
+        public void FileSyncReleasesAPathWhoseOpenFails()
+        {
+            string missing = Path.Combine(Temp.Dir(), "missing.txt");
+            Assert.Throws<FileNotFoundException>(() => FileSync.Open(missing, FileMode.Open, FileAccess.Write));
+            Assert.DoesNotContain(FileSync.Singleton.Values, e => e != null && e.filePath == missing);
+        }
     }
 }

@@ -98,6 +98,7 @@ namespace Weldatix.IO
 			// Replace relative path with absolute path
 			path= System.IO.Path.GetFullPath(path);
 			// Aggiungo il file se non è già registrato
+			System.Threading.Monitor.Enter(fileOpenMap);
 			if(!fileOpenMap.ContainsKey(path))
 			{
 				// Aggiungo l'entry
@@ -105,6 +106,7 @@ namespace Weldatix.IO
 				// The first caller for a path registers it, then raises FileLocked. A handler
 				// exception is printed and does not undo the lock.
 				fileOpenMap[path]= fse;
+				System.Threading.Monitor.Exit(fileOpenMap);
 
 				// Segnalo blocco del file
 				try
@@ -126,9 +128,11 @@ namespace Weldatix.IO
 					// Refreshing InsertTime makes the 20-minute expiry count from the latest
 					// reader.
 					fse.AddRead();
+					System.Threading.Monitor.Exit(fileOpenMap);
 				}
 				else
 				{
+					System.Threading.Monitor.Exit(fileOpenMap);
 					// Segnalo che sto aspettando un accesso esclusivo
 					try
 					{
@@ -149,6 +153,7 @@ namespace Weldatix.IO
 						// Rimuovo il file e procedo
 						UnlockFile(fse.filePath);
 					}
+					System.Threading.Monitor.Exit(fse);
 
 					// Provo/riprovo ad aprire il file
 					Thread.Sleep(2000); // 2 secondi
@@ -168,6 +173,7 @@ namespace Weldatix.IO
 			// Replace relative path with absolute path
 			path= System.IO.Path.GetFullPath(path);
 			// Se il file è registrato
+			lock(fileOpenMap)
 			if(fileOpenMap.ContainsKey(path))
 			{
 				// An unregistered path is ignored. A read entry goes away only with its last
@@ -214,7 +220,15 @@ namespace Weldatix.IO
 			// Blocco
 			LockFile(path, fileAccess);
 			// Uso il metodo di classe
-			return File.Open(path, mode, fileAccess);
+			try
+			{
+				return File.Open(path, mode, fileAccess);
+			}
+			catch
+			{
+				UnlockFile(path);
+				throw;
+			}
 		}
 
 		/// <summary>
@@ -226,7 +240,15 @@ namespace Weldatix.IO
 			// Blocco
 			LockFile(path, fileAccess);
 			// Uso il metodo di classe
-			return File.Open(path, mode, fileAccess, fileShare);
+			try
+			{
+				return File.Open(path, mode, fileAccess, fileShare);
+			}
+			catch
+			{
+				UnlockFile(path);
+				throw;
+			}
 		}
 
 		/// <summary>
