@@ -21,6 +21,17 @@ namespace Weldatix.Tests.Weldatix
         }
 
         [Fact]
+        public void LinuxCommandReadsAStdErrLongerThanThePipe()
+        {
+            var c = new LinuxCommand("sh", "-c 'seq 100000 >&2; echo done'", true);
+            var run = System.Threading.Tasks.Task.Run(() => c.Run());
+            Assert.True(run.Wait(20000));
+            Assert.Equal(0, run.Result);
+            Assert.Equal("done", c.StdOut.Trim());
+            Assert.EndsWith("100000\n", c.StdErr);
+        }
+
+        [Fact]
         public void SimpleCommandsRunOnThisMachine()
         {
             string dir = Temp.Dir(), f = Temp.Write(Path.Combine(dir, "it's \"f\""), "x"), link = Path.Combine(dir, "link");

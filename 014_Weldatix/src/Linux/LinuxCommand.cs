@@ -91,8 +91,9 @@ namespace Weldatix.Linux
 				process.Start();
 				// Output is read to the end before WaitForExit, so the child is not left blocked
 				// on a full pipe.
+				System.Threading.Tasks.Task<string> errTask = redirectStdErr ? process.StandardError.ReadToEndAsync() : null;
 				stdOut = process.StandardOutput.ReadToEnd();
-				if (redirectStdErr)	stdErr = process.StandardError.ReadToEnd();
+				if (redirectStdErr)	stdErr = errTask.Result;
 				process.WaitForExit();
 				// stdErr stays null unless stderr was redirected.
 				if ((stdErr != null)&&(stdErr != "")) log.Error("Command stdErr: " + stdErr);
