@@ -97,5 +97,30 @@ namespace Weldatix.Tests.Weldatix
             Assert.Equal("a", File.ReadAllText(mirrored));
             Assert.Empty(manager.ProcessList);
         }
+
+        [Fact]
+        public void LsyncdWatchesAFolderWhoseNameOnlyBeginsLikeAWatchedOne()
+        {
+            string dir = Temp.Dir(), local = Path.Combine(dir, "local");
+            System.IO.Directory.CreateDirectory(Path.Combine(local, "data"));
+            System.IO.Directory.CreateDirectory(Path.Combine(local, "data2"));
+            var config = new LsyncdConfig();
+            var xml = new XmlTextReader(new StringReader("<LsyncdConfig enabled=\"true\"><RootLocalDir>" + local + "</RootLocalDir><RootRemoteDir>"
+                + Path.Combine(dir, "remote") + "</RootRemoteDir><RemoteServer>WX_LSYNCD=1</RemoteServer><LogDir>" + dir + "</LogDir><ConfigDir>" + dir + "</ConfigDir></LsyncdConfig>"));
+            xml.MoveToContent();
+            config.Load(xml);
+            var manager = new LsyncdManager();
+            try
+            {
+                manager.AddDirToWatch(Path.Combine(local, "data"), "data", config);
+                manager.AddDirToWatch(Path.Combine(local, "data2"), "data2", config);
+                Assert.Equal(2, manager.ProcessList.Count);
+            }
+            finally
+            {
+                manager.Drop("data");
+                manager.Drop("data2");
+            }
+        }
     }
 }

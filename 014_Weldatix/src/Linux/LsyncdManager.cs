@@ -74,8 +74,8 @@ namespace Weldatix.Linux
 
                 foreach (var p in procesList.Values)
                 {
-                    // Substring match: "/data/a" also matches "/data/ab".
-                    if (sourceDir.Contains(p.SourceDir))
+                    // Same dir or a subdir under it: "/data/a" matches "/data/a/b" but not "/data/ab".
+                    if (sourceDir == p.SourceDir || sourceDir.StartsWith(p.SourceDir.TrimEnd('/') + "/", StringComparison.Ordinal))
                     {
                         log.Info("Lsyncd already started for parent: " + p.ProcessId + " " + p.SourceDir + " subdir: " + processId + " " + sourceDir);
                         return;
