@@ -287,6 +287,7 @@ namespace Weldatix.Installer
 					{
 						index = 23;
 						this.buttonLogin.Visible	= true;
+						this.buttonLogin.Enabled	= true;
 						this.textBoxUser.Enabled	= true;
 						this.textBoxPwd.Enabled		= true;
 					}

@@ -83,6 +83,15 @@ namespace Weldatix.Tests.Installer
 		}
 
 		[Fact]
+		public void AfterAWrongPasswordTheLoginButtonTakesAnotherTry()
+		{
+			ApplicationManager app = LogIn("wrong");
+			var button = (System.Windows.Forms.Button)typeof(LoadingForm).GetField("buttonLogin", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LoadingForm.Singleton);
+			Assert.True(NetTestBase.WaitFor(() => button.Enabled, 5000));
+			app.Dispose();
+		}
+
+		[Fact]
 		public void NetXmlKeepsPasswordsEncryptedAndReadsThemBack()
 		{
 			string path = Path.Combine(Path.GetTempPath(), "wxinst-" + Guid.NewGuid() + ".xml");
