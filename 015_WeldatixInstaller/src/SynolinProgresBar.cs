@@ -17,7 +17,7 @@ namespace Weldatix.Installer
         {
             Pen alpha = new Pen(Color.FromArgb(100, this.ForeColor));
 
-            Rectangle rec = e.ClipRectangle;
+            Rectangle rec = this.ClientRectangle;
 
             // Fill scales with Value/Maximum; e.g. Value 30, Maximum 100 over 200 px gives 60 px.
             float width = (rec.Width * ((float)this.Value / (float)this.Maximum));
