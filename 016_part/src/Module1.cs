@@ -1321,7 +1321,12 @@ internal partial class Module1
 
 	unsafe internal static void Object_getFaceNormalBuffer(void* objectP, uint* arr)
 	{
-		ps((WeldatixMaxwell20Native.Object*)objectP, arr);
+		int count = Object_getNumTriangles(objectP);
+		uint v1, v2, v3;
+		for (int i = 0; i < count; i++)
+		{
+			ObjectGetTriangle(*(Cmaxwell.Cobject**)objectP, (uint)i, &v1, &v2, &v3, arr + i * 3, arr + i * 3 + 1, arr + i * 3 + 2);
+		}
 	}
 
 	unsafe internal static void Object_createChannelsUVW(void* objectP, uint nChannelsUVW)
