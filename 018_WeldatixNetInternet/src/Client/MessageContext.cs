@@ -221,23 +221,24 @@ namespace Weldatix.Net.Internet.Client
         /// </summary>
         private void Evaluate()
         {
-            if (currentRequest == null && !disposed)
+            MessageRequest started = null;
             {
                 lock (pendingRequestList)
                 {
-                    if (pendingRequestList.Count > 0)
+                    if (currentRequest == null && !disposed && pendingRequestList.Count > 0)
                     {
                         currentRequest = (MessageRequest)pendingRequestList.Dequeue();
+                        started = currentRequest;
                     }
                 }
                 // Fires only when a request was actually dequeued, so an empty queue raises no
                 // spurious PendingChanged.
-                if (PendingChanged != null && currentRequest != null) PendingChanged(this, EventArgs.Empty);
+                if (PendingChanged != null && started != null) PendingChanged(this, EventArgs.Empty);
 
-                if (currentRequest != null)
+                if (started != null)
                     lock (activeTaskList)
                     {
-                        activeTaskList.Start(currentRequest);
+                        activeTaskList.Start(started);
                     }
             }
         }
