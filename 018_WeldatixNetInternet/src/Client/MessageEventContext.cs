@@ -117,7 +117,7 @@ namespace Weldatix.Net.Internet.Client
             closed = true;
             timer.Change(Timeout.Infinite, Timeout.Infinite);
             timer.Dispose();
-            lock (this) Monitor.Pulse(this);
+            lock (this) Monitor.PulseAll(this);
             if (conn != null)
                 if (conn.State == MessageConnectionState.Connected)
                     conn.Close();
@@ -135,7 +135,7 @@ namespace Weldatix.Net.Internet.Client
         {
             lock (this)
             {
-                Monitor.Pulse(this);
+                Monitor.PulseAll(this);
             }
         }
         /// <summary>
