@@ -157,11 +157,17 @@ namespace Weldatix.Net.Internet.Client {
 		/// so many consecutive Bulk entries deepen the stack.
 		/// </summary>
 		private void Elab() {
-			if(activeEntry == null && !disposed) {
-				// Count and Dequeue are read here without taking the queue lock that the Add
-				// methods use.
-				if(queue.Count > 0) {
-					activeEntry = (MessageOperatorEntry)queue.Dequeue();
+			MessageOperatorEntry entry = null;
+			bool idle;
+			lock(queue) {
+				// Count, Dequeue and the claim of the active entry happen under the queue lock
+				// that the Add methods use.
+				idle = activeEntry == null && !disposed;
+				if(idle && queue.Count > 0)
+					entry = activeEntry = (MessageOperatorEntry)queue.Dequeue();
+			}
+			if(idle) {
+				if(entry != null) {
 					if(activeEntry != null) {
 						if(activeEntry.Type == MessageOperatorEntryType.Message)
 							context.SendMessage(activeEntry.Message, this);
