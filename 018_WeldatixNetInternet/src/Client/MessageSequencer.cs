@@ -212,12 +212,14 @@ namespace Weldatix.Net.Internet.Client
 
         void context_MessagePartReceived(object sender, MessageRequest req, MessageConnection conn, float percent, float bytePerSecondsAvg)
         {
-            OnReceivedPart(req, percent, bytePerSecondsAvg, true);
+            if (req.StateObj == this)
+                OnReceivedPart(req, percent, bytePerSecondsAvg, true);
         }
 
         void context_MessagePartSended(object sender, MessageRequest req, MessageConnection conn, float percent, float bytePerSecondsAvg)
         {
-            OnReceivedPart(req, percent, bytePerSecondsAvg, false);
+            if (req.StateObj == this)
+                OnReceivedPart(req, percent, bytePerSecondsAvg, false);
         }
         /// <summary>
         /// Override this for extended functionality
