@@ -80,11 +80,11 @@ namespace Weldatix.Net.Internet.Client.Operators
 
                 bool send = false;
 
-                // The file is sent when it is missing locally, missing remotely, or differs from
-                // the remote copy.
+                // The file is skipped when it is missing locally, and sent when it is missing
+                // remotely or differs from the remote copy.
                 if (!localFile.isPresent)
                 {
-                    send = true;
+                    send = false;
                 }
                 else
                 {
