@@ -155,7 +155,7 @@ namespace Weldatix.Net.Internet
 				memStream = new MemoryStream();
 				Save(memStream);
 				byte[] dataByte = memStream.ToArray();
-				return System.Text.Encoding.ASCII.GetString(dataByte);
+				return System.Text.Encoding.UTF8.GetString(dataByte);
 			}
 			finally {
 				if (memStream != null)

@@ -60,6 +60,14 @@ namespace Weldatix.Tests.Net
         }
 
         [Fact]
+        public void MirrorKeepsANonAsciiName()
+        {
+            string srv = Dir("srv", "caff\u00e8.txt"), cli = Dir("cli");
+            Run(h => Client.MirrorFolderClient(cli, srv, "*.*", false, h));
+            AssertSame(srv, cli, "caff\u00e8.txt");
+        }
+
+        [Fact]
         public void FileListAndSendOperators()
         {
             string srv = Dir("srv", "e.txt", "f.txt"), cli = Dir("cli");
