@@ -88,7 +88,7 @@ namespace Weldatix.Net.Internet.Encrypt
 			CryptoStream encStream = null;
 			try	{
 				fsIn = FileSync.Open(fileIn, FileMode.Open, FileAccess.Read);
-				fsOut = FileSync.Open(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+				fsOut = FileSync.Open(fileOut, FileMode.Create, FileAccess.Write);
 
 				PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password, new 
 					byte[] {0x00, 0x01, 0x02, 0x03,   0x04, 0x05, 0x06, 0x07, 0x08, 0x09,  0x0a,0x0b, 0x0c});
@@ -169,7 +169,7 @@ namespace Weldatix.Net.Internet.Encrypt
 			CryptoStream encStream = null;
 			try	{
 				fsIn = FileSync.Open(fileIn, FileMode.Open, FileAccess.Read);
-				fsOut = FileSync.Open(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+				fsOut = FileSync.Open(fileOut, FileMode.Create, FileAccess.Write);
 
 				PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password, new 
 					byte[] {0x00, 0x01, 0x02, 0x03,   0x04, 0x05, 0x06, 0x07, 0x08, 0x09,  0x0a,0x0b, 0x0c});
@@ -256,7 +256,7 @@ namespace Weldatix.Net.Internet.Encrypt
 			CryptoStream encStream = null;
 			try	{
 				fsIn = FileSync.Open(fileIn, FileMode.Open, FileAccess.Read);
-				fsOut = FileSync.Open(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+				fsOut = FileSync.Open(fileOut, FileMode.Create, FileAccess.Write);
 
 				PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password, new 
 					byte[] {0x00, 0x01, 0x02, 0x03,   0x04, 0x05, 0x06, 0x07, 0x08, 0x09,  0x0a,0x0b, 0x0c});
@@ -335,7 +335,7 @@ namespace Weldatix.Net.Internet.Encrypt
 			CryptoStream encStream = null;
 			try	{
 				fsIn = FileSync.Open(fileIn, FileMode.Open, FileAccess.Read);
-				fsOut = FileSync.Open(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+				fsOut = FileSync.Open(fileOut, FileMode.Create, FileAccess.Write);
 
 				PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password, new 
 					byte[] {0x00, 0x01, 0x02, 0x03,   0x04, 0x05, 0x06, 0x07, 0x08, 0x09,  0x0a,0x0b, 0x0c});
