@@ -53,7 +53,15 @@ namespace Weldatix.Net.Internet
 				entryMap[conn.Session + "_" + msg.MessageID] = entry; 
 			}
 			else if(msg.FileType == FilePartMessageType.Part){
+				if(entry == null)
+					return;
 				entry.ReceivePart(msg);	
+			}
+
+			//se 0 parti creo il file e CHIUDO IL FILE!
+			if(entry.Header.TotalPart == msg.PartNumber && msg.PartNumber == 0){
+				FileStream fsDest = File.Create(entry.Header.DestPath);
+				fsDest.Close();
 			}
 
 			try{
@@ -67,12 +75,6 @@ namespace Weldatix.Net.Internet
 			
 			//libero spazio
 			if(entry.Header.TotalPart == msg.PartNumber){
-				
-				//se 0 parti creo il file e CHIUDO IL FILE!
-				if(msg.PartNumber == 0){
-					FileStream fsDest = File.Create(entry.Header.DestPath);
-					fsDest.Close();
-				}
 
 				entryMap.Remove(conn.Session + "_" + msg.MessageID);	
 				

@@ -71,5 +71,22 @@ namespace Weldatix.Tests.Net
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        [Fact]
+        public void EmptyUploadIsThereWhenTheServerIsTold()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "wxnet-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllBytes(Path.Combine(dir, "empty.bin"), new byte[0]);
+                bool? existed = null;
+                Server.FileReceived += (s, conn, file) => existed = File.Exists(file);
+                Client.DefaultContext.UploadFile(Path.Combine(dir, "empty.bin"), Path.Combine(dir, "up.bin"), "up");
+                Assert.True(WaitFor(() => existed != null));
+                Assert.True(existed.Value);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }
