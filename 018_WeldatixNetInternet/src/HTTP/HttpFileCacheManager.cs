@@ -184,8 +184,7 @@ namespace Weldatix.Net.Internet.HTTP
                     }
                 }
                 if (task.FilesReaining == 0)
-                    if (task.OnEnd != null)
-                        task.OnEnd(this, task);
+                    EndTask(task);
             }
             threadList.Remove(Thread.CurrentThread);
         }
