@@ -96,6 +96,24 @@ namespace Weldatix.Tests.Net
             finally { downloader.Dispose(); }
         }
 
+        [Fact]
+        public void EndHandlerAsksForTheSameFileAgain()
+        {
+            ServerSelector selector = new ServerSelector(new[] { IPAddress.Loopback });
+            HttpFileDownloader downloader = new HttpFileDownloader(Path.Combine(root, "tmp"), 1, 2, null);
+            try
+            {
+                int ends = 0;
+                downloader.Download(selector, "files/a.txt", root, null, (d, p, s, error) =>
+                {
+                    ends++;
+                    d.Download(selector, "files/a.txt", root, null, (d2, p2, s2, error2) => ends++, null);
+                }, null);
+                Assert.True(NetTestBase.WaitFor(() => ends == 2));
+            }
+            finally { downloader.Dispose(); }
+        }
+
         public void Dispose()
         {
             listener.Close();

@@ -325,19 +325,21 @@ namespace Weldatix.Net.Internet.HTTP
             }
         }
         /// <summary>
-        /// End handlers run before the task leaves workingTasks, so a Download call made from a
-        /// handler for the same file merges into this finished task and its handlers never run.
+        /// The task leaves workingTasks before its end handlers run, so a Download call made from
+        /// a handler for the same file starts a new task.
         /// </summary>
         private void OnEnd(DownloaderTask task, bool error)
         {
-            // Unlike OnProgress, this is not wrapped in try/catch; an exception from a handler
-            // reaches the worker's outer catch and ends that worker thread.
-            foreach (EndHandler handler in task.EndHandlers)
-                handler.OnEnd(this, task.RelativePath, handler.State, error);
+            EndHandler[] handlers;
             lock (workingTasks)
             {
                 this.workingTasks.Remove(task);
+                handlers = task.EndHandlers.ToArray();
             }
+            // Unlike OnProgress, this is not wrapped in try/catch; an exception from a handler
+            // reaches the worker's outer catch and ends that worker thread.
+            foreach (EndHandler handler in handlers)
+                handler.OnEnd(this, task.RelativePath, handler.State, error);
         }
         private void OnProgress(DownloaderTask task, long bytesReceived, long totalBytesToReceive)
         {
@@ -515,7 +517,17 @@ namespace Weldatix.Net.Internet.HTTP
                 if (task.ServerSelector != null)
                     actualServer = task.ServerSelector.BestServer;
                 else
-                    actualServer = System.Net.Dns.GetHostAddresses(task.HostName)[0];
+                {
+                    try
+                    {
+                        actualServer = System.Net.Dns.GetHostAddresses(task.HostName)[0];
+                    }
+                    catch (Exception e)
+                    {
+                        log.Error(e.Message);
+                        actualServer = null;
+                    }
+                }
                 // A fresh GUID name keeps parallel workers from writing to the same temp file; the
                 // path's extension is kept.
                 String tmpFilePath = Path.Combine(downloader.tmpDir, Guid.NewGuid().ToString() + Path.GetExtension(task.RelativePath));
@@ -532,7 +544,7 @@ namespace Weldatix.Net.Internet.HTTP
                         log.Error("No server aviailable");
                         break;
                     }
-                    String url = "http://" + actualServer.ToString() + "/" + task.RelativePath;
+                    String url = "http://" + HostForUrl(actualServer) + "/" + task.RelativePath;
                     log.Info("Downloading: " + url);
                     DateTime start = DateTime.Now;
                     try
@@ -585,6 +597,13 @@ namespace Weldatix.Net.Internet.HTTP
                 return success;
             }
 
+            private static string HostForUrl(IPAddress address)
+            {
+                if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
+                    return "[" + address.ToString() + "]";
+                return address.ToString();
+            }
+
             void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
             {
                 // CancelAsync from CheckTimeout also ends here, with e.Error set to the
@@ -624,7 +643,17 @@ namespace Weldatix.Net.Internet.HTTP
                 if (task.ServerSelector != null)
                     actualServer = task.ServerSelector.BestServer;
                 else
-                    actualServer = System.Net.Dns.GetHostAddresses(task.HostName)[0];
+                {
+                    try
+                    {
+                        actualServer = System.Net.Dns.GetHostAddresses(task.HostName)[0];
+                    }
+                    catch (Exception e)
+                    {
+                        log.Error(e.Message);
+                        actualServer = null;
+                    }
+                }
                 String tmpFilePath = Path.Combine(downloader.tmpDir, Guid.NewGuid().ToString() + Path.GetExtension(task.RelativePath));
 
                 bool success = false;
@@ -644,7 +673,7 @@ namespace Weldatix.Net.Internet.HTTP
                     }
                     else
                     {
-                        url = "http://" + actualServer.ToString() + "/" + task.HandlerRelativePath;
+                        url = "http://" + HostForUrl(actualServer) + "/" + task.HandlerRelativePath;
                     }
                     log.Info("Downloading: " + url + " to: " + task.RelativePath);
                     try
