@@ -33,6 +33,7 @@ namespace Weldatix.Net.Internet.Hasher
 			// One SHA1 instance is shared by every caller of Singleton, so hashing is serialized
 			// on it.
 			lock(this) {
+				long start = stream.CanSeek ? stream.Position : 0;
 				try {
 					return sha.ComputeHash(stream);
 				}
@@ -42,6 +43,7 @@ namespace Weldatix.Net.Internet.Hasher
 					// After a failure the provider is replaced and the hash is tried once more on
 					// the same stream; a second error reaches the caller.
 					sha = new SHA1CryptoServiceProvider();
+					if (stream.CanSeek) stream.Position = start;
 					return sha.ComputeHash(stream);
 				}
 			}
