@@ -204,6 +204,7 @@ namespace Weldatix.Net.Internet.Server
 			ArrayList sessionList = new ArrayList();
 
 			SessionRecord sr;
+			lock(sessionMap)
 			foreach(MessageServerSession session in sessionMap.Values)
 			{
 				if(filter != null && !filter(session)) continue;
