@@ -125,8 +125,14 @@ namespace Weldatix.Net.Internet.Server
             MessageTask task = sender as MessageTask;
             if (task.IsPermanent)
             {
-                activeTaskThreadList.Remove(task);
-                permanentTaskThreadList.Add(task);
+                lock (this.activeTaskThreadList)
+                {
+                    activeTaskThreadList.Remove(task);
+                }
+                lock (this.permanentTaskThreadList)
+                {
+                    permanentTaskThreadList.Add(task);
+                }
                 if (ActiveChanged != null)
                     ActiveChanged(this, e);
             }
