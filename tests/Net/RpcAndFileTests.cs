@@ -41,6 +41,15 @@ namespace Weldatix.Tests.Net
         }
 
         [Fact]
+        public void RemoteCallWithANullArgument()
+        {
+            Calc calc = new Calc { Shown = "old" };
+            Server.RPCServer.RegisterURI(calc, "calc");
+            Client.SendRemoteCall("calc", "Show", new object[] { null }, (ctx, req, ret) => { });
+            Assert.True(WaitFor(() => calc.Shown == null));
+        }
+
+        [Fact]
         public void DownloadAndUploadCheckTheCopy()
         {
             string dir = Path.Combine(Path.GetTempPath(), "wxnet-" + Guid.NewGuid());

@@ -28,7 +28,7 @@ namespace Weldatix.Net.Internet.Server
 			object server = serverMap[uri];
 			if (server == null)
 				throw new MessageException("Cannot find URI: "+uri);
-			Type[] argsTypes = null;
+			Type[] argsTypes = Type.EmptyTypes;
 			if (args != null)
 			{
 				argsTypes = new Type[args.Length];
@@ -61,6 +61,8 @@ namespace Weldatix.Net.Internet.Server
 			catch (Exception e) 
 			{
 			}
+			if (method == null && args != null)
+				method = FindMethodByArgs(server.GetType(), propName, args);
 			if (method == null)
 			{
 				try 
@@ -75,7 +77,7 @@ namespace Weldatix.Net.Internet.Server
 			{
 				string argsStr = "";
 				if (argsTypes != null)
-					for(int i= 0; i<args.Length; i++)
+					for(int i= 0; i<argsTypes.Length; i++)
 					{
 						if (argsStr != "")
 							argsStr = argsStr+",";
@@ -98,6 +100,26 @@ namespace Weldatix.Net.Internet.Server
 				throw new MessageException(e.ToString());
 			}
 
+		}
+
+		private static MethodInfo FindMethodByArgs(Type type, string name, object[] args)
+		{
+			ArrayList candidates = new ArrayList();
+			foreach (MethodInfo m in type.GetMethods())
+				if (m.Name == name)
+					candidates.Add(m);
+			if (candidates.Count == 0)
+				return null;
+			try 
+			{
+				object state;
+				return Type.DefaultBinder.BindToMethod(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static,
+					(MethodBase[])candidates.ToArray(typeof(MethodBase)), ref args, null, null, null, out state) as MethodInfo;
+			}
+			catch (Exception) 
+			{
+				return null;
+			}
 		}
 
 	}
