@@ -67,6 +67,8 @@ namespace Weldatix.Open3D.Storage.ABC
         /// </summary>
         public void ResizeIfNeeded(int size)
         {
+			if (m_gch.IsAllocated)
+				m_gch.Free();
 			m_data = new T[size];
 			m_gch = System.Runtime.InteropServices.GCHandle.Alloc(m_data, System.Runtime.InteropServices.GCHandleType.Pinned);
 		}
