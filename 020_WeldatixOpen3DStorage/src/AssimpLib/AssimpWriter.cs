@@ -114,9 +114,10 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 				}
 			} catch (Exception e)
 			{
-				// A failure is only logged, so the stream may end part-way through a section with
-				// no sign to the caller.
+				// A failure is logged and passed on to the caller, since the stream may end
+				// part-way through a section.
 				log.Error(e.ToString());
+				throw;
 			} finally
 			{
 			}
@@ -161,6 +162,7 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 			catch (Exception e)
 			{
 				log.Error(e.ToString());
+				throw;
 			}
 			finally
 			{
