@@ -113,8 +113,8 @@ namespace Weldatix.Open3D.Storage.AssimpLib
                     }
                 }
                 // The comparison is strict, so on a tie the first channel wins. If no channel
-                // moves, hipNode stays null and AddNodes and the log call below fail.
-                if (pathLen > maxPath)
+                // moves, the first channel that drives a scene node is taken.
+                if (pathLen > maxPath || hipNode == null)
                 {
                     maxPath = pathLen;
                     hipNode = node;
@@ -141,8 +141,7 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 		{
 			if (headMode)
 			{
-                // headMode reuses trajectoryNode, which the non-head branch sets; called first,
-                // the walk starts from null and adds only identity samples.
+                // headMode samples the world transform of the head node in the hip subtree.
                 if (testTrajectory.hipPosList.Count == 0)
                 {
                     // The head is the first node in the hip subtree whose name contains "head" in
@@ -168,9 +167,9 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 
                             SetBoneNodesAtTick(timePos, referenceNode, false);
 
-                            // Compute the global transformation matrix of the trajectory node by walking up the ancestor nodes
+                            // Compute the global transformation matrix of the head node by walking up the ancestor nodes
                             Assimp.Matrix4x4 globalTransformation = Assimp.Matrix4x4.Identity;
-                            Node ancestor = trajectoryNode;
+                            Node ancestor = nodeList[headIndex];
                             while (ancestor != null)
                             {
                                 Matrix4x4 asTransform = ancestor.Transform;
@@ -473,7 +472,7 @@ namespace Weldatix.Open3D.Storage.AssimpLib
                     nodeMatrices[i] = node.Transform;
 
 				_nodeMatrices[i] = AssimpIOUtils.assimpToMath(nodeMatrices[i]);
-				nodeNormalMatrices[i] = new Matrix3x3(nodeNormalMatrices[i]);
+				nodeNormalMatrices[i] = new Matrix3x3(nodeMatrices[i]);
 			}
 		}
 	};
