@@ -140,6 +140,7 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 
 			Assimp.Vector3D position = AssimpIOUtils.mathToAssimp(_position);
 			Assimp.Quaternion orientation = AssimpIOUtils.mathToAssimp(_orientation);
+			Assimp.Vector3D scaleA = AssimpIOUtils.mathToAssimp(scale);
 
 			// Rigid transform with rotation in the upper 3x3 and translation in the fourth column.
 			Assimp.Matrix4x4 trasformMatrix = new Assimp.Matrix4x4(orientation.GetMatrix());
@@ -153,9 +154,9 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 			// 3.
 			for (int i = 0; i < render_vertices.Length; i += 3)
 			{
-				v.X = render_vertices[i];
-				v.Y = render_vertices[i + 1];
-				v.Z = render_vertices[i + 2];
+				v.X = render_vertices[i] * scaleA.X;
+				v.Y = render_vertices[i + 1] * scaleA.Y;
+				v.Z = render_vertices[i + 2] * scaleA.Z;
 				v = trasformMatrix * v;
 				render_vertices[i] = v.X;
 				render_vertices[i + 1] = v.Y;
