@@ -328,16 +328,16 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 			// overwritten.
 			this.mTransforms = new Assimp.Matrix4x4[a.BoneCount];
 
-			GetGlobalTransform(pNode).Inverse();
+			Assimp.Matrix4x4 globalInverseMeshTransform = Inverse(GetGlobalTransform(pNode));
 
 			for (int i = 0; i < a.BoneCount; ++i)
 			{
 				Assimp.Bone b = a.Bones[i];
 				Assimp.Matrix4x4 trx = GetGlobalTransform(this.mBoneNodesByName[b.Name]);
 
-				// Offset first, then the bone's global transform. Results follow the mesh's Bones
-				// order.
-				Assimp.Matrix4x4 trxFinal = b.OffsetMatrix * trx;
+				// Offset first, then the bone's global transform, then the inverse mesh-node
+				// transform. Results follow the mesh's Bones order.
+				Assimp.Matrix4x4 trxFinal = b.OffsetMatrix * trx * globalInverseMeshTransform;
 
 				this.mTransforms[i] = trxFinal;
 
