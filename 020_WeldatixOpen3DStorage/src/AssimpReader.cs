@@ -308,9 +308,9 @@ namespace Weldatix.Open3D.Storage
             //Libero la memria dei vertexbuffer di assimp mano a mano
             model = null;
 
-            // When every name is distinct, the map is dropped and DifferentLayerMap is left null
-            // for later readers.
-            if (DifferentLayerMap.Count == layers.Count)
+            // When every layer maps to its own name, the map is dropped and DifferentLayerMap is
+            // left null for later readers.
+            if (DifferentLayerMap.All(kv => kv.Key == kv.Value))
             {
                 //Tutti i livelli sono disinct named, non è necessario portarsi alcuna mappa delle differenze di nome 
                 DifferentLayerMap = null;

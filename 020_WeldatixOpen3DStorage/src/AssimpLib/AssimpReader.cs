@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.IO;
 using Weldatix.Open3D.Storage.AbstractO3D;
@@ -406,7 +407,7 @@ namespace Weldatix.Open3D.Storage.AssimpLib
             }
 
 
-            if (DifferentLayerMap.Count == olayers.Count)
+            if (DifferentLayerMap.All(kv => kv.Key == kv.Value))
                 DifferentLayerMap = null;
 
             return olayers.ToArray();
