@@ -23,6 +23,7 @@ namespace Weldatix.Open3D.Storage.Autodesk
 		private Hashtable matMap;
 		protected int version;
 		private ChunkNode rootNode;
+		private bool normalizeNames = true;
 
 		private AutodeskBinaryReader reader;
 
@@ -82,6 +83,7 @@ namespace Weldatix.Open3D.Storage.Autodesk
 			reader = new AutodeskBinaryReader(_reader);
 			layers = new ArrayList();
 			matMap = new Hashtable();
+			normalizeNames = normalizeLayerNames;
 
 			Chunk c = new Chunk(reader);
 			if (c.ID == File3DSChunkID.HEADER)
@@ -351,7 +353,8 @@ namespace Weldatix.Open3D.Storage.Autodesk
 			ObjectLayer layer = null;
 
 			objname = objectchunk.ReadString('\0');
-			objname = Normalize(objname);
+			if (normalizeNames)
+				objname = Normalize(objname);
 
 			for (Chunk subchunk=objectchunk.NextSubChunk(); subchunk != null; subchunk = objectchunk.NextSubChunk())
 			{
