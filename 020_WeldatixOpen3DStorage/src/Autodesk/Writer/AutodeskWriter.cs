@@ -136,9 +136,9 @@ namespace Weldatix.Open3D.Storage.Autodesk.Writer
 				meshMat.WriteString(layer.Material.Name);
 				// Every face of the layer is assigned to its single material.
 				meshMat.WriteUInt16((ushort)(triangles.Length/3));
-				for (ushort n=0; n<(triangles.Length/3); n++)
+				for (int n=0; n<(triangles.Length/3); n++)
 				{
-					meshMat.WriteUInt16(n);
+					meshMat.WriteUInt16((ushort)n);
 				}
 				ch.Childs.Add(meshMat);
 				obj1.Childs.Add(ch);
