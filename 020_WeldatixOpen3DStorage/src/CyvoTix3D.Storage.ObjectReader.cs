@@ -239,7 +239,7 @@ namespace Weldatix.Open3D.Storage
 				if (form.Owner != null)
 				{
 					// When called off the owner's UI thread, the dialog is marshalled to that
-					// thread; only this path runs Init and Build through ShowOptionsForm.
+					// thread; every path runs Init and Build through ShowOptionsForm.
 					if (form.Owner.InvokeRequired)
 					{
 						form.Owner.Invoke(new ObjectReader.ShowDialogHandler(this.ShowOptionsForm), new object[]
@@ -251,12 +251,12 @@ namespace Weldatix.Open3D.Storage
 					}
 					else
 					{
-						form.ShowDialog();
+						this.ShowOptionsForm(form, filePath, options);
 					}
 				}
 				else
 				{
-					form.ShowDialog();
+					this.ShowOptionsForm(form, filePath, options);
 				}
 				// The result is whatever variant the form holds when the dialog closes.
 				return ((IFormReadOptions)form).CurrentObject;

@@ -238,15 +238,14 @@ namespace Weldatix.Open3D.Storage
 					if (iForm.Owner != null)
 					{
 						// On a thread other than the owner's, the dialog is shown through Invoke
-						// on the owner's thread, and Init and Build run there as well. The direct
-						// ShowDialog calls skip Init and Build.
+						// on the owner's thread; every path runs Init and Build.
 						if (iForm.Owner.InvokeRequired)
 							iForm.Owner.Invoke(new ShowDialogHandler(ShowOptionsForm), iForm, filePath, options);
 						else
-							iForm.ShowDialog();
+							ShowOptionsForm(iForm, filePath, options);
 					}
 					else
-						iForm.ShowDialog();
+						ShowOptionsForm(iForm, filePath, options);
 
 					// The result is whatever mesh the form holds as current once the dialog
 					// closes.
