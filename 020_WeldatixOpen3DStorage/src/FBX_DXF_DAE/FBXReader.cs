@@ -177,8 +177,8 @@ namespace Weldatix.Open3D.Storage.FBX_DXF_DAE
                 s = "";
             }
 
-            Byte[] b = new byte[s.Length + 1];
-            System.Text.ASCIIEncoding.ASCII.GetBytes(s, 0, s.Length, b, 0);
+            Byte[] b = new byte[Encoding.UTF8.GetByteCount(s) + 1];
+            Encoding.UTF8.GetBytes(s, 0, s.Length, b, 0);
             b[b.Length - 1] = 0;
             return b;
         }
