@@ -90,6 +90,19 @@ namespace Weldatix.Tests.StorageNative
         }
 
         [Fact]
+        public void FbxInAnAccentedFolderOpens()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "wx-native-città-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "floor.fbx");
+            File.WriteAllText(path, Fbx);
+            ObjectMesh direct = StorageManager.Singleton.Open(path, Options(), 0);
+            ObjectMesh converted = new FBXReader().Load(path, new ObjectFormat("FBX", ".fbx"), Options(), null, true);
+            Assert.Equal(2, direct.Layers[0].NumFaces);
+            Assert.Equal(2, converted.Layers[0].NumFaces);
+        }
+
+        [Fact]
         public void UnreadableFileFallsBackToTheFbxConverterAndFails()
         {
             var e = Assert.ThrowsAny<Exception>(() => StorageManager.Singleton.Open(Write(".stl", "not a model"), Options(), 0));

@@ -518,8 +518,8 @@ namespace Weldatix.Open3D.Storage.AssimpLib
         public static byte[] StringToByte(string s)
         {
             if (s == null) s = "";
-            byte[] arr = new byte[s.Length + 1];
-            Encoding.ASCII.GetBytes(s, 0, s.Length, arr, 0);
+            byte[] arr = new byte[Encoding.UTF8.GetByteCount(s) + 1];
+            Encoding.UTF8.GetBytes(s, 0, s.Length, arr, 0);
             arr[arr.Length - 1] = 0;
             return arr;
         }

@@ -313,8 +313,8 @@ namespace Weldatix.Open3D.Storage.FBX_DXF_DAE
         }
 
         /// <summary>
-        /// Produces a zero-terminated ASCII buffer for the native calls. Null becomes a single zero
-        /// byte. Characters outside ASCII become '?'.
+        /// Produces a zero-terminated UTF-8 buffer for the native calls. Null becomes a single zero
+        /// byte. Characters outside ASCII become multi-byte UTF-8 sequences.
         /// </summary>
         public static Byte[] StringToByte(String s)
         {
@@ -323,8 +323,8 @@ namespace Weldatix.Open3D.Storage.FBX_DXF_DAE
                 s = "";
             }
 
-            Byte[] b = new byte[s.Length + 1];
-            System.Text.ASCIIEncoding.ASCII.GetBytes(s, 0, s.Length, b, 0);
+            Byte[] b = new byte[Encoding.UTF8.GetByteCount(s) + 1];
+            Encoding.UTF8.GetBytes(s, 0, s.Length, b, 0);
             b[b.Length - 1] = 0;
             return b;
         }
