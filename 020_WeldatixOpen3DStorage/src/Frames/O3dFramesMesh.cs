@@ -180,9 +180,9 @@ public class O3dFramesMesh : ObjectMeshAnimatedStream
             Frame a = Frames[i];
             if( a.time > CurrentTime )
             {
-                // If the first frame is already later than CurrentTime this gives -1 and falls
-                // through to the last frame.
-                frameA = i - 1;
+                // If the first frame is already later than CurrentTime the first frame is
+                // used.
+                frameA = Math.Max( i - 1, 0 );
                 break;
             }
         }
