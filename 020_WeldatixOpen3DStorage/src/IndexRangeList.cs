@@ -157,12 +157,13 @@ namespace Weldatix.Open3D.Storage
         }
 
         /// <summary>
-        /// Inserts idx before the first range that starts after it and then merges. count always
-        /// goes up, even when idx is already inside a range, which would also produce an
-        /// overlapping entry.
+        /// Inserts idx before the first range that starts after it and then merges. Does nothing
+        /// if idx is already inside a range.
         /// </summary>
         public void Add(int idx) 
         {
+            if (Contains(idx))
+                return;
             this.count++;
             int insIndex = -1;
             for (int i = 0; i < indexRangeList.Count; i++) 

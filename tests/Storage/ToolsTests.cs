@@ -36,6 +36,17 @@ namespace Weldatix.Tests.Storage
         }
 
         [Fact]
+        public void IndexRangeListCountsAnIndexAddedTwiceOnce()
+        {
+            IndexRangeList list = new IndexRangeList();
+            list.Add(3);
+            list.Add(4);
+            list.Add(3);
+
+            Assert.Equal("(2) [3-4] ", list.ToString());
+        }
+
+        [Fact]
         public void GeomUtilsAndNormalSmootherComputeFlatAndSmoothNormals()
         {
             // Two faces folded at 90 degrees along the edge 0-2.

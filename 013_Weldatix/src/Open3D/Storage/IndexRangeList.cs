@@ -173,6 +173,8 @@ namespace Weldatix.Open3D.Storage
 		/// <param name="idx">Value to add.</param>
 		public void Add(int idx)
 		{
+			if(Contains(idx))
+				return;
 			count++;
 			// search to insert
 			int i = -1;
