@@ -99,6 +99,9 @@ namespace Weldatix.Open3D.Storage.LOD
                 tmin = tzmin;
             if (tzmax < tmax)
                 tmax = tzmax;
+            if (tmax < 0)
+                return false;
+            dist = Math.Max(tmin, 0f);
             return true;
         }
     }
