@@ -106,16 +106,15 @@ public class TriangleNavigator
                 int i2 = t[idx + 1];
                 int i3 = t[idx + 2];
 
-                // Entries are read at i1*2 from areas, which has tcount*2 slots, so a vertex index
-                // of tcount or more goes out of range.
-                uvnew[idx2] = areas[i1 * 2];
-                uvnew[idx2 + 1] = areas[i1 * 2 + 1];
+                // Entries are read at i1*2 from the layer's UVs, which hold one pair per vertex.
+                uvnew[idx2] = uv[i1 * 2];
+                uvnew[idx2 + 1] = uv[i1 * 2 + 1];
 
-                uvnew[idx2 + 2] = areas[i2 * 2];
-                uvnew[idx2 + 3] = areas[i2 * 2 + 1];
+                uvnew[idx2 + 2] = uv[i2 * 2];
+                uvnew[idx2 + 3] = uv[i2 * 2 + 1];
 
-                uvnew[idx2 + 4] = areas[i3 * 2];
-                uvnew[idx2 + 5] = areas[i3 * 2 + 1];
+                uvnew[idx2 + 4] = uv[i3 * 2];
+                uvnew[idx2 + 5] = uv[i3 * 2 + 1];
             }
             uv = uvnew;
         }
