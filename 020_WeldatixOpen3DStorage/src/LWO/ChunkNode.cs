@@ -103,7 +103,7 @@ namespace Weldatix.Open3D.Storage.LWO{
 			}
 			else {
 				byte[] c = System.BitConverter.GetBytes(val);
-				this.buffer[index] = c[3];
+				this.buffer[index] = (byte) 0xFF;
 				this.buffer[index+1] = c[2];
 				this.buffer[index+2] = c[1];
 				this.buffer[index+3] = c[0];
@@ -127,8 +127,8 @@ namespace Weldatix.Open3D.Storage.LWO{
 		}
 
 		public void WriteVariableIntInv1(System.Collections.ArrayList buffer, int val) {
-			//If the value is between 0 and 65280 then write two bytes else write 4 bytes
-			if(val <= 65280) {
+			//If the value is between 0 and 65279 then write two bytes else write 4 bytes
+			if(val <= 65279) {
 				buffer.Add((byte) (val >> 8));
 				buffer.Add((byte) (val & 0xFF));
 			} else {
