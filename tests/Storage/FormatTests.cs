@@ -38,6 +38,26 @@ namespace Weldatix.Tests.Storage
         }
 
         [Fact]
+        public void LwoPatchChunkAfterTheFacesKeepsTheFaces()
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "model.lwo");
+            StorageManager.Singleton.Save(StorageTestData.ThreeLayers(), path);
+            // Appended to the last layer (Roof, tag 2): a POLS of one subdivision patch and its PTAG.
+            byte[] tail = { 0x50, 0x4F, 0x4C, 0x53, 0, 0, 0, 12, 0x50, 0x54, 0x43, 0x48, 0, 3, 0, 0, 0, 1, 0, 2,
+                            0x50, 0x54, 0x41, 0x47, 0, 0, 0, 8, 0x53, 0x55, 0x52, 0x46, 0, 0, 0, 2 };
+            byte[] file = File.ReadAllBytes(path);
+            byte[] bytes = new byte[file.Length + tail.Length];
+            file.CopyTo(bytes, 0);
+            tail.CopyTo(bytes, file.Length);
+            bytes[6] = (byte)((bytes.Length - 8) >> 8);
+            bytes[7] = (byte)(bytes.Length - 8);
+            File.WriteAllBytes(path, bytes);
+            ObjectMesh back = StorageTestData.Open(path);
+
+            Assert.Equal(2, back.Layers[back.Layers.IndexOf("Roof")].NumFaces);
+        }
+
+        [Fact]
         public void PlySaveWritesTheFirstLayerAsAsciiPly()
         {
             string path = Path.Combine(StorageTestData.NewDir(), "model.ply");

@@ -38,6 +38,7 @@ namespace Weldatix.Open3D.Storage.LWO
 		
 		private int filesize;
 		private bool needTriangolation;
+		private bool facePols;
 		private bool debug;
 		public bool NeedTriangolation{get{return needTriangolation;}}
 		
@@ -123,7 +124,9 @@ namespace Weldatix.Open3D.Storage.LWO
 						break;
 					case LWOObjectChunkID.ID_PTAG:
 						int[] polyToMat = ReadFaceMaterial(s);
-						if(polyToMat != null)
+						// A PTAG tags the polygons of the POLS before it, so the tags of non-FACE
+						// polygons are not kept.
+						if(polyToMat != null && facePols)
 							layerInfo.polyToMaterial = polyToMat;
 						break;
 					case LWOObjectChunkID.ID_VMAP:
@@ -159,7 +162,7 @@ namespace Weldatix.Open3D.Storage.LWO
 						int[] p2m = layer.polyToMaterial;
 						// PTAG entries are taken in order, so entry i is treated as the tag of
 						// polygon i.
-						for(int i=0;i<p2m.Length;i++)
+						for(int i=0;p2m != null && i<p2m.Length;i++)
 						{
 							try
 							{ 
@@ -327,7 +330,7 @@ namespace Weldatix.Open3D.Storage.LWO
 		/// <summary>
 		/// Each polygon is fan-triangulated. polyCount keeps its original corner count, and polyMap
 		/// keeps the offset of its first triangle in polyList. Only FACE polygons are read; any
-		/// other type gives empty arrays.
+		/// other type keeps the arrays already read, or gives empty arrays if there are none.
 		/// </summary>
 		protected void ReadTriPols(Chunk polsChunk, ref byte[] _polyCount, ref int[] _polyMap, ref int[] _polyList)
 		{
@@ -336,6 +339,7 @@ namespace Weldatix.Open3D.Storage.LWO
 		    SmartArray<int>  polyList = new SmartArray<int>();
 		    
 			LWOObjectChunkID polyType = (LWOObjectChunkID)(int)polsChunk.ReadUInt32Inv();
+			facePols = polyType == LWOObjectChunkID.ID_FACE;
 			
 			byte[] bp = new byte[4];
 			int[] polList = new int[0x0400];//Il numero di vertici per faccia è di 10 bit, quindi al massimo 1023
@@ -385,6 +389,8 @@ namespace Weldatix.Open3D.Storage.LWO
 			}
 			
 			
+			if (polyType != LWOObjectChunkID.ID_FACE && _polyCount != null)
+				return;
 			_polyCount = polyCount.ToArray();
 			_polyMap = polyMap.ToArray();
 			_polyList = polyList.ToArray();
