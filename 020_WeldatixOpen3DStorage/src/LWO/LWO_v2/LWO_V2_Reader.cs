@@ -14,6 +14,7 @@ namespace Weldatix.Open3D.Storage.LWO.LWO_v2
         protected Hashtable materialStorageMap = new Hashtable();
         protected int filesize;
         private bool needTriangolation = false;
+        protected bool facePols;
         protected bool debug = false;
 
         public Hashtable MaterialStorageMap
@@ -95,7 +96,8 @@ namespace Weldatix.Open3D.Storage.LWO.LWO_v2
                         break;
                     case LWOObjectChunkID.ID_PTAG:
                         int[] materialFace = ReadFaceMaterial(nextChunk);
-                        if (materialFace != null)
+                        // A PTAG tags the polygons of the POLS before it; non-FACE tags are not kept.
+                        if (materialFace != null && facePols)
                             currentLayer.polyToMaterial = materialFace;
                         break;
                     case LWOObjectChunkID.ID_VMAP:
@@ -236,6 +238,7 @@ namespace Weldatix.Open3D.Storage.LWO.LWO_v2
             SmartArray<int> polyMap = new SmartArray<int>();
             SmartArray<int> polyList = new SmartArray<int>();
             LWOObjectChunkID faceTag = (LWOObjectChunkID)polsChunk.ReadUInt32Inv();
+            facePols = faceTag == LWOObjectChunkID.ID_FACE;
             byte[] numpt = new byte[4];
             int[] pointarr_test = new int[0x03FF + 1];
             switch (faceTag)
@@ -281,6 +284,8 @@ namespace Weldatix.Open3D.Storage.LWO.LWO_v2
                     }
                     break;
                 default:
+                    if (_polyList != null)
+                        return;
                     break;
             }
             _polyCount = polyCount.ToArray();

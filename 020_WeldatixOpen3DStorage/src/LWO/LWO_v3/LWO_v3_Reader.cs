@@ -102,7 +102,8 @@ namespace Weldatix.Open3D.Storage.LWO.LWO_v3
 
                     case LWOObjectChunkID.ID_PTAG:
                         int[] matMap = ReadFaceMaterial(subChunk);
-                        if (matMap != null)
+                        // A PTAG tags the polygons of the POLS before it; non-FACE tags are not kept.
+                        if (matMap != null && facePols)
                             currentLayer.polyToMaterial = matMap;
                         break;
 
