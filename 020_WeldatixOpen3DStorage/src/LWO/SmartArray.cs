@@ -23,7 +23,7 @@ namespace Weldatix.Open3D.Storage.LWO
 		{
 			if(count == list.Length)
 			{
-				T[] newBuffer = new T[list.Length*2];
+				T[] newBuffer = new T[list.Length == 0 ? 32 : list.Length*2];
 				Array.Copy(list,newBuffer,count);
 				list = null;
 				list = newBuffer;
