@@ -102,7 +102,7 @@ namespace Weldatix.Open3D.Storage
                                 framePerSecond = int.Parse(exploded[1]);
                             else if (line.StartsWith("ZoomFactor"))
                             {
-                                zoomFactor = float.Parse(exploded[1]);
+                                zoomFactor = float.Parse(exploded[1], System.Globalization.CultureInfo.InvariantCulture);
                             }
                             else if (line.Contains("CameraMotion"))
                             {
@@ -125,11 +125,11 @@ namespace Weldatix.Open3D.Storage
                                         // Token 4 is the key time in seconds and token 3 the
                                         // value. Example: 30 fps and time 0.5 give frame 15. Times
                                         // between frames round to the nearest frame.
-                                        int frame = (int)Math.Round(framePerSecond * float.Parse(exploded[4]));
+                                        int frame = (int)Math.Round(framePerSecond * float.Parse(exploded[4], System.Globalization.CultureInfo.InvariantCulture));
                                         if (!frameList.ContainsKey(frame))
                                             frameList.Add(frame, new LWKeyFrame(frame));
                                         LWKeyFrame f = frameList[frame];
-                                        float val = float.Parse(exploded[3]);
+                                        float val = float.Parse(exploded[3], System.Globalization.CultureInfo.InvariantCulture);
 
                                         // Channels 0 to 5 are position X, Y, Z and orientation X,
                                         // Y, Z. Position Z and orientation Y are negated. Any
@@ -612,6 +612,7 @@ namespace Weldatix.Open3D.Storage
                     node[faces[f + 2]] = newNode;
                 }
                 // fix long nodes
+                List<GLMnode> cutNodes = new List<GLMnode>();
                 for(int i=0;i<positions;i++)
                 {
                     if (node[i] != null)
@@ -626,6 +627,8 @@ namespace Weldatix.Open3D.Storage
                             {
                                 cur = cur.next;
                             }
+                            for (GLMnode rest = cur.next; rest != null; rest = rest.next)
+                                cutNodes.Add(rest);
                             cur.next = null;
                         }
                         
@@ -729,6 +732,16 @@ namespace Weldatix.Open3D.Storage
                     }
                 }
               
+                // Corners cut from long lists get their input face normal, like unaveraged ones.
+                foreach (GLMnode rest in cutNodes)
+                {
+                    outNormals[total * 3] = faceNormals[rest.faceIdx];
+                    outNormals[total * 3 + 1] = faceNormals[rest.faceIdx + 1];
+                    outNormals[total * 3 + 2] = faceNormals[rest.faceIdx + 2];
+                    outFaceNormals[rest.normIdx] = total;
+                    total++;
+                }
+
                 dimRes = total;
 
 
