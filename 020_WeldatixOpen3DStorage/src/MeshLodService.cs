@@ -248,6 +248,7 @@ namespace Weldatix.Open3D.Storage
                     m = new Mesh(MeshType.MeshType_DecimatorV);
                 m.ConcatGeometry(vertexmerge, normalmerge, texmerge, trimerge);
                 int res = MeshLODBuilder.BuildLOD(m, setup);
+                if (res != 0) continue;
                 float[] vertmerge = new float[vertexmerge.Length];
                 float[] normmerge = new float[vertexmerge.Length];
                 float[] texxmerge = new float[vertexmerge.Length * 2];
@@ -255,6 +256,7 @@ namespace Weldatix.Open3D.Storage
                 m.LoadRealSize(ref vertmerge, ref normmerge, ref texxmerge, ref trimerge2);
                 layer.Vertices = vertmerge;
                 layer.Faces = trimerge2;
+                if (ComputeNormals) layer.Normals = normmerge;
 
                 // Per-corner UVs are rebuilt from the reduced faces, two floats per index. For
                 // example, 4 triangles give 12 indices and 24 floats.

@@ -33,5 +33,22 @@ namespace Weldatix.Tests.MeshVCG
                 Assert.Equal(layer.Vertices[layer.Faces[t * 3] * 3] >= 20 ? 1 : 0, layer.FaceSublayers[t]);
             Assert.Equal(new[] { 0, 1 }, layer.FaceSublayers.Distinct().OrderBy(i => i));
         }
+
+        [Fact]
+        public void DecimateMeshPerLayerKeepsOneNormalPerReducedVertex()
+        {
+            ObjectMesh mesh = new ObjectMesh();
+            ObjectLayer layer = Layer("A", 0);
+            layer.Normals = new float[layer.Vertices.Length];
+            for (int i = 2; i < layer.Normals.Length; i += 3)
+                layer.Normals[i] = 1;
+            mesh.Layers.Add(layer);
+            LOD_Setup setup = new LOD_Setup();
+            setup.SetDefaultParams();
+            MeshLodService.DecimateMesh(mesh, setup, MeshLodService_MeshType.MeshVN, new[] { 0.25f });
+            Assert.InRange(layer.Faces.Length / 3, 100, 400);
+            Assert.Equal(layer.Vertices.Length, layer.Normals.Length);
+            Assert.Equal(1, layer.Normals[2]);
+        }
     }
 }
