@@ -68,6 +68,10 @@ namespace Weldatix.Open3D.Storage.O3D
                             reader.Read(data1, readcount1 * blockSize, data1.Length - readcount1 * blockSize);
                         File.WriteAllBytes(AlambicPath, data1);
                     }
+                    else
+                    {
+                        reader.ReadBytes(count);
+                    }
                 }
             }
             else
@@ -95,14 +99,14 @@ namespace Weldatix.Open3D.Storage.O3D
         protected override void OnWrite()
         {
             string filename = AlembiStorage.filePath;
+            Write(AlembiStorage.Transform);
+            writer.Write(AlembiStorage.Scale);
+            writer.Write(AlembiStorage.WalkSpeed);
+            writer.Write(AlembiStorage.WalkRot.x);
+            writer.Write(AlembiStorage.WalkRot.y);
+            writer.Write(AlembiStorage.WalkRot.z);
             if (File.Exists(filename))
             {
-                Write(AlembiStorage.Transform);
-                writer.Write(AlembiStorage.Scale);
-                writer.Write(AlembiStorage.WalkSpeed);
-                writer.Write(AlembiStorage.WalkRot.x);
-                writer.Write(AlembiStorage.WalkRot.y);
-                writer.Write(AlembiStorage.WalkRot.z);
 
                 var data = File.ReadAllBytes(filename);
                 writer.Write(data.Length);
