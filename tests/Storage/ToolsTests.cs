@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using Weldatix.Open3D.MathLib;
 using Weldatix.Open3D.Storage;
+using Weldatix.Open3D.Storage.O3D;
 using Weldatix.Open3D.Storage.Wavefront;
 using Xunit;
 
@@ -44,6 +45,28 @@ namespace Weldatix.Tests.Storage
             list.Add(3);
 
             Assert.Equal("(2) [3-4] ", list.ToString());
+        }
+
+        [Fact]
+        public void BlockTxtBuilderGivesNoUVsToANurbsOperationAfterAUVOne()
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(ms);
+            // Two triangles, texture size 1: a 'U' operation with its UVs on triangle 0, then an
+            // 'N' operation without UVs on triangle 1, both with no splines.
+            w.Write(2); w.Write(1f); w.Write(1f); w.Write(1f); w.Write(2);
+            w.Write('U'); w.Write((short)0); w.Write((short)0); w.Write(6);
+            for (int i = 0; i < 6; i++) w.Write(0.5f);
+            w.Write(1); w.Write(0); w.Write(0);
+            w.Write('N'); w.Write((short)0); w.Write((short)0);
+            w.Write(1); w.Write(1); w.Write(1);
+            ms.Position = 0;
+            BlockTxtBuilder block = new BlockTxtBuilder(4);
+
+            block.OnRead(new BinaryReader(ms), true);
+
+            Assert.NotNull(block.TxtMapperStorage.IndexToOperation[0].UVNurbs);
+            Assert.Null(block.TxtMapperStorage.IndexToOperation[1].UVNurbs);
         }
 
         [Fact]

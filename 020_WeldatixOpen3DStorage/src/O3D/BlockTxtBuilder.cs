@@ -147,7 +147,7 @@ namespace Weldatix.Open3D.Storage.O3D
 					else
 					{
 						opList = new OperationIndexRangeList(nurbsX);
-						if(uvNurbs != null)
+						if(type == 'U' && uvNurbs != null)
 							opList.UVNurbs = uvNurbs;
 					}
 
