@@ -136,6 +136,22 @@ namespace Weldatix.Tests.Storage
         }
 
         [Fact]
+        public void MeshUpdaterCopiesALayerWithAnAccentedName()
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "model.o3d");
+            ObjectMesh mesh = StorageTestData.TwoSquares();
+            mesh.Layers[0].Name = "Piano terr\u00e0";
+            StorageManager.Singleton.Save(mesh, path);
+            float[] moved = { 0, 0, 9, 1, 0, 9, 1, 1, 9, 0, 1, 9 };
+
+            MeshUpdater.Update(path, "Roof", new BlockVertex(moved));
+            ObjectMesh back = StorageTestData.Open(path);
+
+            Assert.Equal(new[] { "Piano terr\u00e0", "Roof" }, new[] { back.Layers[0].Name, back.Layers[1].Name });
+            Assert.Equal(moved, back.Layers[1].Vertices);
+        }
+
+        [Fact]
         public void LayerMergedThenAddedKeepsAllItsVerticesAndFaces()
         {
             ObjectLayer layer = StorageTestData.Square("Floor", 0, 1, 0, 0);

@@ -48,8 +48,9 @@ namespace Weldatix.Open3D.Storage.O3D
 				case BlockType.Layer:
 					block = new BlockLayer(version);
 
+					long namePos = reader.BaseStream.Position;
 					((BlockLayer)block).ObjectLayer.Name = reader.ReadString();
-					blockLen = blockLength - (((BlockLayer)block).ObjectLayer.Name.Length + 1); //Relative to position
+					blockLen = blockLength - (int)(reader.BaseStream.Position - namePos); //Relative to position
 
 					break;
 
