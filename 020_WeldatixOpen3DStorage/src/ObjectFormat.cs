@@ -98,12 +98,12 @@ namespace Weldatix.Open3D.Storage
         }
 
         /// <summary>
-        /// The hash comes from the object identity, while Equals compares desc, so two equal
-        /// formats can have different hash codes.
+        /// The hash comes from desc, the same field that Equals compares, so two equal
+        /// formats have the same hash code.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return desc == null ? 0 : desc.GetHashCode();
         }
     }
 }
