@@ -474,7 +474,7 @@ namespace Weldatix.Open3D.Storage
             if (this.numTextures + layer.numTextures > 0) {
                 // This layer's corners come first, numFaces * 3 of them. They are zero-filled when
                 // it had no UVs, so the added UVs start at corner numFaces * 3.
-                float[] totalTexture = new float[(this.numFaces * 3 + layer.numTextures) * 2];
+                float[] totalTexture = new float[(this.numFaces * 3 + Math.Max(layer.numTextures, layer.NumFaces * 3)) * 2];
                 if (textures==null) {
                     for(int i=0; i<this.numFaces * 3 * 2; ++i)
                         totalTexture[i] = 0.0f;
@@ -494,7 +494,7 @@ namespace Weldatix.Open3D.Storage
             // increase size parameters
             this.numVertices += layer.NumVertices;
             this.numFaces += layer.NumFaces;
-            this.numTextures += layer.numTextures;
+            this.numTextures = (this.textures == null) ? 0 : this.textures.Length / 2;
             // re-calc bounds
             this.minX = Math.Min(this.minX, layer.minX);
             this.minY = Math.Min(this.minY, layer.minY);
@@ -604,6 +604,7 @@ namespace Weldatix.Open3D.Storage
         
         public bool ContainsDuplicateTriangles() {
             Hashtable testHash = new Hashtable();
+            Hashtable triangles = new Hashtable();
             for(int i=0; i<faces.Length; i+=3) {
                 bool duplicate = true;
                 // The key is each coordinate scaled by 1000 and truncated, with y shifted 16 bits.
@@ -626,13 +627,27 @@ namespace Weldatix.Open3D.Storage
                     duplicate = false;
                 }
                 
-                // A triangle counts as a duplicate when all three corner keys were seen before,
-                // even if they came from different earlier triangles.
+                // triangle: the same three positions, in any order
+                string[] keys = new string[] { VertexKey(faces[i]), VertexKey(faces[i+1]), VertexKey(faces[i+2]) };
+                Array.Sort(keys, StringComparer.Ordinal);
+                string triangleKey = string.Join(";", keys);
+                if (!triangles.Contains(triangleKey)) {
+                    triangles.Add(triangleKey, 0);
+                    duplicate = false;
+                }
+                
                 if (duplicate) {
                     return true;
                 }
             }
             return false;
+        }
+        
+        /// <summary>
+        /// Key of a vertex position, rounded to thousandths.
+        /// </summary>
+        private string VertexKey(int index) {
+            return (int)(vertices[index*3] * 1000) + "|" + (int)(vertices[index*3+1] * 1000) + "|" + (int)(vertices[index*3+2] * 1000);
         }
         
         /// <summary>
@@ -868,14 +883,14 @@ namespace Weldatix.Open3D.Storage
             float[] NewVer = new float[vertices.Length + layerB.vertices.Length];
             vertices.CopyTo(NewVer, 0);
             layerB.vertices.CopyTo(NewVer, vertices.Length);
-            vertices = NewVer;
+            Vertices = NewVer;
 
             //kopiowanie numerow polaczen wierzcholkow
             int[] NewFaces = new int[faces.Length + layerB.faces.Length];
             faces.CopyTo(NewFaces, 0);
             for(int i=0; i<layerB.faces.Length; i++)
                 NewFaces[i + faces.Length] = layerB.faces[i] + verticesOffset;
-            faces = NewFaces;
+            Faces = NewFaces;
 			
             // copy the normals
             float[] NewNor = new float[normals.Length + layerB.normals.Length];
@@ -885,10 +900,11 @@ namespace Weldatix.Open3D.Storage
 
             // kopiowanie scianek
             if (textures != null) {
-                float[] NewTex = new float[textures.Length + layerB.textures.Length];
+                float[] NewTex = new float[textures.Length + (layerB.textures != null ? layerB.textures.Length : layerB.faces.Length * 2)];
                 textures.CopyTo(NewTex, 0);
-                layerB.textures.CopyTo(NewTex, textures.Length);
-                textures = NewTex;
+                if (layerB.textures != null)
+                    layerB.textures.CopyTo(NewTex, textures.Length);
+                Textures = NewTex;
             }
         }
 
@@ -942,7 +958,7 @@ namespace Weldatix.Open3D.Storage
             // calc normals for new triangle
             float[] newNormals = GeomUtils.ComputeFaceNormals(Vertices, (int[])newTrianglesList.ToArray(typeof(int)), false);
             // aggregate FaceNormals
-            float[] normals = new float[Faces.Length + newTrianglesList.Count];
+            float[] normals = new float[Normals.Length + newNormals.Length];
             Normals.CopyTo(normals, 0);
             newNormals.CopyTo(normals, Normals.Length);
             Normals = normals;
@@ -1013,8 +1029,8 @@ namespace Weldatix.Open3D.Storage
                     v.x = vertices[i];
                     v.y = vertices[i+1];
                     v.z = vertices[i+2];
-                    // Normals pass through the same matrix as the points. They are not
-                    // renormalized here, and bounds are not rebuilt.
+                    // Normals pass through the same matrix as the points, without its translation.
+                    // They are not renormalized here, and bounds are not rebuilt.
                     v = trx * v;
                     vertices[i] = v.x;
                     vertices[i+1] = v.y;
@@ -1023,11 +1039,12 @@ namespace Weldatix.Open3D.Storage
             }
             // update normals
             if (normals != null) {
+                Vector3 origin = trx * new Vector3();
                 for(int i=0, n=normals.Length; i<n; i+=3) {
                     v.x = normals[i];
                     v.y = normals[i+1];
                     v.z = normals[i+2];
-                    v = trx * v;
+                    v = trx * v - origin;
                     normals[i] = v.x;
                     normals[i+1] = v.y;
                     normals[i+2] = v.z;
