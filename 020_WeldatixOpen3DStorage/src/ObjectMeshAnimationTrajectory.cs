@@ -85,14 +85,14 @@ namespace Weldatix.Open3D.Storage {
             if (loopMode) {
                 // Wraps distance into the range (0, clipDistance]; with a clip of 4 units, a
                 // distance of 9 becomes 1.
-                while (distance > clipDistance && distance > 0 )
+                while (distance > clipDistance && distance > 0 && clipDistance > 0)
                     distance -= clipDistance;
             }
 
-            int p = distanceIntToPosMap[(int)distance];
+            int p = distanceIntToPosMap[Math.Max(0, Math.Min((int)distance, distanceIntToPosMap.Length - 1))];
             // Moves to the first sample at or beyond the requested distance, so the interpolation
             // brackets it between p-1 and p.
-            while (p < posToDistanceMap.Length && posToDistanceMap[p] < distance)
+            while (p < posToDistanceMap.Length - 1 && posToDistanceMap[p] < distance)
                 p++;
 
             float postime = posToTimeMap[p];
@@ -126,7 +126,7 @@ namespace Weldatix.Open3D.Storage {
             int p = 0;
             // A linear scan from the start, because time is evenly spaced but has no index map
             // like distance does.
-            while (p < posToTimeMap.Length && posToTimeMap[p] < clipTime)
+            while (p < posToTimeMap.Length - 1 && posToTimeMap[p] < clipTime)
                 p++;
 
             float postime = posToTimeMap[p];
@@ -152,7 +152,7 @@ namespace Weldatix.Open3D.Storage {
             }
 
             int p = 0;
-            while (p < posToTimeMap.Length && posToTimeMap[p] < clipTime)
+            while (p < posToTimeMap.Length - 1 && posToTimeMap[p] < clipTime)
                 p++;
 
             // Before the first sample it returns the first hip position unchanged, with no
