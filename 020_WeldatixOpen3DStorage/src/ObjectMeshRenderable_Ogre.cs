@@ -44,8 +44,8 @@ namespace Weldatix.Open3D.Storage {
             Dictionary<int, int> vertexMap = new Dictionary<int, int>();
             int[] idx = new int[indexCount];
 
-            // A 16-bit index buffer is read as signed shorts, so indices above 32767 would become
-            // negative.
+            // A 16-bit index buffer is read as unsigned shorts, so indices up to 65535 stay
+            // valid.
             bool isInt32 = idxBuf.Type == IndexType.Size32;
 
             // The buffer stays locked only while the indices are copied out, and it is unlocked
@@ -54,7 +54,7 @@ namespace Weldatix.Open3D.Storage {
 
             vertexMap.Clear();
             if (!isInt32) {
-                short* pShort = (short*)pIdx.ToPointer();
+                ushort* pShort = (ushort*)pIdx.ToPointer();
 
                 for (int i = 0; i < indexCount; i++) {
                     idx[i] = *pShort++;
