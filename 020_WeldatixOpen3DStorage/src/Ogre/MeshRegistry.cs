@@ -20,6 +20,7 @@ namespace Weldatix.Open3D.Storage.Ogre
             public Axiom.Animating.Skeleton skeleton;
         }
         static Dictionary<string, Info> meshLoaded = new Dictionary<string, Info>();
+        static Dictionary<string, Info> folderLoaded = new Dictionary<string, Info>();
         static bool init = false;
         private string filePath;
 
@@ -31,7 +32,8 @@ namespace Weldatix.Open3D.Storage.Ogre
         {
             Info info = null;
             string meshName = System.IO.Path.GetFileName(filePath);
-            if (!meshLoaded.ContainsKey(meshName))
+            string folder = Path.GetDirectoryName(filePath);
+            if (!meshLoaded.ContainsKey(meshName) && !folderLoaded.ContainsKey(folder))
             {
            
                 string name = System.IO.Path.GetFileNameWithoutExtension(filePath);
@@ -46,7 +48,7 @@ namespace Weldatix.Open3D.Storage.Ogre
                         info.skeleton = new Axiom.Animating.Skeleton(null, name, 0, "Model");
                         OgreSkeletonSerializer skeletonSerializer = new OgreSkeletonSerializer();
 
-                        using (FileStream fs = new FileStream(file.FullName, FileMode.Open))
+                        using (FileStream fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
                             skeletonSerializer.ImportSkeleton(fs, info.skeleton);
                         }
@@ -66,7 +68,7 @@ namespace Weldatix.Open3D.Storage.Ogre
                             ser.ImportMesh(reader, m);
                         else
                         {
-                            using (FileStream fs = new FileStream(file.FullName, FileMode.Open))
+                            using (FileStream fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
                             {
                                 ser.ImportMesh(fs, m);
                             }
@@ -82,10 +84,12 @@ namespace Weldatix.Open3D.Storage.Ogre
                 }
                 
                 meshLoaded[meshName] = info;
+                folderLoaded[folder] = info;
             }
             else
             {
-                info = meshLoaded[meshName];
+                info = meshLoaded.ContainsKey(meshName) ? meshLoaded[meshName] : folderLoaded[folder];
+                meshLoaded[meshName] = info;
             }
 
             return info.meshList.ToArray();
