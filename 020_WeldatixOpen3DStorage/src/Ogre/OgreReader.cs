@@ -109,14 +109,26 @@ namespace Weldatix.Open3D.Storage.Ogre
                 if (eleNormals != null)
                 {
                     vbufNormals = vertexData.vertexBufferBinding.GetBuffer(eleNormals.Source);
-                    ptr = vbufNormals.Lock(BufferLocking.ReadOnly);
-                    normal = (byte*)ptr.ToPointer();
+                    if (vbufNormals == vbuf)
+                        normal = vertex;
+                    else
+                    {
+                        ptr = vbufNormals.Lock(BufferLocking.ReadOnly);
+                        normal = (byte*)ptr.ToPointer();
+                    }
                 }
                 if (eleUV != null)
                 {
                     vbufTexels = vertexData.vertexBufferBinding.GetBuffer(eleUV.Source);
-                    ptr = vbufTexels.Lock(BufferLocking.ReadOnly);
-                    texel = (byte*)ptr.ToPointer();
+                    if (vbufTexels == vbuf)
+                        texel = vertex;
+                    else if (vbufTexels == vbufNormals)
+                        texel = normal;
+                    else
+                    {
+                        ptr = vbufTexels.Lock(BufferLocking.ReadOnly);
+                        texel = (byte*)ptr.ToPointer();
+                    }
                 }
 
 
@@ -207,7 +219,8 @@ namespace Weldatix.Open3D.Storage.Ogre
                 if (normal != (byte*)0)
                 {
                     layer.normals = normals.ToArray();
-                    vbufNormals.Unlock();
+                    if (vbufNormals != vbuf)
+                        vbufNormals.Unlock();
                 }
                 else
                 {
@@ -216,7 +229,8 @@ namespace Weldatix.Open3D.Storage.Ogre
                 if (texel != (byte*)0)
                 {
                     layer.Textures = GeomUtils.ConvertUVToPerTriangles(turexels.ToArray(), layer.faces);
-                    vbufTexels.Unlock();
+                    if (vbufTexels != vbuf && vbufTexels != vbufNormals)
+                        vbufTexels.Unlock();
                 }
                 else
                 {
