@@ -66,16 +66,15 @@ namespace Weldatix.Open3D.Storage
         {
             i_sub_range++;
             // On the first call indexRange is unset, so i_range == -1 must be tested first to
-            // avoid a null access. An empty range in the list is not skipped and gives an
-            // out-of-range index.
-            if (i_range == -1 || i_sub_range == indexRange.Count)
+            // avoid a null access. An empty range in the list is skipped.
+            while (i_range == -1 || i_sub_range == indexRange.Count)
             {
                 i_range++;
                 if (i_range == indexRanges.Count) return false;
                 i_sub_range = 0;
                 indexRange = (IndexRange)indexRanges[i_range];
                 current = indexRange.First + i_sub_range;
-                return true;
+                if (indexRange.Count > 0) return true;
             }
             
             current = indexRange.First + i_sub_range;

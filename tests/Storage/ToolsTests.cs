@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Weldatix.Open3D.MathLib;
 using Weldatix.Open3D.Storage;
 using Weldatix.Open3D.Storage.O3D;
@@ -45,6 +46,17 @@ namespace Weldatix.Tests.Storage
             list.Add(3);
 
             Assert.Equal("(2) [3-4] ", list.ToString());
+        }
+
+        [Fact]
+        public void OperationIndexRangeListSkipsAnEmptyRange()
+        {
+            OperationIndexRangeList op = new OperationIndexRangeList(Quaternion.Identity, Vector3.Zero);
+            op.Add(0, 1);
+            op.Add(5, 4);
+            op.Add(3, 3);
+
+            Assert.Equal(new[] { 0, 1, 3 }, op.Cast<int>().Take(4));
         }
 
         [Fact]

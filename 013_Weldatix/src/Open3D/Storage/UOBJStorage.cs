@@ -65,14 +65,15 @@ namespace Weldatix.Open3D.Storage {
 
     public bool MoveNext() {
       i_sub_range++;
-      if (i_range == -1 || i_sub_range == indexRange.Count) {
+      while (i_range == -1 || i_sub_range == indexRange.Count) {
         i_range++;
         if (i_range == indexRanges.Count)
           return false;
         i_sub_range = 0;
         indexRange = (IndexRange)indexRanges[i_range];
         current = indexRange.First + i_sub_range;
-        return true;
+        if (indexRange.Count > 0)
+          return true;
       }
       current = indexRange.First + i_sub_range;
       return true;
