@@ -175,11 +175,11 @@ namespace Weldatix.Open3D.Storage
                 else
                 {
                     if (g0 != -1 && g0 != mergeGroupId)
-                        groupToMerge[g0] = mergeGroupId;
+                        MergeGroups(g0, mergeGroupId);
                     if (g1 != -1 && g1 != mergeGroupId)
-                        groupToMerge[g1] = mergeGroupId;
+                        MergeGroups(g1, mergeGroupId);
                     if (g2 != -1 && g2 != mergeGroupId)
-                        groupToMerge[g2] = mergeGroupId;
+                        MergeGroups(g2, mergeGroupId);
                 }
 
                 // A key is added only for new UVs and only once per triangle, because
@@ -193,6 +193,18 @@ namespace Weldatix.Open3D.Storage
 
                 triangleGroup[triangleIdx] = mergeGroupId;
             }
+        }
+
+        private void MergeGroups(int a, int b)
+        {
+            while (groupToMerge.ContainsKey(a))
+                a = groupToMerge[a];
+            while (groupToMerge.ContainsKey(b))
+                b = groupToMerge[b];
+            if (a < b)
+                groupToMerge[b] = a;
+            else if (b < a)
+                groupToMerge[a] = b;
         }
 
         private string GetUvKey(int uvIdx)
