@@ -539,7 +539,7 @@ namespace Weldatix.Open3D.Storage.SKP
         }
 
         /// <summary>
-        /// Encodes as ASCII with one trailing zero byte for the native side; null becomes an empty
+        /// Encodes as UTF-8 with one trailing zero byte for the native side; null becomes an empty
         /// string, giving a single zero byte.
         /// </summary>
         public static byte[] StringToByte(string s)
@@ -547,8 +547,8 @@ namespace Weldatix.Open3D.Storage.SKP
             if (s == null)
                 s = "";
             byte[] b;
-            b = new byte[s.Length + 1];
-            System.Text.Encoding.ASCII.GetBytes(s, 0, s.Length, b, 0);
+            b = new byte[System.Text.Encoding.UTF8.GetByteCount(s) + 1];
+            System.Text.Encoding.UTF8.GetBytes(s, 0, s.Length, b, 0);
             b[b.Length - 1] = 0;
             return b;
         }

@@ -151,8 +151,8 @@ namespace Weldatix.Open3D.Storage.VDB
         public static byte[] StringToByte(string s)
         {
             if (s == null) s = "";
-            byte[] strBytes = new byte[s.Length + 1];
-            System.Text.Encoding.ASCII.GetBytes(s, 0, s.Length, strBytes, 0);
+            byte[] strBytes = new byte[System.Text.Encoding.UTF8.GetByteCount(s) + 1];
+            System.Text.Encoding.UTF8.GetBytes(s, 0, s.Length, strBytes, 0);
             strBytes[strBytes.Length - 1] = 0;// null termination
             return strBytes;
         }
@@ -261,9 +261,9 @@ namespace Weldatix.Open3D.Storage.VDB
             else
                 voxelGridResizeScale = 1;
             //Clamp resize
-            voxelGridResizeScale = Math.Min(selectedGrid.BoundinBox.Size[0] / 20, voxelGridResizeScale);
-            voxelGridResizeScale = Math.Min(selectedGrid.BoundinBox.Size[1] / 20, voxelGridResizeScale);
-            voxelGridResizeScale = Math.Min(selectedGrid.BoundinBox.Size[2] / 20, voxelGridResizeScale);
+            voxelGridResizeScale = Math.Min(selectedGrid.BoundinBox.Size[0] / 20f, voxelGridResizeScale);
+            voxelGridResizeScale = Math.Min(selectedGrid.BoundinBox.Size[1] / 20f, voxelGridResizeScale);
+            voxelGridResizeScale = Math.Min(selectedGrid.BoundinBox.Size[2] / 20f, voxelGridResizeScale);
             // we use the transform voxel size
             voxelGridResizeScale = selectedGrid.Transform.Scale[0] * voxelGridResizeScale;
 
