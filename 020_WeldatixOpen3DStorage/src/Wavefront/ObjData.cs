@@ -30,7 +30,7 @@ namespace Weldatix.Open3D.Storage.Wavefront
         public void Read(string filePath)
         {
             this.filePath = filePath;
-            using (Stream stream = new FileStream(filePath, System.IO.FileMode.Open))
+            using (Stream stream = new FileStream(filePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 Read(stream);
             }
