@@ -38,6 +38,16 @@ namespace Weldatix.Tests.Storage
         }
 
         [Fact]
+        public void ObjFaceWithoutTextureIndexTakesTheFirstCoordinate()
+        {
+            string path = Path.Combine(StorageTestData.NewDir(), "tile.obj");
+            File.WriteAllText(path, "v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\ng Tile\nf 1/1 2/2 3/3\nf 1 3 4\n");
+            ObjectMesh back = StorageTestData.Open(path);
+
+            Assert.Equal(new[] { 0f, 0f, 1f, 0f, 1f, -1f, 0f, 0f, 0f, 0f, 0f, 0f }, back.Layers[0].Textures);
+        }
+
+        [Fact]
         public void LwoPatchChunkAfterTheFacesKeepsTheFaces()
         {
             string path = Path.Combine(StorageTestData.NewDir(), "model.lwo");

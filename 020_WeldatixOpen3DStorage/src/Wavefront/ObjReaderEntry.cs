@@ -86,7 +86,7 @@ namespace Weldatix.Open3D.Storage.Wavefront
 			{
 			    if (n != null)
 			        index = v_aus[offset,2];
-			    else index = v_aus[offset,1];
+			    else index = v_aus[offset,2];
 			    if (index >= 0)
 			    {
 					// An out-of-range texture index falls back to coordinate 0 rather than
@@ -139,6 +139,8 @@ namespace Weldatix.Open3D.Storage.Wavefront
             	if (v_aus[i, 0] < 0)
             		v_aus[i, 0] = currVerts + v_aus[i, 0];
             	else v_aus[i, 0]--;
+            	// A corner without a texture index takes coordinate 0, as an out-of-range one does.
+            	v_aus[i, 2] = 0;
 			    if (parse2.Length > 1 && parse2[1].Length > 0)
 			    {
 			        if (t.Length != 0) {
