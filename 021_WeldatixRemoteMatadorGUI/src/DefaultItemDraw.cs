@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -92,8 +93,8 @@ namespace Weldatix.RemoteMatador.GUI
                 startXOffsetAbs += offsetX;
             }
 
-            // In the first column the StartXOffset is -1 so the rectangle is the full column 
-            startXOffsetAbs = startXOffset == -1 ? bound.Left : bound.Left + startXOffset;
+            // In the first column the StartXOffset is -1 so the text starts right after the images
+            startXOffsetAbs = startXOffset == -1 ? startXOffsetAbs : Math.Max(startXOffsetAbs, bound.Left + startXOffset);
 
             // Text
             listControl.DrawString(gfx, item.SubItems[subIdx].Text, font, itemBrush,
