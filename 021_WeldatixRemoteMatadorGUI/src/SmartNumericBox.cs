@@ -132,7 +132,10 @@ namespace Weldatix.RemoteMatador.GUI {
             set {
                 // Failures are logged, not thrown.
                 try {
-                    textBox.NumericValue = value;
+                    int dummyPos;
+                    double dummyVal, parsed;
+                    if (ParseString(value, out dummyPos, out dummyVal, out parsed)) NumericValue = parsed;
+                    else textBox.NumericValue = value;
                 }
                 catch(Exception ex) {
                     log.Error(ex.ToString());

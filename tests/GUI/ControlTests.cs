@@ -62,6 +62,14 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
+        public void SmartNumericBox_TextSetsTheValue()
+        {
+            SmartNumericBox box = new SmartNumericBox();
+            box.Text = "4.2 mm";
+            Assert.Equal(0.0042, box.NumericValue, 12);
+        }
+
+        [Fact]
         public void SmartNumericBox_ClampsAndInitRaisesNoEvent()
         {
             SmartNumericBox box = new SmartNumericBox { MinValue = 1, MaxValue = 10 };
