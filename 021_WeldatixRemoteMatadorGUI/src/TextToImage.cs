@@ -219,8 +219,8 @@ namespace Weldatix.RemoteMatador.GUI
                 currentY += (int)StringSize(indent + str).Height;
             else
                 currentY += lineHeight;
-            if (maxWidth < (int)StringSize(str).Width)
-                maxWidth = (int)StringSize(str).Width;
+            if (maxWidth < (int)StringSize(indent + str).Width)
+                maxWidth = (int)StringSize(indent + str).Width;
         }
 
         public void DrawImage(Image img, int width, int height)
@@ -237,7 +237,7 @@ namespace Weldatix.RemoteMatador.GUI
             // The picture is scaled to fit within width by height while keeping its aspect ratio.
             // For example, a 200x100 picture in a 100x100 box is drawn at 100x50. Portrait
             // pictures are also centred horizontally.
-            if (img.Width > img.Height)
+            if ((float)img.Width / (float)img.Height > (float)width / (float)height)
             {
                 h = (int)(width * ((float)img.Height / (float)img.Width));
             }

@@ -238,6 +238,19 @@ namespace Weldatix.Tests.GUI
         }
 
         [Fact]
+        public void TextToImage_KeepsIndentAndPictureInsideTheImage()
+        {
+            Font font = new Font(FontFamily.GenericSansSerif, 9f);
+            TextToImage plain = new TextToImage(10, 10, font), indented = new TextToImage(10, 10, font);
+            plain.DrawText("    tree", false);
+            indented.DrawText("tree", false, false, "    ");
+            Assert.Equal(plain.Draw().imageWidth, indented.Draw().imageWidth);
+            TextToImage t = new TextToImage(10, 10, font);
+            t.DrawImage(new Bitmap(100, 90), 200, 50);
+            Assert.Equal(60, t.Draw().imageHeight);
+        }
+
+        [Fact]
         public void CheckBoxItemCollection_KeepsTheSelectedItemUntilItIsRemoved()
         {
             ComboBox cb = new ComboBox();
