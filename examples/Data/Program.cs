@@ -4,7 +4,7 @@ using Weldatix.Data;
 namespace DataExample {
 	/// <summary>
 	/// Logs to the event log and counts its runs in the statistics of the MariaDB schema named in the "dbase"
-	/// section (005_WeldatixData/Weldatix.Data.sql loaded into it), then keeps its run count in a SQLite file too.
+	/// section (Weldatix.Data/Weldatix.Data.sql loaded into it), then keeps its run count in a SQLite file too.
 	/// </summary>
 	class Program {
 		static void Main(string[] args) {

@@ -1,5 +1,5 @@
 // Stand-in for the native library Weldatix.Open3D.MeshVCG.unmanaged (the project's wrapper over VCGlib,
-// which is not in the repository). It holds the C entry points that 003_WeldatixOpen3DMeshVCG declares:
+// which is not in the repository). It holds the C entry points that Weldatix.Open3D.MeshVCG declares:
 // mesh_* keep a triangle mesh (vertices, normals, texture coordinates) and painted points; the quadric
 // edge-collapse decimation hands on to Debian's meshoptimizer; Poisson-disk sampling (dart throwing on
 // the surface) and the point_* functions (reduce a point set, mesh it) are done plainly here.
