@@ -47,12 +47,13 @@ namespace Weldatix.Open3D.Storage
 			if (filePath.Contains("*"))
 			{
 				//first delete the occurances of this filepath that will be rewritten, then recreate them using the export method
+				System.Collections.Generic.List<string> kept = StorageManager.EachLayerAsSeparateFile_GetKeptFiles(obj, filePath, saveOnlyModified);
 				try
 				{
 					string[] existingFiles = Directory.GetFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath));
 					foreach (string existingFile in existingFiles)
 					{
-						if (saveOnlyModified && IsUnmodifiedLayerFile(obj, filePath, existingFile))
+						if (kept.Contains(Path.GetFileName(existingFile)))
 							continue;
 						File.SetAttributes(existingFile, FileAttributes.Normal);
 						FileSync.Delete(existingFile);
@@ -122,19 +123,6 @@ namespace Weldatix.Open3D.Storage
 			//OTHER
 			else
 				Save(obj, filePath, format);
-		}
-
-		private static bool IsUnmodifiedLayerFile(ObjectMesh obj, string filePath, string file)
-		{
-			foreach (ObjectLayer layer in obj.Layers)
-			{
-				if (layer.Modified || layer.Id == -1)
-					continue;
-				string layerFile = StorageManager.EachLayerAsSeparateFile_GetLayerFile(filePath, layer.Id);
-				if (string.Equals(Path.GetFullPath(layerFile), Path.GetFullPath(file), StringComparison.OrdinalIgnoreCase))
-					return true;
-			}
-			return false;
 		}
 	}
 }

@@ -380,10 +380,7 @@ namespace Weldatix.Open3D.Storage {
         // the old matching files (except names ending "~" and those of the layers not saved, taken
         // before Save clears the Modified flags) are deleted, and the new files are then renamed.
         if (destFile.Contains("*")) {
-          List<string> kept = new List<string>();
-          foreach (ObjectLayer layer in obj.Layers)
-            if (saveOnlyModified && !layer.Modified)
-              kept.Add(Path.GetFileName(EachLayerAsSeparateFile_GetLayerFile(destPath, layer.Id)));
+          List<string> kept = EachLayerAsSeparateFile_GetKeptFiles(obj, destPath, saveOnlyModified);
           Singleton.Save(obj, tmpFile, saveOnlyModified, null);
                     
           foreach (string file in Directory.GetFiles(destDir, destFile)) {
@@ -451,6 +448,17 @@ namespace Weldatix.Open3D.Storage {
     /// </summary>
     public static string EachLayerAsSeparateFile_GetLayerFile(string filePath, int layerId) {
       return filePath.Replace("*", layerId.ToString());
+    }
+
+    /// <summary>
+    /// The file names of the layers that a save with saveOnlyModified leaves as they are.
+    /// </summary>
+    internal static List<string> EachLayerAsSeparateFile_GetKeptFiles(ObjectMesh obj, string filePath, bool saveOnlyModified) {
+      List<string> kept = new List<string>();
+      foreach (ObjectLayer layer in obj.Layers)
+        if (saveOnlyModified && !layer.Modified)
+          kept.Add(Path.GetFileName(EachLayerAsSeparateFile_GetLayerFile(filePath, layer.Id)));
+      return kept;
     }
    
     /// <summary>
