@@ -517,17 +517,7 @@ namespace Weldatix.Net.Internet.HTTP
                 if (task.ServerSelector != null)
                     actualServer = task.ServerSelector.BestServer;
                 else
-                {
-                    try
-                    {
-                        actualServer = System.Net.Dns.GetHostAddresses(task.HostName)[0];
-                    }
-                    catch (Exception e)
-                    {
-                        log.Error(e.Message);
-                        actualServer = null;
-                    }
-                }
+                    actualServer = ResolveHost(task.HostName);
                 // A fresh GUID name keeps parallel workers from writing to the same temp file; the
                 // path's extension is kept.
                 String tmpFilePath = Path.Combine(downloader.tmpDir, Guid.NewGuid().ToString() + Path.GetExtension(task.RelativePath));
@@ -597,6 +587,22 @@ namespace Weldatix.Net.Internet.HTTP
                 return success;
             }
 
+            /// <summary>
+            /// The first address of the host, or null (logged) when the name does not resolve.
+            /// </summary>
+            private IPAddress ResolveHost(string hostName)
+            {
+                try
+                {
+                    return System.Net.Dns.GetHostAddresses(hostName)[0];
+                }
+                catch (Exception e)
+                {
+                    log.Error(e.Message);
+                    return null;
+                }
+            }
+
             private static string HostForUrl(IPAddress address)
             {
                 if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
@@ -643,17 +649,7 @@ namespace Weldatix.Net.Internet.HTTP
                 if (task.ServerSelector != null)
                     actualServer = task.ServerSelector.BestServer;
                 else
-                {
-                    try
-                    {
-                        actualServer = System.Net.Dns.GetHostAddresses(task.HostName)[0];
-                    }
-                    catch (Exception e)
-                    {
-                        log.Error(e.Message);
-                        actualServer = null;
-                    }
-                }
+                    actualServer = ResolveHost(task.HostName);
                 String tmpFilePath = Path.Combine(downloader.tmpDir, Guid.NewGuid().ToString() + Path.GetExtension(task.RelativePath));
 
                 bool success = false;
