@@ -198,11 +198,7 @@ namespace Weldatix.Open3D.MeshVCG
                             custom_setup2.probList[0] = 100;
                             sampleIndexMap[0] = i;
                             if (!_SamplePoissonDisk(custom_setup2, dartListArray, maxLimitPoints, sampleIndexMap))
-                            {
-                                lock (this)
-                                    workThread = null;
-                                return false;
-                            }
+                                return EndWork(false);
                         }
                         else
                         {
@@ -229,22 +225,11 @@ namespace Weldatix.Open3D.MeshVCG
                         iTemp = remapIndices.ToArray();
                         Array.Copy(iTemp, 0, sampleIndexMap, 0, iTemp.Length);
                         if (!_SamplePoissonDisk(setup, dartListArray, maxLimitPoints, sampleIndexMap))
-                        {
-                            lock (this)
-                                workThread = null;
-                            return false;
-                        }
+                            return EndWork(false);
                     }
                 }
-                else
-                {
-                    if (!_SamplePoissonDisk(setup, dartListArray, maxLimitPoints, null))
-                    {
-                        lock (this)
-                            workThread = null;
-                        return false;
-                    }
-                }
+                else if (!_SamplePoissonDisk(setup, dartListArray, maxLimitPoints, null))
+                    return EndWork(false);
 
                 int count = 0;
                 foreach (var dl in dartListArray)
@@ -280,6 +265,16 @@ namespace Weldatix.Open3D.MeshVCG
 
                 throw e;
             }
+        }
+
+        /// <summary>
+        /// Clears workThread, which AbortThread waits on, and gives back the result.
+        /// </summary>
+        private Boolean EndWork(Boolean result)
+        {
+            lock (this)
+                workThread = null;
+            return result;
         }
 
         public Boolean _Sampler_density_map(float[] samples_pos, float[] samples_ray, float[] samples_density, int points_size)
