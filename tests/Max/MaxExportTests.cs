@@ -163,6 +163,27 @@ namespace Weldatix.Tests.Max
         }
 
         [Fact]
+        public void ExportScene_MapsAMeshWithFewerTextureThanPositionVertices()
+        {
+            Global max = new Global { MasterScale = 0.01 };
+            GlobalInterface.Instance = max;
+            max.Core.CurFileName = Path.Combine(dir, "Sign.max");
+            Mesh m = (Mesh)((TriObject)AddBox(max.Core.Root, "Sign", new StdMat("Paint"), 0).ObjectRef).Mesh_;
+            for (int i = 0; i < 3; i++)
+                m.TVerts.Add(new Point3(0.5f, 0, 0));
+            for (int i = 0; i < m.NumFaces; i++)
+                m.TvFace.Add(new TVFace(0, 1, 2));
+            string synolin = SynolinFolder("sign", true);
+            AsUser(() => Exporter.Instance).UVMode = UVMode.Original;
+
+            new SynolinExportSceneAction().Execute(null);
+
+            float[] uv = Read(Path.Combine(synolin, "tmp", "Sign.o3d")).Layers[0].Textures;
+            Assert.Equal(72, uv.Length);
+            Assert.All(uv.Where((v, i) => i % 2 == 0), u => Assert.Equal(0.5f, u));
+        }
+
+        [Fact]
         public void IniFile_IsSavedAndReadBack()
         {
             GlobalInterface.Instance = new Global();

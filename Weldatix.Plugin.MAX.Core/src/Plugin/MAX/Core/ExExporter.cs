@@ -282,7 +282,7 @@ namespace Weldatix.Plugin.MAX.Core
         public IPoint4 m_specular;
         public IPoint4 m_emissive;
         public Single m_shininess;
-        public Int32 m_opacity;
+        public Single m_opacity;
         public Single m_reflectivity;
         public Single m_normalMul;
         public bool m_lightingOff;              /// Has lighiting
@@ -471,9 +471,8 @@ namespace Weldatix.Plugin.MAX.Core
             {
                 IStdMat2 sm = (IStdMat2)pMat;
 
-                // Opacity is read into an Int32 field, so the check below sees whole numbers only.
-                // The Point3 colour paths then write it as alpha.
-                pGameMaterial.OpacityData.GetPropertyValue(ref m_opacity, 0);
+                // The Point3 colour paths write the opacity as alpha.
+                pGameMaterial.OpacityData.GetPropertyValue(ref m_opacity, 0, false);
                 if (m_opacity < 1f) m_isTransparent = true;
 
                 m_ambientLocked = sm.AmbDiffTexLock ? true : false;
@@ -943,9 +942,8 @@ namespace Weldatix.Plugin.MAX.Core
                         if (mMesh.NumTVerts > 0)
                         {
                             // The texture index comes from the face's own TvFace entry, so texture
-                            // vertices need not line up with position vertices. The count check
-                            // guards with the position index, not the texture index.
-                            IPoint3 UVW = mMesh.NumTVerts > index ? mMesh.TVerts[(int)mMesh.TvFace[i].T[j]] : ExTools.new_Point3(0,0,0);
+                            // vertices need not line up with position vertices.
+                            IPoint3 UVW = mMesh.NumTVerts > mMesh.TvFace[i].T[j] ? mMesh.TVerts[(int)mMesh.TvFace[i].T[j]] : ExTools.new_Point3(0,0,0);
                             UVW.Y = UVW.Y;
                             if (uvInverted)
                             {
