@@ -20,6 +20,7 @@ namespace Weldatix.Tests.Storage
             roof.Normals = GeomUtils.ComputeVertexNormals(roof.Vertices, roof.Faces, false);
             roof.TextureBuilder = new TxtMapperStorage(roof.NumFaces);
             roof.TextureBuilder.Set(1, Quaternion.FromAngleAxis(0.5f, new Vector3(0, 0, 1)), new Vector3(1, 2, 3));
+            roof.TxtFaces = (int[])roof.Faces.Clone();
             roof.ScatteringDarts = new ScatteringDarts(new float[] { 0.5f, 0.5f, 2 }, new float[] { 0, 0, 1 }, new float[] { 3 }, new int[] { 7 });
 
             StorageManager.Singleton.Save(mesh, path);
@@ -34,6 +35,7 @@ namespace Weldatix.Tests.Storage
             Assert.Equal(roof.Faces, r.Faces);
             Assert.Equal(roof.Normals, r.Normals);
             Assert.Equal(roof.Textures, r.Textures);
+            Assert.Equal(roof.Faces, r.TxtFaces);
             Assert.Null(back.Layers[0].Normals);
             Assert.Equal(1, r.TextureBuilder.Count);
             Assert.Equal(new Vector3(1, 2, 3), r.TextureBuilder.IndexToOperation[1].Origin);

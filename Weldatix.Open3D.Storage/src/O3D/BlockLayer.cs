@@ -116,6 +116,10 @@ namespace Weldatix.Open3D.Storage.O3D
 							layer.Textures = ((BlockTextures)block).Txt;
 							break;
 
+						case BlockType.TextureFaces:
+							layer.TxtFaces = ((BlockTxtFaces)block).TxtFaces;
+							break;
+
 						case BlockType.TextureBuilder:
 							layer.TextureBuilder = ((BlockTxtBuilder)block).TxtMapperStorage;
 							break;

@@ -99,6 +99,10 @@ namespace Weldatix.Open3D.Storage.O3D
 							layer.Textures = ((BlockTextures)blk).Txt;
 							break;
 
+						case BlockType.TextureFaces:
+							layer.TxtFaces = ((BlockTxtFaces)blk).TxtFaces;
+							break;
+
 						case BlockType.TextureBuilder:
 							layer.TextureBuilder = ((BlockTxtBuilder)blk).TxtMapperStorage;
 							break;
