@@ -46,6 +46,8 @@ namespace Weldatix.Tests.Net
 
             MessageRequest msg = Send(Client, new StringArrayMessage(new[] { "ping" }));
             Assert.Equal("got ping", ((StringArrayMessage)((MessageRequestQueryAnswer)msg).Response).Message[0]);
+            msg = Send(Client, new StringArrayMessage(new[] { "città.txt" }));
+            Assert.Equal("got città.txt", ((StringArrayMessage)((MessageRequestQueryAnswer)msg).Response).Message[0]);
             var sessions = Server.SessionManager.SessionRecordList(null);
             Assert.True(sessions.MoveNext());
             Assert.Equal("bob", ((SessionRecord)sessions.Current).session.User);

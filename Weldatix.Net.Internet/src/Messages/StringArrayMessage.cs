@@ -71,9 +71,7 @@ namespace Weldatix.Net.Internet.Messages
                     for (int j = 0; j < msg.Length; j++)
                         msg[j] = buffer[i++];
 
-                    // ASCII turns any non-ASCII character into '?', so such text does not come
-                    // back as it was sent.
-                    msgs.Add(System.Text.Encoding.ASCII.GetString(msg));
+                    msgs.Add(System.Text.Encoding.UTF8.GetString(msg));
                 }
                 
                 return (string[])msgs.ToArray(typeof(string));
@@ -127,7 +125,7 @@ namespace Weldatix.Net.Internet.Messages
                 if (msg[i] == null)
                     msg[i] = "";
 
-                byte[] value = System.Text.Encoding.ASCII.GetBytes(msg[i]);
+                byte[] value = System.Text.Encoding.UTF8.GetBytes(msg[i]);
                 // The reader decodes this prefix with ByteUtils.ConvertToInt32, so both sides must
                 // use the same byte order.
                 byte[] len = ByteUtils.ConvertToBytesInt32(value.Length);
