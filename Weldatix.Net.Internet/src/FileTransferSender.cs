@@ -70,10 +70,15 @@ namespace Weldatix.Net.Internet
         {
             
             
+            // A restart waits for the running thread to stop, then sends again from the start.
             if (thread != null)
             {
+                Thread running = thread;
                 End();
+                running.Join();
             }
+            ancora = true;
+            errorDesc = null;
             thread = new Thread(new ThreadStart(Run));
 
             thread.Name = "[" + thread.ManagedThreadId + "]FileTreansferSender";
@@ -180,6 +185,7 @@ namespace Weldatix.Net.Internet
 
                     // equalization code
                     bool magicNumberOK = false;
+                    int cont = -1;
                     for (int cicliResendFile = 0; cicliResendFile < 3; cicliResendFile++)
                     {
                         // The per-part retry counter restarts with every whole-file resend.
@@ -196,7 +202,7 @@ namespace Weldatix.Net.Internet
                             file = Weldatix.IO.FileSync.Open(sourceFile, FileMode.Open, FileAccess.Read, FileShare.Read);
                             // The step with cont == -1 sends the header message with size and part
                             // count. Data parts are numbered cont + 1, starting from 1.
-                            for (int cont = -1; cont < numParts && ancora; cont++)
+                            for (cont = -1; cont < numParts && ancora; cont++)
                             {
                                 if (cont == -1)
                                 {
@@ -241,10 +247,13 @@ namespace Weldatix.Net.Internet
                         }
 
 
-                        // When no ack carried a hash, the transfer counts as verified.
+                        // When no ack carried a hash, the transfer counts as verified; one stopped
+                        // before its last part (ack timeout, lost connection) is reported as an error.
                         if (remoteMagicNumber == null)
                         {
                             magicNumberOK = true;
+                            if (cont < numParts && errorDesc == null)
+                                errorDesc = "Transfer stopped at part " + (cont + 1) + "/" + numParts + ": " + sourceFile;
                         }
                         else
                         {
@@ -283,7 +292,7 @@ namespace Weldatix.Net.Internet
                     }
 
                     // The error flag passed to Finited is true only when errorDesc is non-empty,
-                    // which Abort sets and End does not.
+                    // which Abort and a transfer stopped before its end set.
                     if (magicNumberOK)
                     {
                         log.Debug("End send file: " + ((errorDesc != null) ? errorDesc : ""));

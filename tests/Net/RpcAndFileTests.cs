@@ -82,6 +82,27 @@ namespace Weldatix.Tests.Net
         }
 
         [Fact]
+        public void UploadCutByTheServerEndsWithAnError()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "wxnet-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllBytes(Path.Combine(dir, "big.bin"), new byte[200 * 262140]);
+                MessageRequest done = null;
+                Client.MessageReceived += (c, req) => { if (req.StateObj is string) done = req; };
+                Client.DefaultContext.UploadFile(Path.Combine(dir, "big.bin"), Path.Combine(dir, "up.bin"), "up");
+                // the server writes the parts into up.bin.part, and renames it at the last one
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(Path.Combine(dir, "up.bin.part")), 30000));
+                Server.End();
+                Assert.True(WaitFor(() => done != null));
+                Assert.False(File.Exists(Path.Combine(dir, "up.bin")));
+                Assert.True(done.HaveError);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
         public void EmptyUploadIsThereWhenTheServerIsTold()
         {
             string dir = Path.Combine(Path.GetTempPath(), "wxnet-" + Guid.NewGuid());
