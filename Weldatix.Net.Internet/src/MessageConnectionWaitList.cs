@@ -75,16 +75,16 @@ namespace Weldatix.Net.Internet
         public MessageConnection Dequeue()
         {
             MessageConnectionWaitListEntry entry;
-            if ( List.Count > 0 )
+            lock(List) 
             {
-                entry = (MessageConnectionWaitListEntry)List[0];
-                lock(List) 
+                if ( List.Count > 0 )
                 {
+                    entry = (MessageConnectionWaitListEntry)List[0];
                     UpdateStats(entry);
                     List.RemoveAt(0);
-                }
-                return entry.conn;
-            } else return null;
+                    return entry.conn;
+                } else return null;
+            }
         }
 
 

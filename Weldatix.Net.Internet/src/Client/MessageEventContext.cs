@@ -190,7 +190,7 @@ namespace Weldatix.Net.Internet.Client
                     if (!closed) conn.Send(new SystemMessage(ContextGUID, SystemMessageType.ServerRequest));
                     // Parks the thread while the connection is up. A disconnect or error, through
                     // the State setter, or Dispose wakes it so the loop reconnects or exits.
-                    if (!closed) lock (this) Monitor.Wait(this);
+                    lock (this) if (!closed) Monitor.Wait(this);
                 }
                 catch (SocketException)
                 {

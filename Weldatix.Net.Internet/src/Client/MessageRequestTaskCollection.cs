@@ -198,8 +198,8 @@ namespace Weldatix.Net.Internet.Client
                 }
                 // The thread blocks here until Close pulses it; skipping the wait when already
                 // closed avoids blocking forever on a pulse that has already happened.
-                if (!closed)
-                    lock (this)
+                lock (this)
+                    if (!closed)
                         System.Threading.Monitor.Wait(this);
                 // Releasing the slot after the wait keeps the connection exclusive to this task
                 // for the whole exchange.
