@@ -263,7 +263,7 @@ namespace Synolin.App.Win
         private void SmartOpenglControl_MouseDoubleClick(System.Object sender, MouseEventArgs e)
         {
             int btn = (int)e.Button;
-            if (!guiContext.MouseDoubleClick(btn, System.Windows.Forms.Cursor.Position.X, e.Y + this.Parent.Top, e.Delta, e.Clicks))
+            if (!guiContext.MouseDoubleClick(btn, System.Windows.Forms.Cursor.Position.X, this.PointToScreen(e.Location).Y, e.Delta, e.Clicks))
             {
             }
         }
