@@ -943,7 +943,8 @@ namespace Weldatix.Plugin.MAX.Core
                         {
                             // The texture index comes from the face's own TvFace entry, so texture
                             // vertices need not line up with position vertices.
-                            IPoint3 UVW = mMesh.NumTVerts > mMesh.TvFace[i].T[j] ? mMesh.TVerts[(int)mMesh.TvFace[i].T[j]] : ExTools.new_Point3(0,0,0);
+                            uint tIndex = mMesh.TvFace[i].T[j];
+                            IPoint3 UVW = mMesh.NumTVerts > tIndex ? mMesh.TVerts[(int)tIndex] : ExTools.new_Point3(0,0,0);
                             UVW.Y = UVW.Y;
                             if (uvInverted)
                             {
