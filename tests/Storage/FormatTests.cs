@@ -13,8 +13,12 @@ namespace Weldatix.Tests.Storage
         public void SaveAndOpenKeepsLayersAndGeometry(string ext)
         {
             string path = Path.Combine(StorageTestData.NewDir(), "model" + ext);
-            StorageManager.Singleton.Save(StorageTestData.ThreeLayers(), path);
+            ObjectMesh mesh = StorageTestData.ThreeLayers();
+            mesh.Layers[2].Normals = new float[] { 0, 0, 1, 0, 0, 1, 0, 0, 1, 0, 0, 1 };
+            StorageManager.Singleton.Save(mesh, path);
             ObjectMesh back = StorageTestData.Open(path);
+            if (ext == ".obj") // the normals turn with the vertices: the roof's up, z, is OBJ's up, y
+                Assert.Contains("vn 0 1 ", File.ReadAllText(path));
 
             Assert.Equal(3, back.Layers.Count);
             Assert.Equal(1, back.Layers[back.Layers.IndexOf("Step")].NumFaces);

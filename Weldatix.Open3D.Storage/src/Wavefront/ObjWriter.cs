@@ -62,7 +62,7 @@ namespace Weldatix.Open3D.Storage.Wavefront
                     for (int i = 0; i < vert.Length; i += 3)
                     {
                         // Axes are swapped on output, so mesh point (1, 2, 3) is written as "v 1 3
-                        // -2". Normals below are written unchanged.
+                        // -2". Normals below are swapped the same way.
                         file.Write("v ");
                         file.Write(vert[i].ToString(en_cultureInfo));
                         file.Write(" ");
@@ -81,9 +81,9 @@ namespace Weldatix.Open3D.Storage.Wavefront
                             file.Write("vn ");
                             file.Write(normals[i].ToString(en_cultureInfo));
                             file.Write(" ");
-                            file.Write(normals[i + 1].ToString(en_cultureInfo));
+                            file.Write(normals[i + 2].ToString(en_cultureInfo));
                             file.Write(" ");
-                            file.WriteLine(normals[i + 2].ToString(en_cultureInfo));
+                            file.WriteLine((-normals[i + 1]).ToString(en_cultureInfo));
     
                         }
                     }
