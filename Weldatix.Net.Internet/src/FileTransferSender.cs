@@ -44,6 +44,8 @@ namespace Weldatix.Net.Internet
         }
         // thread che esegue la spedizione delle parti di file
         Thread thread;
+        // oggetto su cui il thread attende l'ack; resta valido anche dopo End e Abort, che azzerano thread
+        readonly object ackLock = new object();
         // settato a false ferma la spedizione del file
         bool ancora = true;
 
@@ -122,9 +124,9 @@ namespace Weldatix.Net.Internet
                 ancora = false;
 
                 // notifichiamo l'arrivo dell'ack al thread
-                lock (thread)
+                lock (ackLock)
                 {
-                    Monitor.Pulse(thread);
+                    Monitor.Pulse(ackLock);
                 }
             }
             catch (Exception e)
@@ -142,9 +144,9 @@ namespace Weldatix.Net.Internet
             {
                 ancora = false;
                 // notifichiamo l'arrivo dell'ack al thread
-                lock (thread)
+                lock (ackLock)
                 {
-                    Monitor.Pulse(thread);
+                    Monitor.Pulse(ackLock);
                 }
             }
             catch (Exception e)
@@ -224,12 +226,12 @@ namespace Weldatix.Net.Internet
 
                                 // mettiamo il thread in attesa della ricezione dell'ack per questo messaggio
                                 // (si spedisce dentro il lock, cosi' un ack veloce non arriva prima della Wait)
-                                lock (thread)
+                                lock (ackLock)
                                 {
                                     conn.Send(currentFilePart);
                                     // Woken by MessageReceived, End or Abort. After 62 s without a
                                     // pulse this cycle stops, and the hash check still runs.
-                                    if (!Monitor.Wait(thread, 62000))
+                                    if (!Monitor.Wait(ackLock, 62000))
                                     {
                                         log.Error("Wait for send ack timeout");
                                         // qui in realta non dovrebbe mai arrivare perche' FileTransferSenderPartner fa lui un timeout
@@ -353,9 +355,9 @@ namespace Weldatix.Net.Internet
                         remoteMagicNumber = Hasher.FileHasher.Singleton.GetHashInNumberList(fileMsg.FileHasher);
 
                     // notifichiamo l'arrivo dell'ack al thread
-                    lock (thread)
+                    lock (ackLock)
                     {
-                        Monitor.Pulse(thread);
+                        Monitor.Pulse(ackLock);
                     }
                 }
                 else

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Weldatix.Net.Internet;
 using Weldatix.Net.Internet.Client;
 using Weldatix.Net.Internet.Messages;
 using Xunit;
@@ -100,6 +101,27 @@ namespace Weldatix.Tests.Net
                 Assert.True(done.HaveError);
             }
             finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void AckAfterTheSenderEndedIsIgnored()
+        {
+            MessageConnection conn = null;
+            Server.ReceiveCommand += (s, c, cmd) => conn = c;
+            Client.SendCommand(1, new[] { "x" });
+            Assert.True(WaitFor(() => conn != null));
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[3 * 262140]);
+            FileTransferSender sender = new FileTransferSender(conn, file, "never.bin", 77);
+            bool sending = false;
+            sender.SendingPart += (snd, c, part, parts, bytes) => sending = true;
+            sender.Start();
+            // the header's ack, once the header is out, brings the first part
+            Assert.True(WaitFor(() => { try { sender.MessageReceived(new FilePartMessage(77, -1)); return true; } catch (NullReferenceException) { return false; } }));
+            Assert.True(WaitFor(() => sending));
+            sender.End();
+            sender.MessageReceived(new FilePartMessage(77, -1)); // the ack of a part sent before End
+            File.Delete(file);
         }
 
         [Fact]
