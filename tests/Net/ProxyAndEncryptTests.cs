@@ -12,12 +12,12 @@ namespace Weldatix.Tests.Net
     [Collection("Net")]
     public class ProxyAndEncryptTests : NetTestBase
     {
-        private MessageRequest SendThroughSocks(int socksPort, string password)
+        private MessageRequest SendThroughSocks(int socksPort, string password, string host = "127.0.0.1")
         {
             ProxyAccount proxy = Client.ProxyAccount;
             proxy.Enable = true;
             proxy.Type = ProxyTypes.Socks5;
-            proxy.Host = "127.0.0.1";
+            proxy.Host = host;
             proxy.Port = socksPort;
             proxy.User = "user";
             proxy.Password = password;
@@ -47,6 +47,16 @@ namespace Weldatix.Tests.Net
                 MessageRequest ok = SendThroughSocks(socksPort, "pass");
                 Assert.False(ok.HaveError, ok.ErrorDescription);
                 Assert.Equal(2, ((CommandMessage)((MessageRequestQueryAnswer)ok).Response).Cmd);
+            }
+            finally { socks.Kill(); }
+
+            // a proxy on an IPv6 address
+            socks = Process.Start(new ProcessStartInfo("microsocks", "-i ::1 -p " + socksPort + " -u user -P pass") { UseShellExecute = false });
+            try
+            {
+                Assert.True(WaitFor(() => { try { new System.Net.Sockets.TcpClient("::1", socksPort).Close(); return true; } catch { return false; } }, 5000));
+                MessageRequest ok = SendThroughSocks(socksPort, "pass", "::1");
+                Assert.False(ok.HaveError, ok.ErrorDescription);
             }
             finally { socks.Kill(); }
         }

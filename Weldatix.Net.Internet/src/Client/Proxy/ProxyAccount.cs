@@ -146,8 +146,7 @@ namespace Weldatix.Net.Internet.Client.Proxy
             }
             catch (FormatException)
             {
-                // Takes the first resolved address, which may be IPv6 while the socket below is
-                // IPv4 only; the connect then fails.
+                // Takes the first resolved address, IPv4 or IPv6; the socket below takes its family.
                 pIPAddress = Dns.GetHostEntry(proxyAdress).AddressList[0]; //should be convert from name
             }
             int i = 0;
@@ -157,7 +156,7 @@ namespace Weldatix.Net.Internet.Client.Proxy
 
             try
             {
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                Socket s = new Socket(pIPAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(proxyEndPoint);
 
 
@@ -292,7 +291,7 @@ namespace Weldatix.Net.Internet.Client.Proxy
 
             try
             {
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                Socket s = new Socket(pIPAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(proxyEndPoint);
 
 
@@ -427,7 +426,7 @@ namespace Weldatix.Net.Internet.Client.Proxy
             IPEndPoint proxyEndPoint = new IPEndPoint(bnd_ipAdr, proxyPort);
 
             //Open a connection to the SOCKS 5 host
-            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            Socket s = new Socket(bnd_ipAdr.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             s.Connect(proxyEndPoint);
 
             ////Create Frame
