@@ -80,7 +80,7 @@ namespace Weldatix.Data
         {
             objCache = new Hashtable();
 
-            DBObject obj = (DBObject)DBClass.GetConstructor(new Type[] { }).Invoke(args);
+            DBObject obj = (DBObject)Activator.CreateInstance(DBClass, args);
 
             if (obj != null)
             {
@@ -88,6 +88,7 @@ namespace Weldatix.Data
                 this.fieldDBName = obj.FieldDBName;
                 this.fieldDBType = obj.FieldDBType;
                 this.fieldDBDefault = obj.FieldDBDefault;
+                this.fieldDBNull = obj.FieldDBNull;
                 this.fieldDBKey = obj.FieldDBKey;
                 this.tableName = obj.TableName;
             }
@@ -453,7 +454,7 @@ namespace Weldatix.Data
             for (int i = 0; i < fieldVals.Length; i += 2)
             {
                 if (i > 0) where += " and ";
-                where += fieldVals[i].ToString() + "=" + FormatDBValue(fieldVals[i].ToString(), fieldVals[i + 1].ToString());
+                where += fieldVals[i].ToString() + (fieldVals[i + 1] == null ? " is NULL" : "=" + FormatDBValue(fieldVals[i].ToString(), fieldVals[i + 1]));
             }
 
             return where;

@@ -72,6 +72,9 @@ namespace Weldatix.Tests.Data {
 			Assert.Same(a, c.FindByID(a.ID));
 			Assert.Same(b, c.ByMessage("second"));
 			Assert.Equal(2, c.FindSet(new object[] { "application_id", 900 }, "").Length);
+			Assert.Contains(a, c.FindSet(new object[] { "dt_ins", a.InsertDate }, "")); // a date is written as SQL reads it
+			Event none = (Event)c.New("message", null);
+			Assert.Contains(none, c.FindSet(new object[] { "message", null }, ""));
 
 			a.SetState("message", "changed");
 			Assert.Equal("changed", db.ExecuteScalar("select message from log where id=" + a.ID));
@@ -115,19 +118,27 @@ namespace Weldatix.Tests.Data {
 		}
 
 		public class Counter : DBObject {
+			readonly string table = "t_counter";
+			public Counter() { }
+			public Counter(string table) { this.table = table; }
 			public override string[] FieldDBName { get { return new[] { "n" }; } }
 			public override string[] FieldDBType { get { return new[] { "i" }; } }
 			public override string[] FieldDBDefault { get { return new[] { "NULL" }; } }
 			public override bool[] FieldDBIsVariabile { get { return new[] { true }; } }
-			public override string TableName { get { return "t_counter"; } }
+			public override string TableName { get { return table; } }
 		}
-		class Counters : DBCollection { protected override Type DBClass { get { return typeof(Counter); } } }
+		class Counters : DBCollection {
+			public Counters() { }
+			public Counters(string table) : base(new object[] { table }) { }
+			protected override Type DBClass { get { return typeof(Counter); } }
+		}
 
 		[Fact]
 		public void DBObject_Int_Field_Holding_Null_Loads_And_Reads_As_Null() {
 			db.ExecuteCommand("create table t_counter (id int auto_increment primary key, n int)");
 			Counter c = (Counter)new Counters().New();
 			Assert.Null(c.GetState("n"));
+			Assert.Equal("t_other", new Counters("t_other").TableName); // built from an object made with the same arguments
 		}
 
 		[Fact]
