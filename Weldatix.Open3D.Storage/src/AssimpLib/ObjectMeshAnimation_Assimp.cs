@@ -370,8 +370,8 @@ namespace Weldatix.Open3D.Storage.AssimpLib
 		}
 
         /// <summary>
-        /// Snaps a direction to its largest axis and returns a turn that depends only on that axis
-        /// and its sign. Ties fall to later axes: (1,1,0) counts as y.
+        /// Snaps a direction to its largest axis and returns the quarter or half turn that brings
+        /// that axis, with its sign, onto +z. Ties fall to later axes: (1,1,0) counts as y.
         /// </summary>
         private Weldatix.Open3D.MathLib.Quaternion GetRotation(Weldatix.Open3D.MathLib.Vector3 dir)
         {
@@ -379,16 +379,16 @@ namespace Weldatix.Open3D.Storage.AssimpLib
             if (Math.Abs(dir.x) > Math.Abs(dir.y) && Math.Abs(dir.x) > Math.Abs(dir.z))
             {
                 dir = new Weldatix.Open3D.MathLib.Vector3(Math.Sign(dir.x), 0, 0);
-                if (dir.x > 0) rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(MathF.PI, new Weldatix.Open3D.MathLib.Vector3(0, 1, 0));
+                if (dir.x > 0) rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(-MathF.PI / 2, new Weldatix.Open3D.MathLib.Vector3(0, 1, 0));
                 else
-                    rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(-MathF.PI, new Weldatix.Open3D.MathLib.Vector3(0, 1, 0));
+                    rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(MathF.PI / 2, new Weldatix.Open3D.MathLib.Vector3(0, 1, 0));
             }
             else if (Math.Abs(dir.y) > Math.Abs(dir.z))
             {
                 dir = new Weldatix.Open3D.MathLib.Vector3(0, Math.Sign(dir.y), 0);
-                if (dir.y > 0) rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(MathF.PI, new Weldatix.Open3D.MathLib.Vector3(1, 0, 0));
+                if (dir.y > 0) rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(MathF.PI / 2, new Weldatix.Open3D.MathLib.Vector3(1, 0, 0));
                 else
-                    rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(-MathF.PI, new Weldatix.Open3D.MathLib.Vector3(1, 0, 0));
+                    rot = Weldatix.Open3D.MathLib.Quaternion.FromAngleAxis(-MathF.PI / 2, new Weldatix.Open3D.MathLib.Vector3(1, 0, 0));
             }
             else
             {
