@@ -220,10 +220,14 @@ namespace Synolin.App.Win
                 return;
             if (invokeValid_ui)
                 return;
+            // A call that outlasts the 10 ms period is not started again by the next tick meanwhile.
+            if (!System.Threading.Monitor.TryEnter(timer_ui))
+                return;
             if (guiContext.InvokeCall_UI())
             {
                 invokeValid_ui = true;
             }
+            System.Threading.Monitor.Exit(timer_ui);
             gfxValid = true;
         }
         /// <summary>
