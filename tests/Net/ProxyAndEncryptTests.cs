@@ -30,16 +30,22 @@ namespace Weldatix.Tests.Net
             return done;
         }
 
+        // microsocks on host and port, once it takes connections
+        private static Process StartSocks(string host, int port)
+        {
+            Process socks = Process.Start(new ProcessStartInfo("microsocks", "-i " + host + " -p " + port + " -u user -P pass") { UseShellExecute = false });
+            Assert.True(WaitFor(() => { try { new System.Net.Sockets.TcpClient(host, port).Close(); return true; } catch { return false; } }, 5000));
+            return socks;
+        }
+
         [Fact]
         public void Socks5ConnectThroughMicrosocks()
         {
             Server.ReceiveCommand += (s, conn, cmd) => conn.Send(new CommandMessage(cmd, 2, new[] { "via " + conn.RemoteHost.Address }));
             int socksPort = FreePort();
-            Process socks = Process.Start(new ProcessStartInfo("microsocks", "-i 127.0.0.1 -p " + socksPort + " -u user -P pass") { UseShellExecute = false });
+            Process socks = StartSocks("127.0.0.1", socksPort);
             try
             {
-                Assert.True(WaitFor(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", socksPort).Close(); return true; } catch { return false; } }, 5000));
-
                 MessageRequest refused = SendThroughSocks(socksPort, "wrong");
                 Assert.True(refused.HaveError);
                 Assert.Equal(ErrorMessageType.Network, refused.ErrorType);
@@ -51,10 +57,9 @@ namespace Weldatix.Tests.Net
             finally { socks.Kill(); }
 
             // a proxy on an IPv6 address
-            socks = Process.Start(new ProcessStartInfo("microsocks", "-i ::1 -p " + socksPort + " -u user -P pass") { UseShellExecute = false });
+            socks = StartSocks("::1", socksPort);
             try
             {
-                Assert.True(WaitFor(() => { try { new System.Net.Sockets.TcpClient("::1", socksPort).Close(); return true; } catch { return false; } }, 5000));
                 MessageRequest ok = SendThroughSocks(socksPort, "pass", "::1");
                 Assert.False(ok.HaveError, ok.ErrorDescription);
             }
