@@ -229,9 +229,10 @@ namespace Weldatix.Net.Internet
                                 lock (ackLock)
                                 {
                                     conn.Send(currentFilePart);
-                                    // Woken by MessageReceived, End or Abort. After 62 s without a
+                                    // Woken by MessageReceived, End or Abort; an End or Abort that
+                                    // came before the lock is not waited for. After 62 s without a
                                     // pulse this cycle stops, and the hash check still runs.
-                                    if (!Monitor.Wait(ackLock, 62000))
+                                    if (ancora && !Monitor.Wait(ackLock, 62000))
                                     {
                                         log.Error("Wait for send ack timeout");
                                         // qui in realta non dovrebbe mai arrivare perche' FileTransferSenderPartner fa lui un timeout

@@ -113,14 +113,16 @@ namespace Weldatix.Tests.Net
             string file = Path.GetTempFileName();
             File.WriteAllBytes(file, new byte[3 * 262140]);
             FileTransferSender sender = new FileTransferSender(conn, file, "never.bin", 77);
-            bool sending = false;
-            sender.SendingPart += (snd, c, part, parts, bytes) => sending = true;
+            bool sending = false, finished = false;
+            // a slow handler: End and the ack below come before the first part is sent
+            sender.SendingPart += (snd, c, part, parts, bytes) => { sending = true; System.Threading.Thread.Sleep(500); };
+            sender.Finited += (snd, c, error, desc) => finished = true;
             sender.Start();
             // the header's ack, once the header is out, brings the first part
-            Assert.True(WaitFor(() => { try { sender.MessageReceived(new FilePartMessage(77, -1)); return true; } catch (NullReferenceException) { return false; } }));
-            Assert.True(WaitFor(() => sending));
+            Assert.True(WaitFor(() => { try { sender.MessageReceived(new FilePartMessage(77, -1)); } catch (NullReferenceException) { } return sending; }));
             sender.End();
             sender.MessageReceived(new FilePartMessage(77, -1)); // the ack of a part sent before End
+            Assert.True(WaitFor(() => finished, 10000)); // the sender stops and lets the file go, with no wait for an ack
             File.Delete(file);
         }
 
